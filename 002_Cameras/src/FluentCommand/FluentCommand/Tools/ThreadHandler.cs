@@ -1,0 +1,39 @@
+using System;
+using System.Threading;
+
+namespace Cameras.Tools
+{
+    public class ThreadHandler
+    {
+        public static bool ExecuteWithTimeout(ThreadStart action, TimeSpan timeout)
+        {
+            Thread thread = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            thread = new Thread( () =>
+            {
+                try
+                {
+                    action.Invoke();
+                }
+                finally
+                {
+                    done.Set();
+                }
+            } );
+            thread.IsBackground = true;
+            thread.Start();
+            bool ret = done.WaitOne(timeout);
+            if (!ret)
+            {
+                try
+                {
+                    thread.Abort();
+                }
+                catch
+                {
+                }
+            }
+            return ret;
+        }
+    }
+}

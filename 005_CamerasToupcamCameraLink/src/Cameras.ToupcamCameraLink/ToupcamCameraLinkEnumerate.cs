@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cameras.ToupcamCameraLink.Expands;
+using Cameras.ToupcamCameraLink.Entitys;
+using Cameras.Tools;
+
+namespace Cameras.ToupcamCameraLink
+{
+    public class ToupcamCameraLinkEnumerate : Enumerate
+    {
+        ToupcamCameraCmdExterm camera = new ToupcamCameraCmdExterm(null);
+
+        public override List<ICameraInfo> GetCameras()
+        {
+            var cameras = new List<ICameraInfo>();
+            var names = Tools.MultiPlatformSerialPort.GetPortNames();
+            foreach (var n in names)
+            {
+                int portNum = Convert.ToInt32(n.TrimStart(new char[] { 'C', 'O', 'M' }));
+                if (camera.Init(portNum) && camera.GetSN(out var sn) && !string.IsNullOrEmpty(sn))
+                {
+                    var resource = ToupcamCameraLinkExtern.GetAvailableAcquisitionResources().Where(x => x.ResourceName.Contains("CameraLink Full Mono")).FirstOrDefault();
+                    if (resource != null)
+                    {
+                        cameras.Add(new ToupcamCameraLinkInfo()
+                        {
+                            SensorSN = sn,
+                            SensorType = EnumSensorType.Spatial,
+                            PortNum = portNum,
+                            Resource = resource,
+                            ConnectionMethod = EnumConnectionMethod.CameraLink,
+                        });
+                    }
+                }
+                //获取完信息需要关闭,不然一直处于连接状态
+                camera.Dispose();
+            }
+
+            return cameras;
+        }
+    }
+}

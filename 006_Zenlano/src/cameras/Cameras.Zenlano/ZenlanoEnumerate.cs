@@ -1,0 +1,52 @@
+using Cameras.Entitys;
+using Cameras.Imple;
+using Cameras.Zenlano.Entitys;
+using Cameras.Zenlano.Expands;
+using System;
+using System.Collections.Generic;
+
+namespace Cameras.Zenlano
+{
+    /// <summary>
+        /// 枚举泰禾光电相机
+        /// </summary>
+    public class ZenlanoEnumerate : Enumerate
+    {
+        public override List<ICameraInfo> GetCameras()
+        {
+            List<ICameraInfo> cameraInfos = new List<ICameraInfo>();
+
+            var result = cameraCmd.EnumDevices(); // 库内部会自动枚举并初始化，让每台相机都可以被正确打开
+
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (!cameraCmd.OpenDevice(i))
+                {
+                    continue;
+                }
+                if (cameraCmd.GetCamSN(out string sn))
+                {
+                    if (!string.IsNullOrEmpty(sn))
+                    {
+                        
+                        Console.WriteLine("GetCamSN=" + sn);
+                        if (!cameraInfos.Exists(n => n.SensorSN == sn))
+                            cameraInfos.Add(new ZenlanoCameraInfo()
+                            {
+                                DeviceIndex = i,
+                                Device = result[i],
+                                SensorType = EnumSensorType.HSI_SB5,
+                                SensorSN = sn,
+                                ConnectionMethod = result[i].driverType == "NET" ? EnumConnectionMethod.Gige: cameraCmd.GetUSB3()
+                            });
+                    }
+                }
+                cameraCmd.CloseDevice();
+            }
+
+            return cameraInfos;
+        }
+
+        private ZenlanoCameraCmdExtern cameraCmd = new ZenlanoCameraCmdExtern(null);
+    }
+}

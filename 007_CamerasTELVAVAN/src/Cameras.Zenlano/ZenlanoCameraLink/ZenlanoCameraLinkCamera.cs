@@ -1,0 +1,562 @@
+using Cameras.Parms;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DALSA.SaperaLT.SapClassBasic;
+using Cameras.ZenlanoCameraLink.Expands;
+using Cameras.Tools;
+using Cameras.ZenlanoCameraLink.Entitys;
+
+namespace Cameras.ZenlanoCameraLink
+{
+    public class ZenlanoCameraLinkCamera : Camera
+    {
+        /// <summary>
+        /// 相机
+        /// </summary>
+        internal static ZenlanoCameraLinkExtern cameraLink = null;
+        /// <summary>
+        /// 相机信息
+        /// </summary>
+        ZenlanoCameraLinkInfo cmaerainfo;
+
+        /// <summary>
+        /// 获取CCF配置文件路径
+        /// </summary>
+        /// <param name="width"></param>
+        /// <param name="height"></param>
+        /// <param name="bits"></param>
+        /// <returns></returns>
+        private string GetCCFPath(int width, int height, int bits)
+        {
+            var ccfFiles = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.ccf", SearchOption.TopDirectoryOnly).ToList();
+            var fileName = ccfFiles.Where(i => Path.GetFileName(i) == $"{width}x{height}_{bits}bit.ccf").FirstOrDefault();
+            if (fileName == null && ccfFiles.Count > 0) fileName = ccfFiles[0];
+            return fileName;
+        }
+
+        int MaxWidth = 640;
+        int MaxHeight = 512;
+
+        int Bitdepth = 14;
+
+        /// <summary>
+        /// 相机
+        /// </summary>
+        /// <param name="senser"></param>
+        public ZenlanoCameraLinkCamera(ICameraInfo senser) : base(senser)
+        {
+            var waveLength = _inf.ToCameraWaveLength();
+            waveLength.BandStart -= waveLength.BandStart % 4;
+            waveLength.BandNumber -= waveLength.BandNumber % 4;
+            cmaerainfo = senser as ZenlanoCameraLinkInfo;
+        }
+
+        /// <summary>
+        /// 连接丢失事件
+        /// </summary>
+        public override event ConnectionLostEvent ConnectionLost;
+        /// <summary>
+        /// 图像数据事件
+        /// </summary>
+        public override event GrabedDataEvent GrabedData;
+        /// <summary>
+        /// 参数改变事件
+        /// </summary>
+        protected override event ParamChangedEvent InternalParamChanged;
+
+        #region 硬件接口方法
+        /// <summary>
+        /// 据打开相机
+        /// </summary>
+        public override void OpenCamera()
+        {
+            if (IsOpen) return;
+            CheckCameraInfo();
+            cameraLink?.Dispose();
+            var filename = GetCCFPath(MaxWidth, MaxHeight, Bitdepth);
+            if (string.IsNullOrEmpty(filename) || !File.Exists(filename))
+            {
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraFileLost));
+            }
+            if (cameraLink != null)
+            {
+                cameraLink.FrameReceived -= CameraLink_FrameReceived;
+                cameraLink.Dispose();
+                cameraLink = null;
+            }
+            cameraLink = new ZenlanoCameraLinkExtern(cmaerainfo.Resource, filename, 128);
+            cameraLink.FrameReceived += CameraLink_FrameReceived;
+            if (cameraLink == null)
+            {
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraOpenFail));
+            }
+            //打开相机
+            if (!ZenlanoCameraCmdExtern.Init())
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraOpenFail));
+            if (!ZenlanoCameraCmdExtern.OpenCOM(cmaerainfo.Device))
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraConnectFail));
+            if (!ZenlanoCameraCmdExtern.StartCOM())
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraConnectFail));
+
+            var offsetY = 0;
+            var offsetX = 0;
+            var width = (int)cameraLink.Width;
+            var height = (int)cameraLink.Height;
+            if (_inf.ToCameraWaveLengthByBandStart(1) > 0)
+            {
+                offsetX = _inf.ToCameraWaveLengthByBandStart(1);
+                height = _inf.ToCameraWaveLengthByBandNumber(1);
+            }
+            ZenlanoCameraCmdExtern.SetRoi(offsetY, offsetX, width, height);
+            ZenlanoCameraCmdExtern.GetRoi(out offsetY, out offsetX, out width, out height);
+            base.OpenCamera();
+        }
+
+        public override void CloseCamera()
+        {
+            if (cameraLink != null)
+            {
+                var link = cameraLink;
+                cameraLink = null;
+                link.FrameReceived -= CameraLink_FrameReceived;
+                link.Dispose();
+            }
+            //关闭相机
+            ZenlanoCameraCmdExtern.StopCOM();
+            ZenlanoCameraCmdExtern.CloseCOM();
+            ZenlanoCameraCmdExtern.UnInit();
+            base.CloseCamera();
+        }
+
+        public override void StartGrab()
+        {
+            if (!IsOpen || IsGrab) return;
+            if (cameraLink == null)
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraNotOpen));
+            ZenlanoCameraCmdExtern.GetRoi(out _, out _, out var width, out var height);
+            cameraLink.SetBitDepth(14);
+            cameraLink.SetHeight(height);
+            cameraLink.StartGrab();
+            base.StartGrab();
+        }
+
+        private void CameraLink_FrameReceived(object sender, FrameReceivedEventArgs e)
+        {
+            GrabedData?.Invoke(new GrabData()
+            {
+                Bands = e.Height,
+                Samples = e.Width,
+                Milliseconds = GrabTime,
+                Values = e.Data,
+                PixelFormat = (EnumPixelFormat)e.BitDepth,
+                FrameId = e.FrameIndex
+            });
+        }
+
+        public override void StopGrab()
+        {
+            if (cameraLink == null)
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraNotGrab));
+            cameraLink.StopGrab();
+            base.StopGrab();
+        }
+        #endregion
+
+        #region 相机参数
+        /// <summary>
+        /// 采集帧频
+        /// </summary>
+        /// <returns></returns>
+        public override AcquisitionFrameRate GetAcquisitionFrameRate()
+        {
+            if (!ZenlanoCameraCmdExtern.GetFps(out var value))
+            {
+                throw new Exception("Get fps fail");
+            }
+            if (!ZenlanoCameraCmdExtern.GetFpsRange(out var max, out var min))
+            {
+                throw new Exception("Get fpsRange fail");
+            }
+            value = Math.Max(Math.Min(value, max), min);
+            return new AcquisitionFrameRate(max, min, value);
+        }
+        /// <summary>
+        /// 曝光模式
+        /// 固定模式：EnumExposureMode.OFF
+        /// 连续模式：EnumExposureMode.Continuous
+        /// 单帧模式： EnumExposureMode.Once
+        /// </summary>
+        /// <returns></returns>
+        public override ExposureMode GetExposureMode()
+        {
+            var mode = EnumExposureMode.OFF;
+            return new ExposureMode(new List<EnumExposureMode> { mode }, mode);
+        }
+        /// <summary>
+        /// 曝光时间
+        /// 单位微秒
+        /// </summary>
+        /// <returns></returns>
+        public override ExposureTime GetExposureTime()
+        {
+            if (!ZenlanoCameraCmdExtern.GetExposureTime(out var value))
+            {
+                throw new Exception("GetExposureTime fail");
+            }
+            if (!ZenlanoCameraCmdExtern.GetExposureTimeRange(out var max, out var min))
+            {
+                throw new Exception("GetExposureTimeRange fail");
+            }
+            value = Math.Max(Math.Min(value, max), min);
+            return new ExposureTime(max, min, value);
+        }
+
+        public override Gain GetGain()
+        {
+            if (!ZenlanoCameraCmdExtern.GetGain(out var value))
+            {
+                throw new Exception("GetExposureTime fail");
+            }
+            if (!ZenlanoCameraCmdExtern.GetGainRange(out var max, out var min))
+            {
+                throw new Exception("GetExposureTimeRange fail");
+            }
+            return new Gain(max, min, value);
+        }
+
+        /// <summary>
+        /// 采集位数
+        /// 数字量16位：EnumPixelFormat.Gray16
+        /// 数字量12位：EnumPixelFormat.Gray12
+        /// 数字量10位：EnumPixelFormat.Gray10
+        /// 数字量8位： EnumPixelFormat.Gray8
+        /// </summary>
+        /// <returns></returns>
+        public override PixelFormat GetPixelFormat()
+        {
+            var mode = EnumPixelFormat.Gray14;
+            return new PixelFormat(new List<EnumPixelFormat> { mode }, mode);
+        }
+        /// <summary>
+        /// 输出通道的数量
+        /// 本机设备的探元数量
+        /// </summary>
+        /// <returns></returns>
+        public override SampleBinning GetSampleBinning()
+        {
+            EnumBinning binning = EnumBinning.X1;
+            return new SampleBinning(new List<EnumBinning> { binning }, binning);
+        }
+        /// <summary>
+        /// 样本数
+        /// 采集一次输出的探元数量
+        /// </summary>
+        /// <returns></returns>
+        public override Samples GetSamples()
+        {
+            if (!ZenlanoCameraCmdExtern.GetWidth(out var samples))
+            {
+                throw new Exception("GetSamples fail");
+            }
+            return new Samples(8u, (uint)MaxWidth, 8u, samples);
+        }
+
+        /// <summary>
+        /// 输出波段数量
+        /// 单帧模式：1
+        /// 位置模式：扫描的波段数
+        /// 时间模式：1
+        /// </summary>
+        /// <returns></returns>
+        public override BandBinning GetBandBinning()
+        {
+            EnumBinning binning = EnumBinning.X1;
+            return new BandBinning(new List<EnumBinning> { binning }, binning);
+        }
+
+        /// <summary>
+        /// 波段数
+        /// 单帧模式：1
+        /// 位置模式：场景波段数
+        /// 时间模式：1
+        /// </summary>
+        /// <returns></returns>
+        public override Bands GetBands()
+        {
+            if (!ZenlanoCameraCmdExtern.GetHeight(out var bands))
+            {
+                throw new Exception("GetBands fail");
+            }
+            return new Bands(1u, (uint)MaxHeight, 4u, bands);
+        }
+
+        public override BandROI GetBandROI()
+        {
+            if (!ZenlanoCameraCmdExtern.GetRoi(out var offsetY, out var offsetX, out var width, out var height))
+            {
+                throw new Exception("GetBandROI fail");
+            }
+            if (_inf?.ToCameraWaveLengthByBandNumber(1) > 0)
+            {
+                offsetX -= _inf.ToCameraWaveLengthByBandStart(1);
+            }
+            var minBandNumber = 4;
+            var incBandnumber = 1;
+
+            return new BandROI(
+                new List<BandZone>
+                {
+                    new BandZone(0, height != MaxHeight,
+                    new Integer((int)(MaxHeight - height), 0, incBandnumber, offsetX),
+                    new Integer(MaxHeight, minBandNumber, incBandnumber, height))
+                });
+        }
+        /// <summary>
+        /// 	触发边沿
+        /// FallingEdge：下降沿；
+        /// RisingEdge：上升沿；
+        /// AnyEdge：上升沿/下降沿；
+        /// 无需触发也设置为RisingEdge
+        /// </summary>
+        /// <returns></returns>
+        public override TriggerActivation GetTriggerActivation()
+        {
+            var act = EnumTriggerActivation.RisingEdge;
+            return new TriggerActivation(new List<EnumTriggerActivation> { act }, act);
+        }
+
+        /// <summary>
+        /// 触发模式：
+        /// EXPOSURE: 硬件外触发，触发主要用于精确控制成像时间，   
+        /// FIXED_RATE：软件触发,触发主要用于多帧、帧频连续成像或背景与目标分开成像的区分，
+        /// 内部触发是将帧频转化到硬件上的数据输出速度，一般通过数据采集卡设置达到数据输出速度的设置
+        /// </summary>
+        /// <returns></returns>
+        public override TriggerMode GetTriggerMode()
+        {
+            var trigger = false;
+            if (!ZenlanoCameraCmdExtern.GetInTriggerEnable(ref trigger))
+            {
+                throw new Exception("GetTriggerMode fail");
+            }
+            var mode = trigger ? EnumTriggerMode.Off : EnumTriggerMode.On;
+            return new TriggerMode(new List<EnumTriggerMode> { EnumTriggerMode.Off, EnumTriggerMode.On }, mode);
+        }
+
+        /// <summary>
+        /// 设置采集帧频
+        /// </summary>
+        /// <param name="frameRate"></param>
+        /// <returns></returns>
+        public override bool SetAcquisitionFrameRate(float frameRate)
+        {
+            var flag = ZenlanoCameraCmdExtern.SetFps(frameRate);
+            InternalParamChanged?.Invoke(EnumParamType.AcquisitionFrameRate);
+            return flag;
+        }
+        /// <summary>
+        /// 设置曝光模式
+        /// </summary>
+        /// <param name="exposureAuto"></param>
+        /// <returns></returns>
+        public override bool SetExposureMode(EnumExposureMode exposureAuto)
+        {
+            var flag = exposureAuto == EnumExposureMode.OFF;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.ExposureAuto);
+            return flag;
+        }
+        /// <summary>
+        /// 设置曝光时间
+        /// </summary>
+        /// <param name="exposureTime"></param>
+        /// <returns></returns>
+        public override bool SetExposureTime(float exposureTime)
+        {
+            var flag = ZenlanoCameraCmdExtern.SetExposureTime(exposureTime);
+            InternalParamChanged?.Invoke(EnumParamType.ExposureTime, EnumParamType.AcquisitionFrameRate);
+            return flag;
+        }
+
+        public override bool SetGain(float gain)
+        {
+            var flag = ZenlanoCameraCmdExtern.SetGain((int)gain);
+            InternalParamChanged?.Invoke(EnumParamType.Gain);
+            return flag;
+        }
+        /// <summary>
+        /// 设置采集位数
+        /// </summary>
+        /// <param name="pixelFormat"></param>
+        /// <returns></returns>
+        public override bool SetPixelFormat(EnumPixelFormat pixelFormat)
+        {
+            var flag = pixelFormat == EnumPixelFormat.Gray14;
+            //更改采集位数会清空之前的设置
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.PixelFormat);
+            return flag;
+        }
+        /// <summary>
+        /// 设置输出通道的数量
+        /// </summary>
+        public override bool SetSampleBinning(EnumBinning binning)
+        {
+            var flag = binning == EnumBinning.X1;
+            InternalParamChanged?.Invoke(EnumParamType.SampleBinning);
+            return flag;
+        }
+
+        /// <summary>
+        /// 设置单次拍摄的波段数
+        /// </summary>
+
+        public override bool SetBandBinning(EnumBinning binning)
+        {
+            var flag = binning == EnumBinning.X1;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.BandBinning);
+            return flag;
+        }
+        /// <summary>
+        /// 设置触发方式
+        /// </summary>
+        /// <param name="triggerActivation"></param>
+        /// <returns></returns>
+        public override bool SetTriggerActivation(EnumTriggerActivation triggerActivation)
+        {
+            var flag = triggerActivation == EnumTriggerActivation.RisingEdge;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.TriggerActivation);
+            return flag;
+        }
+        /// <summary>
+        /// 设置跳帧采集
+        /// </summary>
+        /// <param name="triggerMode"></param>
+        /// <returns></returns>
+        public override bool SetTriggerMode(EnumTriggerMode triggerMode)
+        {
+            var flag = ZenlanoCameraCmdExtern.SetInTriggerEnable(triggerMode == EnumTriggerMode.Off);
+            InternalParamChanged?.Invoke(EnumParamType.TriggerMode);
+            return flag;
+        }
+
+        /// <summary>
+        /// 推扫方向
+        /// </summary>
+        /// <returns></returns>
+        public override SampleDirection GetSampleDirection()
+        {
+            ZenlanoCameraCmdExtern.GetHFlip(out var hfilp);
+            var direction = hfilp ? EnumDirection.Reverse : EnumDirection.Forward;
+            return new SampleDirection(new List<EnumDirection> { EnumDirection.Forward, EnumDirection.Reverse }, direction);
+        }
+
+        public override bool SetSampleDirection(EnumDirection direction)
+        {
+            var flag = ZenlanoCameraCmdExtern.SetHFlip(direction == EnumDirection.Reverse);
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.SampleDirection);
+            return flag;
+        }
+
+
+        /// <summary>
+        /// 波段方向
+        /// </summary>
+        /// <returns></returns>
+        public override BandDirection GetBandDirection()
+        {
+            ZenlanoCameraCmdExtern.GetVFlip(out var vfilp);
+            var direction = vfilp ? EnumDirection.Reverse : EnumDirection.Forward;
+            return new BandDirection(new List<EnumDirection> { EnumDirection.Forward, EnumDirection.Reverse }, direction);
+        }
+
+        public override bool SetBandDirection(EnumDirection direction)
+        {
+            var flag = ZenlanoCameraCmdExtern.SetVFlip(direction == EnumDirection.Reverse);
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.BandDirection, EnumParamType.BandROI);
+            return flag;
+        }
+
+        public override bool SoftwareTrigger() => false;
+        public override DigitalShift GetDigitalShift()
+        {
+            return new DigitalShift(0, 0, 0);
+        }
+
+        public override bool SetDigitalShift(float digitalShift)
+        {
+            var flag = true;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.DigitalShift);
+            return flag;
+        }
+
+        public override BinningMode GetBinningMode()
+        {
+            return new BinningMode(new List<EnumBinningMode> { EnumBinningMode.Off }, EnumBinningMode.Off);
+        }
+
+        public override bool SetBinningMode(EnumBinningMode binningMode)
+        {
+            var flag = binningMode == EnumBinningMode.Off;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.BinningMode);
+            return flag;
+        }
+
+        public override AutoExposureTimeUpperLimit GetAutoExposureTimeUpperLimit()
+        {
+            return new AutoExposureTimeUpperLimit(0, 0, 0);
+        }
+
+
+        public override bool SetAutoExposureTimeUpperLimit(float autoExposureTimeUpperLimit)
+        {
+            var flag = true;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.AutoExposureTimeUpperLimit);
+            return flag;
+        }
+
+        public override MechanicalShutter GetMechanicalShutter()
+        {
+            return new MechanicalShutter(new List<EnumMechanicalShutter> { EnumMechanicalShutter.Close }, EnumMechanicalShutter.Close);
+        }
+
+        public override bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
+        {
+            var flag = mechanicalShutter == EnumMechanicalShutter.Close;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.MechanicalShutter);
+            return flag;
+        }
+        public override Rotate GetRotate()
+        {
+            return new Rotate(new List<EnumRotate> { }, EnumRotate.RotateNone);
+        }
+
+        public override bool SetRotate(EnumRotate rotate)
+        {
+            var flag = rotate == EnumRotate.RotateNone;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.Rotate);
+            return flag;
+        }
+        public override UserSet GetUserSetSelector()
+        {
+            return new UserSet() { Items = new List<EnumUserSet> { EnumUserSet.Default }, Value = EnumUserSet.Default };
+        }
+
+        public override bool SetUserSetSelector(EnumUserSet userSet)
+        {
+            var flag = userSet == EnumUserSet.Default;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.UserSet);
+            return flag;
+        }
+        public override bool GetUsetSetLoad()
+        {
+            return false;
+        }
+
+        public override bool SetUsetSetSave()
+        {
+            return false;
+        }
+        #endregion
+    }
+}

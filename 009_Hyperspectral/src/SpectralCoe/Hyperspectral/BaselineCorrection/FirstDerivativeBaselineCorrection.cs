@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+
+namespace Hyperspectral.Tools.BaselineCorrection
+{
+  /// <summary>
+  /// 一阶导数基线校正
+  /// 通过计算一阶导数，识别基线区域，从而实现基线校正
+  /// </summary>
+  public class FirstDerivativeBaselineCorrention
+  {
+    private readonly float[] values;
+    private float[] firstDerivative;
+
+    private double baseline;
+
+    /// <summary>
+    /// 构造函数
+    /// </summary>
+    /// <param name="values">光谱信号</param>
+    public FirstDerivativeBaselineCorrention(float[] values)
+    {
+      this.values = values;
+    }
+
+    /// <summary>
+    /// 计算光谱信号的一阶导数
+    /// </summary>
+    /// <returns>一阶导数信号，长度与原始信号相同</returns>
+    public float[] CalculateFirstDerivative()
+    {
+      firstDerivative = new float[values.Length];
+
+      // 对于内部点使用中心差分
+      for (int i = 1; i < values.Length - 1; i++)
+      {
+        firstDerivative[i] = (values[i + 1] - values[i - 1]) / 2;
+      }
+
+      // 对于边界点使用前向或后向差分
+      firstDerivative[0] = values[1] - values[0];
+      firstDerivative[values.Length - 1] = values[values.Length - 1] - values[values.Length - 2];
+
+      return firstDerivative;
+    }
+
+    /// <summary>
+    /// 基线识别和校正
+    /// </summary>
+    /// <param name="threshold">阈值，一阶导数小于此值的点被认为是基线点</param>
+    /// <returns>校正后的基线</returns>
+    public double FindBaseline(float threshold)
+    {
+      // 找出一阶导数接近于零的区域作为基线
+      // 这些区域是原始光谱变化平缓的区域
+      baseline = firstDerivative
+      .Where(x => System.Math.Abs(x) < threshold)
+      .Average();
+
+      return baseline;
+    }
+
+    /// <summary>
+    /// 对谱线进行基线校正
+    /// </summary>
+    /// <returns>校正后的谱线</returns>
+    public float[] Corrention()
+    {
+      return Enumerable.Range(0, values.Length)
+        .Select(i => values[i] - (float)baseline)
+        .ToArray();
+    }
+  }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Concurrent;
+using System.Numerics;
+
+namespace Hyperspectral.SpectralPreproc
+{
+    class ScalingHelper
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Numerics;
+
+namespace Hyperspectral.SpectralPreproc
+{
+    class SmoothingHelper
+    {
+    }
+}

@@ -1,0 +1,53 @@
+using PanTilt.Entities;
+using PanTilt.Enums;
+using PanTilt.Utils;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PanTilt.Cmds
+{
+    /// <summary>
+    /// 读取当前垂直/俯仰角度命令
+    /// </summary>
+    public class ReadVAngle : BaseCmdExtended<double>
+    {
+        public ReadVAngle(int Add = -2) : base(Add) { }
+
+        internal override bool Check(List<byte> buf)
+        {
+            return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == 0x00 && buf[3] == 0x5B
+                && buf[ReceiveLength - 1] == CmdHelper.Sum(buf.ToArray());
+            // 查询寄存器，解析，检验和处理地址在外面完成 
+        }
+
+        internal override double Handle(List<byte> buf)
+        {
+            // 平台端不会收到响应正确回复，所以对响应正确的处理放在这里基本是为了解析数据，后序方便在各自涉及角度的命令的Handle中统一使用。
+            // 有其他的错误提示，和统一的处理，需要在PreHandleResponse中添加判断
+            var preHandleResponseResult = PreHandleResponse(buf, SendLength, ReceiveLength);
+            if (preHandleResponseResult == EnumDeviceResponseResult.Wrong || preHandleResponseResult == EnumDeviceResponseResult.Fail)
+            {
+                throw new System.Exception("返回数据异常");
+            }
+            var V_Angle_High = buf[4];
+            var V_Angle_Low = buf[5];
+            return AngleHelper.ConvertBytesToVerticalAngle(V_Angle_High, V_Angle_Low);
+        }
+
+        internal override List<byte[]> Send()
+        {
+            var sendDataList = new List<byte[]>();
+            // 字节数量要对
+            var sendData = new byte[SendLength];
+            sendData[0] = 0xFF;
+            sendData[1] = (byte)Add;
+            sendData[2] = 0x00;
+            sendData[3] = 0x53;
+            sendData[SendLength - 1] = CmdHelper.Sum(sendData);
+            sendDataList.Add(sendData);
+
+            SendBuf = sendData.ToList();
+            return sendDataList;
+        }
+    }
+}

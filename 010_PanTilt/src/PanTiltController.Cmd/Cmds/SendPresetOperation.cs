@@ -1,0 +1,49 @@
+using PanTilt.Entities;
+using PanTilt.Enums;
+using PanTilt.Utils;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PanTilt.Cmds
+{
+    public class SendPresetOperation : BaseCmdExtended<bool>
+    {
+        public SendPresetOperation(PresetOperation presetOperation, int Add = -2) : base(Add)
+        {
+            this.iPresetOperation = presetOperation;
+        }
+
+        internal PresetOperation iPresetOperation { get; set; }
+
+        internal override bool Check(List<byte> buf)
+        {
+            return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == 0x00 && buf[ReceiveLength - 1] == CmdHelper.Sum(buf.ToArray());
+        }
+
+        internal override bool Handle(List<byte> buf)
+        {
+            var isUp = PreHandleResponse(buf, SendLength, ReceiveLength);
+            if (isUp == EnumDeviceResponseResult.Right)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        internal override List<byte[]> Send()
+        {
+            var reList = new List<byte[]>();
+            byte[] buf = new byte[SendLength];
+            buf[0] = 0xFF;
+            buf[1] = (byte)Add;
+            buf[2] = 0x00;
+            buf[3] = (byte)iPresetOperation.PresetOperationType;
+            buf[4] = 0x00;
+            buf[5] = iPresetOperation.PositionNum;
+            buf[SendLength - 1] = CmdHelper.Sum(buf);
+            reList.Add(buf);
+            SendBuf = buf.ToList();
+            return reList;
+        }
+    }
+}

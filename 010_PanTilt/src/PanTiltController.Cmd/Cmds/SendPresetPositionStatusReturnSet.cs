@@ -1,0 +1,47 @@
+using PanTilt.Entities;
+using PanTilt.Enums;
+using PanTilt.Utils;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PanTilt.Cmds
+{
+    public class SendPresetPositionStatusReturnSet : BaseCmdExtended<bool>
+    {
+        public SendPresetPositionStatusReturnSet(EnumPresetPositionStatusReturnSet enumPresetPositionStatusReturnSet, int Add = -2) : base(Add)
+        {
+            EnumPresetPositionStatusReturnSetInstance = enumPresetPositionStatusReturnSet;
+        }
+
+        public EnumPresetPositionStatusReturnSet EnumPresetPositionStatusReturnSetInstance { get; set; }
+
+        internal override bool Check(List<byte> buf)
+        {
+            return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == 0x9F && buf[ReceiveLength - 1] == CmdHelper.Sum(buf.ToArray());
+        }
+
+        internal override bool Handle(List<byte> buf)
+        {
+            var isUp = PreHandleResponse(buf, SendLength, ReceiveLength);
+            if (isUp == EnumDeviceResponseResult.Right)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        internal override List<byte[]> Send()
+        {
+            var reList = new List<byte[]>();
+            byte[] buf = new byte[SendLength];
+            buf[0] = 0xFF;
+            buf[1] = (byte)Add;
+            buf[2] = 0x9F;
+            buf[3] = (byte)EnumPresetPositionStatusReturnSetInstance;
+            buf[SendLength - 1] = CmdHelper.Sum(buf);
+            reList.Add(buf);
+            SendBuf = buf.ToList();
+            return reList;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace PanTilt.Core
+{
+    public delegate void ClickEvent();
+}

@@ -1,0 +1,9 @@
+namespace PanTilt.Enums
+{
+    public enum EnumNavigateItem
+    {
+        HomePage,
+        PresetPage,
+        ConfigPage
+    }
+}

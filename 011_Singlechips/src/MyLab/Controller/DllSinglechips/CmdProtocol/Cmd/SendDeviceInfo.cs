@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using Singlechips.Structs;
+
+namespace Singlechips.Cmd
+{
+    // 发送设备信息
+    internal class SendDeviceInfo : BaseCmd<bool>
+    {
+        // 设备信息内容
+        StructDeviceInfo deviceInfo;
+
+        public SendDeviceInfo(StructDeviceInfo deviceInfo)
+        {
+            this.deviceInfo = deviceInfo;
+        }
+
+        internal override int ReceivePackageCount { get { return 1; } }
+        internal override int ReceiveLength { get { return (int)60; } }
+        internal override int SendLength { get { return (int)60; } }
+        internal override int Timeout { get { return 5000; } }
+        internal override int RepeatCount { get { return 1; } }
+        internal override bool Async { get { return false; } }
+
+        // 返回数据确认
+        internal override bool Check(List<byte> buf)
+        {
+            return buf[0] == 0xAA && buf[1] == 0x09;
+
+        }
+
+        // 返回数据处理
+        internal override bool Handle(List<byte> buf)
+        {
+            return true;
+        }
+
+        // 命令数据
+        internal override List<byte[]> Send()
+        {
+            List<byte[]> bufferList = new List<byte[]>();
+            byte[] structToBytes = StructHelper.ToBytes(this.deviceInfo);
+            List<byte[]> list = new List<byte[]>();
+            CmdHelper.SubPackage(50, structToBytes, out list);
+            for (int index = 0; index < list.Count; ++index)
+            {
+                byte[] numArray = new byte[SendLength];
+                numArray[0] = 0xAA;
+                numArray[1] = 0x09;
+                numArray[2] = index == list.Count ? (byte) 0xff : (byte) index;
+                if (index < list.Count)
+                    list[index].CopyTo(numArray, 5);
+                numArray[SendLength - 2] = 0xff;
+                numArray[SendLength - 1] = CmdHelper.Sum(numArray);
+                bufferList.Add(numArray);
+            }
+            return bufferList;
+        }
+
+    }      
+}

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Linq;
+using static Singlechips.Cmd.CmdHelper;
+
+namespace Singlechips.Cmd.Lens
+{
+    internal class SendLensApertureReduction : BaseCmd<bool>
+    {
+        public SendLensApertureReduction(byte value)
+        {
+            this._value = value;
+        }
+        internal override int ReceivePackageCount => 1;
+        internal override int ReceiveLength => 60;
+        internal override int SendLength => 60;
+        internal override int Timeout => 1000;
+        internal override bool Async => false;
+
+        private byte _value;
+  
+        /// <summary>
+        /// 镜头电机指令检查
+        /// </summary>
+        internal override bool Check(List<byte> buf)
+        {
+            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x03 && buf[3] == 0x02;
+        }
+
+        internal override bool Handle(List<byte> buf)
+        {
+            return buf[6] == 0x00;
+        }
+
+        internal override List<byte[]> Send()
+        {
+            List<byte[]> sendList = new List<byte[]>();
+            byte[] cmd = new byte[SendLength];
+            cmd[0] = 0x12;
+            cmd[2] = 0x03;
+            cmd[3] = 0x02;
+            cmd[4] = _value;
+            cmd[SendLength - 2] = 0xFF;
+            cmd[SendLength - 1] = CmdHelper.Sum(cmd);
+            sendList.Add(cmd);
+            return sendList;
+        }
+    }
+}

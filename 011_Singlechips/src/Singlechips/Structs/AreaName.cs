@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace Singlechips.Structs
+{
+    public struct AreaName
+    {
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40, ArraySubType = UnmanagedType.Struct)]
+        public byte[] Value;
+    }
+}

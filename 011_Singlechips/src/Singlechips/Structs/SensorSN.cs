@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace Singlechips.Structs
+{
+    public struct SensorSN
+    {
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32, ArraySubType = UnmanagedType.Struct)]
+        public byte[] Value;
+    }
+}

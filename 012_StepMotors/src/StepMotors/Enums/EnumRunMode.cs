@@ -1,0 +1,8 @@
+namespace StepMotors.Enums
+{
+    public enum EnumRunMode
+    {
+        PositionMode = 0,
+        SpeedMode = 1
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using BrateLio;
+using IXMELIO.TRI;
+using std;
+using System.Runtime.CompilerServices;
+using System.Diagnostics.CodeAnalysis;
+using cliext;
+
+#pragma warning disable 1591
+#pragma warning disable 649
+
+namespace IXMELIO
+{
+  internal class GrabberThread : IDisposable
+  {
+    private readonly ImageDataList m_ImageData = new ImageDataList();
+
+    private readonly object locker_data = new object();
+    private readonly object locker_req = new object();
+    private readonly object locker_sleepTime = new object();
+
+    private RequireCode m_req;
+    private uint m_sleepTime;
+    private bool m_IsGrabbed;
+    private bool m_IsRun;
+    private bool m_IsFinishGrab;
+
+    private unsafe BrateLio.Ranger3* mp_R3;
+
+    private void ReleaseImageData()
+    {
+      _clear_and_break();
+    }
+
+    public void setSleepTime(uint sleepTime)
+    {
+      lock (locker_sleepTime)
+      {
+        m_sleepTime = sleepTime;
+      }
+    }
+
+    public int getSleepTime()
+    {
+      int retVal = -1;
+      lock (locker_sleepTime)
+      {
+        retVal = (int)m_sleepTime;
+      }
+      return retVal;
+    }
+
+    public bool sendRequest(RequireCode req)
+    {
+      bool retVal = false;
+      lock (locker_req)
+      {
+        m_req = req;
+        retVal = true;
+      }
+
+      return retVal;
+    }
+
+
+    public bool isFinishGrab()
+    {
+      return m_IsFinishGrab;
+    }
+
+    public bool isRun()
+    {
+      return m_IsRun;
+    }
+    public bool isGrabbed()
+    {
+      return m_IsGrabbed;
+    }
+
+    protected bool _doRequest()
+    {
+      switch(m_req)
+      {
+        case RequireCode.REQ_QUIT_RUN:
+          {
+            return _clear_and_break();
+          }
+        case RequireCode.REQ_STOP_CAMERA:
+          {
+            _clear_and_break();
+            break;
+          }
+        default:
+          break;
+      }
+      return false;
+    }
+
+
+    protected bool _clear_and_break()
+    {
+      bool b;
+      lock (locker_data)
+      {
+          m_IsGrabbed = false;
+        foreach (CSImgT s in m_ImageData)
+        {
+          if (s!=null)
+          {
+            s.Dispose();
+          }
+        }
+        m_ImageData.clear();
+        System.GC.Collect();
+        System.GC.WaitForFullGCComplete();
+        b = m_ImageData.empty();
+        
+      }
+      GC.KeepAlive(this);
+      return b;
+    }
+
+    protected virtual void Dispose(bool disposing)
+    {
+      if (disposing)
+      {
+        try
+        {
+          ReleaseImageData();
+        }
+        finally
+        {
+          ((IDisposable)m_ImageData).Dispose();
+        }
+      }
+    }
+
+    public void Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+
+  }
+}
