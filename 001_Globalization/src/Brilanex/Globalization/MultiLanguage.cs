@@ -19,7 +19,7 @@ namespace Globalization
         /// <returns></returns>
         public static LanguageLibrary ReadLanguageXml(EnumLanguage lang)
         {
-            string path = AppDomain.CurrentDomain.BaseDirectory + "Assets\\language\\" + lang.ToString() + ".xml";
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "language", lang.ToString() + ".xml");
             if (!File.Exists(path))
             {
                 return new LanguageLibrary();
@@ -196,7 +196,7 @@ namespace Globalization
             }
 
             // 多语言获取
-            EnumItem enumItem = GlobalLanguage.LanguageLibrary.Enumerate.Find(i => i.Key == typeof(T).Name);
+            EnumItem enumItem = GlobalLanguage.LanguageLibrary?.Enumerate?.Find(i => i.Key == typeof(T).Name);
             if (enumItem != null)
             {
                 Item cItem = enumItem.Content.Find(i => i.Key == value.ToString());
