@@ -192,7 +192,7 @@ namespace StepMotors
                     }
 
                     Modbus.SendCmd<string>(this._stream, new SetSubdivisionCmd(_slaveAddress, (short)v));
-                    _subdivision = value;
+                    _subdivision = 1 << v;
                 }
                 catch (Exception ex)
                 {
