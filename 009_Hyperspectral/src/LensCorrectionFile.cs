@@ -1,5 +1,5 @@
 using Hyperspectral.ReflCharFile;
-using Hyperspectral.ReflCharFile.LensCorrectionProtocol;
+using static Hyperspectral.ReflCharFile.LensCorrectionProtocol;
 using Hyperspectral.SpectralFile;
 using System;
 using System.Collections.Generic;

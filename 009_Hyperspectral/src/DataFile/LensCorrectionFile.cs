@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Hyperspectral.Tools;
 using System.Linq;
@@ -112,7 +113,15 @@ namespace Hyperspectral.LensCorrectionFile
             Header = header;
             int lines = (header.Type == LensCorrectionHeader.CorrectionType.Surface) ? (Lines + 1) : Lines;
             _savedTags = new bool[lines];//获取行数
-            _raw = MemoryMappedFile.CreateOrOpen(mapName, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);//创建内存映射文件
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            {
+                _raw = MemoryMappedFile.CreateOrOpen(mapName, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);//创建内存映射文件
+            }
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            {
+                _tempMapPath = Path.Combine(Path.GetTempPath(), mapName);
+                _raw = MemoryMappedFile.CreateFromFile(_tempMapPath, FileMode.Create, null, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);
+            }
             this._readOnly = false;
         }
         #endregion
@@ -121,6 +130,7 @@ namespace Hyperspectral.LensCorrectionFile
         private readonly MemoryMappedFile _raw;
         private readonly bool _readOnly;//判断是否为只读模式
         private bool[] _savedTags;
+        private readonly string _tempMapPath;
         #endregion
 
         #region +方法
@@ -138,7 +148,7 @@ namespace Hyperspectral.LensCorrectionFile
             {
                 throw new ArgumentOutOfRangeException();
             }
-            int line = Header.Type == LensCorrectionHeader.CorrectionType.Point ? 0 : Lines;
+            int line = Header.Type == LensCorrectionHeader.CorrectionType.Line ? 0 : Lines;
             long offset = (long)line * SizeOfLine;
             long length = data.Length * 4;
             MemoryMappedViewStream stream = this._raw.CreateViewStream(offset, length);
@@ -228,7 +238,7 @@ namespace Hyperspectral.LensCorrectionFile
         public unsafe float[] GetLineData(int[] supportBands = null)
         {
             float[] re = new float[supportBands == null ? SizeOfLine / 4 : Samples * supportBands.Length];//局部变量
-            long offset = ((_readOnly) ? Offset : 0) + (long)((Header.Type == LensCorrectionHeader.CorrectionType.Point) ? 0 : Lines) * SizeOfLine;
+            long offset = ((_readOnly) ? Offset : 0) + (long)((Header.Type == LensCorrectionHeader.CorrectionType.Line) ? 0 : Lines) * SizeOfLine;
             int length = SizeOfLine;
             MemoryMappedViewStream viewStream = _raw.CreateViewStream(offset, length);
             byte* p = null;
@@ -358,7 +368,7 @@ namespace Hyperspectral.LensCorrectionFile
             line = (int)Math.Round(zoom * line, MidpointRounding.AwayFromZero);
             line = Math.Min(line, Lines - 1);
 
-            long offset = ((_readOnly) ? Offset : 0) + (long)((Header.Type == LensCorrectionHeader.CorrectionType.Point) ? 0 : line) * SizeOfLine;
+            long offset = ((_readOnly) ? Offset : 0) + (long)((Header.Type == LensCorrectionHeader.CorrectionType.Line) ? 0 : line) * SizeOfLine;
             MemoryMappedViewStream viewStream = _raw.CreateViewStream(offset, SizeOfLine);
             byte* p = null;
             viewStream.SafeMemoryMappedViewHandle.AcquirePointer(ref p);
@@ -399,7 +409,7 @@ namespace Hyperspectral.LensCorrectionFile
             line = (int)Math.Round(zoom * line, MidpointRounding.AwayFromZero);
             line = Math.Min(line, Lines - 1);
 
-            long offset = ((_readOnly) ? Offset : 0) + (long)((Header.Type == LensCorrectionHeader.CorrectionType.Point) ? 0 : line) * SizeOfLine;
+            long offset = ((_readOnly) ? Offset : 0) + (long)((Header.Type == LensCorrectionHeader.CorrectionType.Line) ? 0 : line) * SizeOfLine;
             MemoryMappedViewStream viewStream = _raw.CreateViewStream(offset, SizeOfLine);
             byte* p = null;
             viewStream.SafeMemoryMappedViewHandle.AcquirePointer(ref p);
@@ -521,6 +531,8 @@ namespace Hyperspectral.LensCorrectionFile
         public void Dispose()
         {
             this._raw.Dispose();
+            if (!string.IsNullOrEmpty(_tempMapPath) && File.Exists(_tempMapPath))
+                File.Delete(_tempMapPath);
         }
         #endregion
     }

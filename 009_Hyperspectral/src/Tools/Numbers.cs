@@ -48,7 +48,7 @@ public static class Numbers
         }
     }
 
-    public static float AverageInc(float prvAvg, float val, int i)
+    public static float AverageInc(this float prvAvg, float val, int i)
     {
         return prvAvg + ((val - prvAvg) / (i + 1));
     }

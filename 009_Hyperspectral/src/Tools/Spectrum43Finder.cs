@@ -41,7 +41,7 @@ public class Spectrum43Finder
                 for (int i = 0; i < WaveLengthIndexs.Count; i++)
                     values[i] = WaveLengthIndexs[i].valid ? buffer[WaveLengthIndexs[i].index] : defValue;
             }
-            else if (dataType == 12 || dataType == 16)
+            else if (dataType == 12 || dataType == 14 || dataType == 16)
             {
                 var buffer = (ushort*)dataPtr;
 

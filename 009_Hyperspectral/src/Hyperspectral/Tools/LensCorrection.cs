@@ -244,6 +244,7 @@ namespace Hyperspectral.Tools
                 case 0: return sizeof(byte);
                 case 1: return sizeof(sbyte);
                 case 12: return sizeof(ushort);
+                case 14: return sizeof(ushort);
                 case 16: return sizeof(short);
                 case 4: return sizeof(float);
                 default: throw new DataTypeExpection();

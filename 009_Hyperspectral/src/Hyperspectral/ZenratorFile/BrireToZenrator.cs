@@ -63,7 +63,7 @@ namespace Hyperspectral.ZenratorFile
         public static BrireToZenrator FromText(string text)
         {
             BrireToZenrator zenrator = new BrireToZenrator();
-            string[] lines = text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
             Coefficient coefficient = null;
             foreach (var line in lines)
             {
@@ -203,7 +203,7 @@ namespace Hyperspectral.ZenratorFile
                     stringBuilder.AppendLine($"coefficient.isstandard = {coefficient.IsStandard}");
                     if (coefficient.Values != null && coefficient.Values.Count > 0)
                     {
-                        var values = string.Join(",", coefficient.Values);
+                        var values = string.Join(",", coefficient.Values.ConvertAll(v => v.ToString(System.Globalization.CultureInfo.InvariantCulture)));
                         stringBuilder.AppendLine("coefficient.values = " + values);
                     }
                 }

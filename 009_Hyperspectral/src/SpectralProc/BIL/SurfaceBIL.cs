@@ -1,7 +1,5 @@
-using getspectr_label.ImageProcessing;
 using Hyperspectral.Expections;
 using Hyperspectral.ReflCharFile;
-using Hyperspectral.Simple;
 using Hyperspectral.Tools;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
@@ -41,18 +39,6 @@ namespace Hyperspectral.SpectralProc.BIL
             var result = new byte[width * height];
 
             var startClustersValues = new List<float[]>();
-            spe.For(startClusters, (int clusterX, int clusterY, float[] values) =>
-            {
-                if (supportBands == null)
-                {
-                    startClustersValues.Add(values);
-                    return;
-                }
-
-                var newValues = supportBands.Select(band => values[band]).ToArray();
-                startClustersValues.Add(newValues);
-
-            });
 
             bool isCancel = false;
 
@@ -60,6 +46,20 @@ namespace Hyperspectral.SpectralProc.BIL
             {
                 if (isCancel)
                     return result;
+
+                startClustersValues.Clear();
+                spe.For(startClusters, (int clusterX, int clusterY, float[] values) =>
+                {
+                    if (supportBands == null)
+                    {
+                        startClustersValues.Add(values);
+                        return;
+                    }
+
+                    var newValues = supportBands.Select(band => values[band]).ToArray();
+                    startClustersValues.Add(newValues);
+
+                });
 
                 int index = 0;
                 spe.ParallelFor(x, y, width, height, (int currX, int currY, float progressValue, float[] values) =>
@@ -142,36 +142,38 @@ namespace Hyperspectral.SpectralProc.BIL
             int iterations,
             Point[] startClusters,
             Func<float[], float[], float> calcDistance,
-            int[] supportBands = null,
-            Func<int, int, float[], float[]> action = null,
-            Action<int, int, float, bool> progress = null,
-            int interval = 1000,
-            CancellationTokenSource cts = null,
-            Action cancel = null,
-            int binningX = 1,
-            int binningY = 1
+            int[] supportBands,
+            Func<int, int, float[], float[]> action,
+            Action<int, int, float, bool> progress,
+            int interval,
+            CancellationTokenSource cts,
+            Action cancel,
+            int binningX,
+            int binningY
         )
         {
             if (x < 0 || y < 0 || width <= 0 || height <= 0 || clusters <= 1 || iterations <= 0 || startClusters.Length != clusters)
                 throw new InvalidArgumentsException();
             var result = new byte[width * height];
             var startClustersValues = new List<float[]>();
-            spe.For(startClusters, (int clusterX, int clusterY, float[] values) =>
-            {
-                if (supportBands == null)
-                {
-                    startClustersValues.Add(values);
-                    return;
-                }
-                var newValues = supportBands.Select(band => values[band]).ToArray();
-                startClustersValues.Add(newValues);
-            });
 
             bool isCancel = false;
             for (int iterition = 0; iterition < iterations; iterition++)
             {
                 if (isCancel)
                     return result;
+
+                startClustersValues.Clear();
+                spe.For(startClusters, (int clusterX, int clusterY, float[] values) =>
+                {
+                    if (supportBands == null)
+                    {
+                        startClustersValues.Add(values);
+                        return;
+                    }
+                    var newValues = supportBands.Select(band => values[band]).ToArray();
+                    startClustersValues.Add(newValues);
+                });
 
                 
                 int index = 0;
@@ -182,7 +184,7 @@ namespace Hyperspectral.SpectralProc.BIL
                         if(action != null)
                         for (int i = 0; i < points.Count; i++)
                         {
-                            values[i] = action(points[0].X, points[0].Y, values[i]);
+                            values[i] = action(points[i].X, points[i].Y, values[i]);
                         }
                         spectrValue = new float[values[0].Length];
                         for (int i = 0; i < spectrValue.Length; i++)
@@ -280,9 +282,9 @@ namespace Hyperspectral.SpectralProc.BIL
             var grayBytes = new byte[width * height];
 
             spe.ParallelFor(x, y, width, height, (_x, _y, progress, values) => {
-                var r = Numbers.ToByte(values[0] / threshold.Item1);
-                var g = Numbers.ToByte(values[1] / threshold.Item2);
-                var b = Numbers.ToByte(values[2] / threshold.Item3);
+                var r = Numbers.ToByte(values[0] / threshold.Item1 * 255f);
+                var g = Numbers.ToByte(values[1] / threshold.Item2 * 255f);
+                var b = Numbers.ToByte(values[2] / threshold.Item3 * 255f);
                 grayBytes[_x - x + (_y - y) * width] = (byte)(((int)r + g + b) / 3);
             }, 1, 1, channels);
 

@@ -113,10 +113,10 @@ namespace Hyperspectral.SpectralFile {
                 if (!String.IsNullOrEmpty(cachePath)) {
                     CachePath = cachePath;
                 }
-                cacheFileName = CachePath + mapName + ".spe";
+                cacheFileName = Path.Combine(CachePath, mapName + ".spe");
 
                 isFileCache = true;
-                Raw = MemoryMappedFile.CreateFromFile(cacheFileName, FileMode.Create, mapName, hdr.Size);
+                Raw = MemoryMappedFile.CreateFromFile(cacheFileName, FileMode.Create, RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? null : mapName, hdr.Size);
                 // 注册清理缓存事件
                 AppDomain.CurrentDomain.ProcessExit += (s, e) => Dispose();
             }
@@ -1364,7 +1364,7 @@ namespace Hyperspectral.SpectralFile {
             var hdrFilename = filename + ".hdr";
             var speFilename = filename + ".spe";
             File.Create(speFilename).Close();
-            var nRaw = MemoryMappedFile.CreateFromFile(speFilename, FileMode.Create, "tmp", hdr.Size);
+            var nRaw = MemoryMappedFile.CreateFromFile(speFilename, FileMode.Create, RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? null : "tmp", hdr.Size);
             int count = 0;
             // 多线程任务参数
             var option = new ParallelOptions();
@@ -1454,7 +1454,7 @@ namespace Hyperspectral.SpectralFile {
             var hdrFilename = filename + ".hdr";
             var speFilename = filename + ".spe";
             File.Create(speFilename).Close();
-            var nRaw = MemoryMappedFile.CreateFromFile(speFilename, FileMode.Create, "tmp", hdr.Size);
+            var nRaw = MemoryMappedFile.CreateFromFile(speFilename, FileMode.Create, RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? null : "tmp", hdr.Size);
             int count = 0;
             var option = new ParallelOptions();
             option.MaxDegreeOfParallelism = 3;
@@ -1687,6 +1687,7 @@ namespace Hyperspectral.SpectralFile {
 
             // 修改HDR文件
             Hdr.IrradianceCalibration = true;
+            if (HdrPath != null) Hdr.Save(HdrPath);
         }
     }
 }

@@ -11,6 +11,7 @@ using Hyperspectral.Tools;
 using Hyperspectral.ZenratorFile;
 using System.IO.MemoryMappedFiles;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace Hyperspectral.SpectralProc.BIL
 {
@@ -778,7 +779,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 filename = filename.Substring(0, filename.Length - 4);
             }
             string destDataPath = filename + ".hdr", destFilePath = filename + ".spe";
-            var destRaw = MemoryMappedFile.CreateFromFile(destFilePath, FileMode.Create, "tmp", hdr.Size);
+            var destRaw = MemoryMappedFile.CreateFromFile(destFilePath, FileMode.Create, RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? null : "tmp", hdr.Size);
             int index_count = 0;
             var pOptions = new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount };
             if (cts != null)

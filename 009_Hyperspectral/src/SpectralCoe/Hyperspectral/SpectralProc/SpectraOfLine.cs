@@ -35,7 +35,7 @@ namespace Hyperspectral.SpectralProc
     /// <param name="threshold">R G B三个通道需要进行阈值的值 如果threshold与channel的不匹配会抛出异常</param>
     /// <param name="handleRGB">对处理好的数据做特殊处理（比如归一化等）</param>
     /// <returns></returns>
-    public abstract byte[] ToBGR(byte[] lineData, int samples, int bands, int dataType, (int, int, int) channel, (float, float, float) threshold, Func<float[], int, byte[]> handleRGB = null);
+    public abstract byte[] ToBGR(byte[] lineData, int samples, int bands, int dataType, (int R, int G, int B) channel, (float R, float G, float B) threshold, Func<float[], int, byte[]> handleRGB = null);
 
     /// <summary>
     /// 将线数据里面的数据转换为BGR数据

@@ -70,7 +70,7 @@ namespace Hyperspectral.SpectralProc
     /// <param name="threshold">三个波长通道对应的阈值（RGB）</param>
     /// <param name="onProgress">回调可以获取到ToBGR的进度信息 回传值为进度：0 ~ 1，是否合成完毕：bool -> true == >合成完毕，false ==> 进行中</param>
     /// <param name="interval">回调间隔（每转化个数据之后对外回调函数），默认500</param>
-    public abstract void ToBGR(SpectralFile.SPE spe, (int, int, int) channel, (float, float, float) threshold, Action<byte[], int, int, bool> onProgress = null, int interval = 500);
+    public abstract void ToBGR(SpectralFile.SPE spe, (int Red, int Green, int Blue) channel, (float Red, float Green, float Blue) threshold, Action<byte[], int, int, bool> onProgress = null, int interval = 500);
 
     /// <summary>
     /// 将一个SPE图片转成Bgr的图片数组，需要指定三个波长通道以及通道的阈值

@@ -57,7 +57,7 @@ namespace Hyperspectral.SpectralProc
     /// <param name="binningY">数据合并Y</param>
     /// <returns>聚类的支持波段转换成BGR的颜色在数组中存储的结果 col * row</returns>
     /// <exception cref="ArgumentException"></exception>
-    public abstract byte[] KMean(SpectralFile.SPE spe, int x, int y, int width, int height, int clusters, int iterations, Point[] startClusters, Func<float[], float[], float> calcDistance, int[] supportBands = null, Func<int, int, float[], float[]> action = null, Action<int, int, float, bool> progress = null, int interval = 1000, CancellationTokenSource cts = null, Action cancel = null, int binningX = 1, int binningY = 1);
+    public abstract byte[] KMean(SpectralFile.SPE spe, int x, int y, int width, int height, int clusters, int iterations, Point[] startClusters, Func<float[], float[], float> calcDistance, int[] supportBands, Func<int, int, float[], float[]> action, Action<int, int, float, bool> progress, int interval, CancellationTokenSource cts, Action cancel, int binningX, int binningY);
 
     /// <summary>
     /// 沿着对角线的方向取几个点通过平均法来初始化K的值

@@ -390,6 +390,10 @@ namespace Hyperspectral.SpectralFile
                                 if (bool.TryParse(kvp[1].Trim(), out bool br))
                                     hdr.BandReverse = br;
                                 break;
+                            case "grab method":
+                                if (Enum.TryParse(kvp[1].Trim(), out EnumMeasureMethod gm))
+                                    hdr.GrabMethod = gm;
+                                break;
                             default:
                                 hdr.UnknownFields.Add(line);
                                 break;
