@@ -23,7 +23,7 @@ namespace PanTilt.Cmds
 
         internal override bool Check(List<byte> buf)
         {
-            var result = iMoveToAngle.EnumAngleType == EnumMoveToAngle.Horizontal ? (byte)0x4B : (byte)0x4D;
+            var result = iMoveToAngle.EnumAngleType == EnumBaseAngleType.Horizontal ? (byte)0x4B : (byte)0x4D;
             return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == result;
             // 查询寄存器，解析，检验和处理地址在外面完成 
         }
@@ -47,7 +47,7 @@ namespace PanTilt.Cmds
             var sendData = new byte[SendLength];
             sendData[0] = 0xFF;
             sendData[1] = (byte)Add;
-            sendData[2] = iMoveToAngle.EnumAngleType == EnumMoveToAngle.Horizontal ? (byte)0x4B : (byte)0x4D;
+            sendData[2] = iMoveToAngle.EnumAngleType == EnumBaseAngleType.Horizontal ? (byte)0x4B : (byte)0x4D;
             sendData[3] = iMoveToAngle.SpeedINfo.SpeedByte;
             sendData[4] = iMoveToAngle.AngleInfo.H_AngleByte;
             sendData[5] = iMoveToAngle.AngleInfo.L_AngleByte;

@@ -396,6 +396,8 @@ namespace PanTilt.Entities
     /// <typeparam name="T"></typeparam>
     public class Result<T>
     {
+        public Result() { }
+
         public Result(bool success, T value)
         {
             Success = success;

@@ -39,6 +39,7 @@ namespace PanTilt.Cmds
             buf[2] = 0x00;
             buf[3] = (byte)iEnumPowerOperate;
             buf[5] = (byte)iEnumPowerPosition;
+            buf[SendLength - 1] = PanTilt.Utils.CmdHelper.Sum(buf);
             reList.Add(buf);
             SendBuf = buf.ToList();
             return reList;

@@ -18,7 +18,7 @@ namespace PanTilt.Cmds
 
         internal override bool Check(List<byte> buf)
         {
-            return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == 0x00;
+            return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == 0xF2;
         }
 
         internal override bool Handle(List<byte> buf)

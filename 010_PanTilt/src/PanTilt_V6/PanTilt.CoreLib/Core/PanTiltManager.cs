@@ -1,7 +1,6 @@
 using PanTilt.Cmds;
 using PanTilt.Entities;
 using PanTilt.Enums;
-using PanTilt.Interfaces;
 using PanTilt.Logs;
 using PanTilt.Utils;
 using System;
@@ -320,12 +319,15 @@ namespace PanTilt.Core
 
             serialPort.PassiveCmd = (object olock, List<byte> buf) =>
             {
+                listenAngleReturnFeedback.Add = CommonParamConstant.Add;
+                listenPresetPositionStatusReturnFeedback.Add = CommonParamConstant.Add;
                 if (listenAngleReturnFeedback.CheckAndHandle(olock, buf, out BaseAngleInfo))
                 {
                     ConcurrentQueue.Enqueue(BaseAngleInfo);
                 }
                 listenPresetPositionStatusReturnFeedback.CheckAndHandle(olock, buf, out PresetPositionStatusReturnFeedbackInfo);
             };
+            udp.PassiveCmd = serialPort.PassiveCmd;
         }
 
         /// <summary>
@@ -424,7 +426,7 @@ namespace PanTilt.Core
 
                 IsConnected = cmdRet.Success;
                 if (!IsConnected) this.Close(); else OnConnectChange(ConnectName, cmdRet.Success); // 调用 OnConnectChange
-                return true;
+                return IsConnected;
             }
 
             return false;
@@ -466,7 +468,7 @@ namespace PanTilt.Core
 
                 IsConnected = cmdRet.Success;
                 if (!IsConnected) this.Close(); else OnConnectChange(ConnectName, cmdRet.Success);
-                return true;
+                return IsConnected;
             }
 
             return false;
@@ -475,7 +477,7 @@ namespace PanTilt.Core
         /// <summary>
         /// 线程安全地执行命令
         /// </summary>
-        private async Task<Result<T>> SendCmdThreadSafe<T>(BaseCmd<T> cmd, int timeout = 2000)
+        public async Task<Result<T>> SendCmdThreadSafe<T>(BaseCmd<T> cmd, int timeout = 2000)
         {
 
             try
@@ -596,7 +598,7 @@ namespace PanTilt.Core
                     {
                         if (result is BaseAngleInfo angleInfo)
                         {
-                            if (angleInfo.H_AngleByte == byte1 && angleInfo.H_AngleByte == byte2)
+                            if (angleInfo.H_AngleByte == byte1 && angleInfo.L_AngleByte == byte2)
                             {
                                 cts.Cancel();
                                 break;
@@ -652,7 +654,7 @@ namespace PanTilt.Core
             PresetConfigInfo c = new PresetConfigInfo()
             {
                 H_Speed = speed,
-                V_Speed = presetNumber,
+                V_Speed = speed,
                 PositionNum = presetNumber
             };
 

@@ -1,6 +1,5 @@
 using PanTilt.Cmds;
 using PanTilt.Entities;
-using PanTilt.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
