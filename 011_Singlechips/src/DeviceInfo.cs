@@ -1,3 +1,4 @@
+using Singlechips.Cmd;
 using Singlechips.Structs;
 
 namespace Singlechips
@@ -103,8 +104,8 @@ namespace Singlechips
                 SoftwareVersion = CmdHelper.String2Bytes(info.SoftwareVersion, 30, "utf-8"),
                 HardwareVersion = CmdHelper.String2Bytes(info.HardwareVersion, 30, "utf-8"),
                 ModelDisplayFlag = 0x00,
-                PrototypeFlag = (byte)(info.IsPrototype ? 0x00 : 0x01),
-                NeutralFlag = (byte)(info.IsNeutral ? 0x00 : 0x01),
+                PrototypeFlag = (byte)(info.IsPrototype ? 0x01 : 0x00),
+                NeutralFlag = (byte)(info.IsNeutral ? 0x01 : 0x00),
                 LimitTimes = (byte)0,
                 Properties = bit3210,
             };

@@ -204,6 +204,7 @@ namespace Singlechips
                             return new Result<T>(false, default);
                         }
                         var package = packages[sentPackages];
+                        LastSendTime = DateTime.Now;
                         var response = SendAndWaitRead(package, cmd.ReceiveLength, cmd.Timeout, cmd.RepeatCount, cancellationToken);
                         if (!cmd.Check(response))
                         {

@@ -10,5 +10,9 @@ namespace Singlechips.Enums
         /// 数据和马达全部完成
         /// </summary>
         DataAndMotorCompletion = 1,
+        /// <summary>
+        /// 失败
+        /// </summary>
+        Failed = 2,
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace Singlechips
+namespace Singlechips.Cmd
 {
     public class CmdHelper
     {

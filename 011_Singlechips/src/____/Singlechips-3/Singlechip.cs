@@ -18,6 +18,7 @@ namespace Singlechips
 
         readonly System.Timers.Timer timer;
         uint heartbeatIndex;
+        bool heartbeat; int baudRate = 115200;
 
         /// <summary>
         /// 打开串口情况下，默认2秒发送一次心跳包
@@ -141,6 +142,7 @@ namespace Singlechips
         public async Task<bool> Open(string connectName, bool heartbeat = false, int baudRate = 115200, int timeout = 1000)
         {
             bool opened = !this.IsConnected;
+            this.heartbeat = heartbeat; this.baudRate = baudRate;
             if (opened)
             {
                 opened = await this.serialPort.Open(connectName, baudRate, timeout);
@@ -486,7 +488,7 @@ namespace Singlechips
                 this.IsConnected = false;
                 this.serialPort.Close();
 
-                result.Success = await this.Open(this.ConnectName);
+                result.Success = await this.Open(this.ConnectName, this.heartbeat, this.baudRate);
             }
 
             return result.Success;

@@ -31,7 +31,7 @@ namespace Singlechips.Cmd
 
         internal override EnumConnectionType Handle(List<byte> buf)
         {
-            var type = buf[4] == 0x00 ? EnumConnectionType.NotLink : EnumConnectionType.Link;
+            var type = buf[4] == 0x00 ? EnumConnectionType.PC_IN : EnumConnectionType.PC_OUT;
             return type;
         }
 

@@ -29,7 +29,7 @@ namespace Singlechips.Cmd
         internal override EnumGrabCompleteStatus Handle(List<byte> buf)
         {
             Console.WriteLine("====="+buf[4]);
-            return buf[4] == 0x01 ? EnumGrabCompleteStatus.Complete : EnumGrabCompleteStatus.Failed;
+            return buf[4] == 0x01 ? EnumGrabCompleteStatus.DataAndMotorCompletion : EnumGrabCompleteStatus.Failed;
         }
 
         internal override List<byte[]> Send()

@@ -45,7 +45,7 @@ namespace Singlechips.Cmd.Lasers
         internal override List<byte[]> Send()
         {
             List<byte[]> sendList = new List<byte[]>();
-            var size = Marshal.SizeOf(new StructDeviceInfo());
+            var size = Marshal.SizeOf(new StructLensLenght());
             var count = size % 50 == 0 ? (size / 50) : (size / 50) + 1;
             for (var i = 0; i < count; i++)
             {

@@ -42,7 +42,7 @@ namespace Singlechips.Cmd
             bytes[1] = 0x06;
             bytes[2] = 0x02;
             bytes[3] = 0x00;
-            bytes[4] = (byte)( connectionType == EnumConnectionType.USB ? 0x00 : 0x01);
+            bytes[4] = (byte)( connectionType == EnumConnectionType.PC_IN ? 0x00 : 0x01);
 
             bytes[SendLength - 2] = 0xff;
             bytes[SendLength - 1] = (byte)CmdHelper.Sum(bytes);

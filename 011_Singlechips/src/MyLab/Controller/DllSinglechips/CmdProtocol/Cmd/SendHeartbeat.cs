@@ -44,7 +44,7 @@ namespace Singlechips.Cmd
 
         internal override EnumHeartbeatStatus Handle(List<byte> buf)
         {
-            return buf[6] == 0x00 ? EnumHeartbeatStatus.STOP : EnumHeartbeatStatus.START;
+            return buf[6] == 0x00 ? EnumHeartbeatStatus.NotSwitchable : EnumHeartbeatStatus.Switchable;
 
         }
 

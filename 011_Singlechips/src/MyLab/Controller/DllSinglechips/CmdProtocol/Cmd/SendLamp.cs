@@ -33,7 +33,7 @@ namespace Singlechips.Cmd
 
         internal override bool Handle(List<byte> buf)
         {
-            return true;
+            return buf[1] == 0x02;
         }
 
         internal override List<byte[]> Send()
