@@ -25,7 +25,7 @@ namespace EmbeddedHardwareRobotics.Tests
 
         // 串口应答靠线程池里的 DataReceived 送达，而发送循环本身占着一个线程池线程（Thread.Sleep 轮询）；
         // 双核机器上线程池只有 2 个起步线程，补线程要约 500 ms，正好超过命令的 500 ms 应答时限
-        static PanTiltTests() => ThreadPool.SetMinThreads(8, 8);
+        static PanTiltTests() => ThreadPool.SetMinThreads(32, 32);
 
         /// <summary>以内存中的配置（一台云台）初始化管理器并选中它</summary>
         void Start(byte address = 1, string portName = "")
