@@ -135,7 +135,7 @@ namespace EmbeddedHardwareRobotics.Tests
         }
 
         [Fact]
-        public async Task Udp_PositionReset_WaitsForTheAngleFeedbackOfAHeadAtAddress2()
+        public async Task Udp_PositionReset_WaitsForTheAngleFeedbackOfAHeadAtAddress2_EachTime()
         {
             using PanTiltHead head = await ConnectUdp(2);
             Assert.True(await m.MoveToAngle(EnumBaseAngleType.Horizontal, 2, 30));
@@ -146,6 +146,12 @@ namespace EmbeddedHardwareRobotics.Tests
                 Stopwatch sw = Stopwatch.StartNew();
                 Assert.True(await m.PositionReset());
                 Assert.True(sw.Elapsed.TotalSeconds < 10, "reset waited for its 20 s fallback: " + sw.Elapsed);
+                Assert.Equal(0, (await m.ReadHAngle()).Value, 2);
+
+                // 第二次回零不得取上一次留下的“水平 0°”反馈
+                Assert.True(await m.MoveToAngle(EnumBaseAngleType.Horizontal, 1.5, 30));
+                await Task.Delay(300);
+                Assert.True(await m.PositionReset());
                 Assert.Equal(0, (await m.ReadHAngle()).Value, 2);
             }
             finally

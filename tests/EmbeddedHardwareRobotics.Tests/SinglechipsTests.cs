@@ -86,6 +86,7 @@ namespace EmbeddedHardwareRobotics.Tests
             try
             {
                 Assert.True(await power.Open(line.PortName, baudRate: 57600));
+                Assert.True(await power.Open(line.PortName));              // 已连接：不动串口，也不改记下的波特率
                 var battery = (await power.ReadBattery()).Value;
                 Assert.Equal((EnumBatteryState.Normal, 87.5f, true), (battery.State, battery.ElectricityLevel, battery.DischargeLearningCompletion));
                 Assert.True(await power.SendBattery(true));
@@ -308,6 +309,7 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(717, (await chip.ReadLensFocus()).Value);
             Assert.True(await chip.SendLaserClose());
             Assert.Equal(0f, (await chip.ReadLaserDistance()).Value);
+            Assert.False(await chip.SendLaserAutofocus());
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace EmbeddedHardwareRobotics.Tests
         }
 
         [Fact]
-        public async Task Open_ConnectsAndWritesTheSubdivision_Close_Disconnects_AMissingPortFails()
+        public async Task Open_ConnectsAndWritesTheSubdivision_Close_Disconnects_AMissingOrSilentPortFails()
         {
             StepMotor fine = new StepMotor(1, 5f, subdivision: 16);
             Assert.True(await fine.Open(driver.PortName));
@@ -39,6 +39,11 @@ namespace EmbeddedHardwareRobotics.Tests
 
             Assert.False(await motor.Open("/dev/ttyNoSuchPort"));
             Assert.False(motor.IsConnected);
+
+            // 口在而无驱动器应答：失败后口须已关，同一对象再开驱动器的口能成功
+            using (PseudoTerminal silent = new PseudoTerminal())
+                Assert.False(await motor.Open(silent.PortName));
+            Assert.True(await motor.Open(driver.PortName));
         }
 
         [Fact]

@@ -476,6 +476,7 @@ namespace StepMotors
                 catch (Exception ex)
                 {
                     DebugLogger.Error(nameof(StepMotor), ex, $"Open failed, port={portName}, {DebugInfo}");
+                    _serialPort.Close();
                     return false;
                 }
             });

@@ -142,7 +142,6 @@ namespace Singlechips
         public async Task<bool> Open(string connectName, bool heartbeat = false, int baudRate = 115200, int timeout = 1000)
         {
             bool opened = !this.IsConnected;
-            this.heartbeat = heartbeat; this.baudRate = baudRate;
             if (opened)
             {
                 opened = await this.serialPort.Open(connectName, baudRate, timeout);
@@ -151,6 +150,7 @@ namespace Singlechips
             if (opened)
             {
                 this.ConnectName = connectName;
+                this.heartbeat = heartbeat; this.baudRate = baudRate;
 
                 ReadDeviceInfo cmd = new ReadDeviceInfo();
                 var result = await this.serialPort.SendCmd<StructDeviceInfo>(cmd);
@@ -757,7 +757,7 @@ namespace Singlechips
         {
             SendLaserAutofocus cmd = new SendLaserAutofocus();
             var result = await this.serialPort.SendCmd<AutofocusResult>(cmd);
-            return result.Success;
+            return result.Success && result.Value.Result;
         }
 
         /// <summary>

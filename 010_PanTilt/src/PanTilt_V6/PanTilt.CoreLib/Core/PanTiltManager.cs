@@ -589,6 +589,7 @@ namespace PanTilt.Core
             return await Task.Run(async () =>
             {
                 await OpenAngleReturn(true);
+                ConcurrentQueue.Clear();
                 bool bret1 = await SetHAngle(0);
                 var (byte1, byte2) = AngleHelper.ConvertUnsignedAngleToBytes(0);
                 CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
