@@ -48,6 +48,7 @@ namespace EmbeddedHardwareRobotics.Tests
         {
             Assert.Equal(EnumLanguage.zh_CN, MultiLanguage.GetEnumLanguage("zh-TW"));
             Assert.Equal(EnumLanguage.pt_BR, MultiLanguage.GetEnumLanguage("pt-PT"));
+            Assert.Equal(EnumLanguage.ja, MultiLanguage.GetEnumLanguage("ja-JP"));
             Assert.Equal(EnumLanguage.en_US, MultiLanguage.GetEnumLanguage("de-DE"));
             Assert.Equal("es_ES", MultiLanguage.GetStrLanguage(EnumLanguage.es_ES));
             GlobalLanguage.Language = EnumLanguage.ko;

@@ -96,6 +96,18 @@ namespace Globalization
                 case "pt-BR":
                 case "pt-PT":
                     return EnumLanguage.pt_BR;
+                case "ru":
+                case "ru-RU":
+                    return EnumLanguage.ru;
+                case "ja":
+                case "ja-JP":
+                    return EnumLanguage.ja;
+                case "es":
+                case "es-ES":
+                    return EnumLanguage.es_ES;
+                case "tr":
+                case "tr-TR":
+                    return EnumLanguage.tr_tr;
                 default:
                     return EnumLanguage.en_US;
             }
