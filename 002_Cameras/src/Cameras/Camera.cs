@@ -504,7 +504,7 @@ namespace Cameras
                         case Parms.AcquisitionFrameRate f:
                             SetAcquisitionFrameRate(f.Value);
                             break;
-                        case Parms.BandBinning f when _inf.ToCameraWavelengthByFixedCount() == 0:
+                        case Parms.BandBinning f when _inf.ToCameraWaveLengthByFixedCount() == 0:
                             SetBandBinning(f.Value);
                             break;
                         case Parms.BandROI f:

@@ -17,6 +17,10 @@ namespace Cameras
     {
         Sum = 0,//求和
         Average = 1,//求平均
+        TDI = 2,
+        LSF = 3,
+        HORIZONTAL_BINNING = 4,
+        VERTICAL_BINNING = 5,
     }
 
     public enum EnumConnectionMethod
@@ -76,11 +80,12 @@ namespace Cameras
         MechanicalShutter = 18,
         Rotate = 19,
         UserSetSelector = 20,
-        UsetSet = 21,
+        UserSet = 21,
     }
 
     public enum EnumPixelFormat
     {
+        None = 0,
         [Description("Mono 8")]
         Mono8 = 8,
         [Description("Mono 10")]

@@ -110,7 +110,7 @@ namespace Cameras.Basler
             catch (Exception ex)
             {
                 CloseCamera();
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraOpenFailed), ex);
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败), ex);
             }
         }
         /// <summary>
@@ -118,7 +118,7 @@ namespace Cameras.Basler
         /// </summary>
         public override void CloseCamera()
         {
-            if (!IsOpen) return;
+            if (!IsOpen && basler == null) return;
 
             try
             {
@@ -131,7 +131,7 @@ namespace Cameras.Basler
             }
             catch (Exception ex)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraCloseFailed), ex);
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.关闭相机失败), ex);
             }
         }
         /// <summary>
@@ -154,7 +154,7 @@ namespace Cameras.Basler
             }
             catch (Exception ex)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.StartGrabFailed), ex);
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败), ex);
             }
         }
         /// <summary>
@@ -171,7 +171,7 @@ namespace Cameras.Basler
             }
             catch (Exception ex)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.StopGrabFailed), ex);
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.停止采集失败), ex);
             }
         }
         #endregion
@@ -209,12 +209,12 @@ namespace Cameras.Basler
         {
             // 获取采样分频
             GetParamInteger("BinningHorizontal", out int value, out int _, out int __, out int ___);
-            if (!Enum.TryParse(value.ToString(), out EnumBinning enumBinning)) enumBinning = EnumBinning.One;
+            if (!Enum.TryParse(value.ToString(), out EnumBinning enumBinning)) enumBinning = EnumBinning.Binning1;
             return new SampleBinning(new List<EnumBinning>()
             {
-                EnumBinning.One,
-                EnumBinning.Two,
-                EnumBinning.Four,
+                EnumBinning.Binning1,
+                EnumBinning.Binning2,
+                EnumBinning.Binning4,
             },
             enumBinning);
         }
@@ -228,18 +228,52 @@ namespace Cameras.Basler
             if (fixCount > 0)
                 return new BandBinning(new List<EnumBinning>()
                 {
-                    EnumBinning.Four,
-                }, EnumBinning.Four);
+                    EnumBinning.Binning4,
+                }, EnumBinning.Binning4);
             // 获取视频带分频
             GetParamInteger("BinningVertical", out int value, out int _, out int __, out int ___);
-            if (!Enum.TryParse(value.ToString(), out EnumBinning enumBinning)) enumBinning = EnumBinning.One;
+            if (!Enum.TryParse(value.ToString(), out EnumBinning enumBinning)) enumBinning = EnumBinning.Binning1;
             return new BandBinning(new List<EnumBinning>()
             {
-                EnumBinning.One,
-                EnumBinning.Two,
-                EnumBinning.Four,
+                EnumBinning.Binning1,
+                EnumBinning.Binning2,
+                EnumBinning.Binning4,
             },
             enumBinning);
+        }
+        /// <summary>
+        /// 设置采样分频
+        /// </summary>
+        /// <param name="binning"></param>
+        /// <returns></returns>
+        public override bool SetSampleBinning(EnumBinning binning)
+        {
+            bool ret = SetParamInteger("BinningHorizontal", (int)binning);
+            if (ret)
+                InternalParamChanged?.Invoke(EnumParamType.SampleBinning, EnumParamType.Samples);
+            return ret;
+        }
+        /// <summary>
+        /// 设置视频带分频
+        /// </summary>
+        /// <param name="binning"></param>
+        /// <returns></returns>
+        public override bool SetBandBinning(EnumBinning binning)
+        {
+            // 固定波段数量只支持4分频
+            if (_inf.ToCameraWaveLengthByFixedCount() > 0)
+                return binning == EnumBinning.Binning4;
+            bool ret = SetParamInteger("BinningVertical", (int)binning);
+            // 传入了视频带参数，按新的分频重设视频带
+            if (ret && _inf?.ToCameraWaveLength().BandNumber > 0)
+            {
+                basler.Parameters[PLCamera.OffsetY].TrySetValue(0);
+                basler.Parameters[PLCamera.Height].TrySetValue(_inf.ToCameraWaveLengthByBandNumber((int)binning));
+                basler.Parameters[PLCamera.OffsetY].TrySetValue(_inf.ToCameraWaveLengthByBandStart((int)binning));
+            }
+            if (ret)
+                InternalParamChanged?.Invoke(EnumParamType.BandBinning, EnumParamType.Bands, EnumParamType.BandROI);
+            return ret;
         }
         /// <summary>
         /// 获取像素格式
@@ -251,16 +285,16 @@ namespace Cameras.Basler
             GetParamEnum("PixelFormat", out string value);
             var enumPixelFormat = value switch
             {
-                "Mono8" => EnumPixelFormat.Bit8,
-                "Mono10" => EnumPixelFormat.Bit10,
-                "Mono12" => EnumPixelFormat.Bit12,
-                "Mono16" => EnumPixelFormat.Bit16,
-                _ => EnumPixelFormat.Bit12,
+                "Mono8" => EnumPixelFormat.Mono8,
+                "Mono10" => EnumPixelFormat.Mono10,
+                "Mono12" => EnumPixelFormat.Mono12,
+                "Mono16" => EnumPixelFormat.Mono16,
+                _ => EnumPixelFormat.Mono12,
             };
             return new Cameras.Parms.PixelFormat(new List<EnumPixelFormat>()
             {
-                EnumPixelFormat.Bit8,
-                EnumPixelFormat.Bit12,
+                EnumPixelFormat.Mono8,
+                EnumPixelFormat.Mono12,
             }, enumPixelFormat);
         }
         /// <summary>
@@ -335,17 +369,17 @@ namespace Cameras.Basler
             GetParamEnum("TriggerSource", out string triggerSource);
             var mode = triggerMode == "Off" ? EnumTriggerMode.Off : triggerSource switch
             {
-                "Software" => EnumTriggerMode.Await,
-                "Line1" => EnumTriggerMode.Hard,
-                "Line3" => EnumTriggerMode.External,
-                _ => EnumTriggerMode.Hard,
+                "Software" => EnumTriggerMode.Software,
+                "Line1" => EnumTriggerMode.Line1,
+                "Line3" => EnumTriggerMode.Line2,
+                _ => EnumTriggerMode.Line1,
             };
             return new TriggerMode(new List<EnumTriggerMode>()
             {
                 EnumTriggerMode.Off,
-                EnumTriggerMode.Await,
-                EnumTriggerMode.Hard,
-                EnumTriggerMode.External,
+                EnumTriggerMode.Software,
+                EnumTriggerMode.Line1,
+                EnumTriggerMode.Line2,
             }, mode);
         }
         /// <summary>
@@ -402,7 +436,7 @@ namespace Cameras.Basler
 
                     list.Add(new BandZone(i, enable,
                        new Integer(bandMin, zoneOffsetMin, zoneOffsetInc, zoneOffset),
-                       new Integer(bandMax, zoneSizeMin, zoneSizeMax, zoneSize)
+                       new Integer(bandMax, zoneSizeMin, zoneSizeInc, zoneSize)
                     ));
                     continue;
                 }
@@ -417,12 +451,37 @@ namespace Cameras.Basler
                     }
                     list.Add(new BandZone(i, enable,
                        new Integer(bandMin, zoneOffsetMin, zoneOffsetInc, 0),
-                       new Integer(bandMax, zoneSizeMin, zoneSizeMax, bandMax)
+                       new Integer(bandMax, zoneSizeMin, zoneSizeInc, bandMax)
                     ));
                 }
             }
 
             return new BandROI(list);
+        }
+        /// <summary>
+        /// 设置视频带ROI
+        /// </summary>
+        /// <param name="bandZone"></param>
+        /// <returns></returns>
+        public override bool SetBandROI(BandZone bandZone)
+        {
+            GetParamInteger("BinningVertical", out int binningVertical, out _, out _, out _);
+            int offset = bandZone.Offset.Value;
+            // 固定视频带模式，偏移相对于视频带起始
+            if (_inf?.ToCameraWaveLength().BandNumber > 0)
+                offset += _inf.ToCameraWaveLengthByBandStart(binningVertical);
+
+            bool ret = SetParamEnum("ROIZoneSelector", $"Zone{bandZone.Index}");
+            // 先将偏移归零，使区域大小可取到最大值
+            ret = ret && SetParamInteger("ROIZoneOffset", 0);
+            GetParamInteger("ROIZoneSize", out _, out int sizeMax, out int sizeMin, out int sizeInc);
+            ret = ret && SetParamInteger("ROIZoneSize", bandZone.Size.Value, sizeMax, sizeMin, sizeInc);
+            GetParamInteger("ROIZoneOffset", out _, out int offsetMax, out int offsetMin, out int offsetInc);
+            ret = ret && SetParamInteger("ROIZoneOffset", offset, offsetMax, offsetMin, offsetInc);
+            ret = ret && SetParamEnum("ROIZoneMode", bandZone.Enable ? "On" : "Off");
+            if (ret)
+                InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands);
+            return ret;
         }
         /// <summary>
         /// 获取视频增益
@@ -445,8 +504,7 @@ namespace Cameras.Basler
             {
                 exposureModeValues.Add(CastExposureAuto(item));
             }
-            CastExposureAuto(value);
-            return new ExposureMode(exposureModeValues, EnumExposureMode.Off);
+            return new ExposureMode(exposureModeValues, CastExposureAuto(value));
         }
         /// <summary>
         /// 获取样本方向
@@ -455,10 +513,10 @@ namespace Cameras.Basler
         public override SampleDirection GetSampleDirection()
         {
             GetParamBoolean("ReverseX", out bool value);
-            var dir = value ? EnumDirection.Reverse : EnumDirection.Forward;
+            var dir = value ? EnumDirection.Reverse : EnumDirection.Original;
             return new SampleDirection(new List<EnumDirection>()
             {
-                EnumDirection.Forward,
+                EnumDirection.Original,
                 EnumDirection.Reverse,
             }, dir);
         }
@@ -469,10 +527,10 @@ namespace Cameras.Basler
         public override BandDirection GetBandDirection()
         {
             GetParamBoolean("ReverseY", out bool value);
-            var dir = value ? EnumDirection.Reverse : EnumDirection.Forward;
+            var dir = value ? EnumDirection.Reverse : EnumDirection.Original;
             return new BandDirection(new List<EnumDirection>()
             {
-                EnumDirection.Forward,
+                EnumDirection.Original,
                 EnumDirection.Reverse,
             }, dir);
         }
@@ -484,8 +542,8 @@ namespace Cameras.Basler
         {
             var enumPixelFormat = pixelFormat switch
             {
-                Cameras.EnumPixelFormat.Bit8 => "Mono8",
-                Cameras.EnumPixelFormat.Bit12 => "Mono12",
+                Cameras.EnumPixelFormat.Mono8 => "Mono8",
+                Cameras.EnumPixelFormat.Mono12 => "Mono12",
                 _ => null,
             };
             if (enumPixelFormat == null) return false;
@@ -505,13 +563,13 @@ namespace Cameras.Basler
             {
                 case EnumTriggerMode.Off:
                     break;
-                case EnumTriggerMode.Await:
+                case EnumTriggerMode.Software:
                     triggerSource = "Software";
                     break;
-                case EnumTriggerMode.Hard:
+                case EnumTriggerMode.Line1:
                     triggerSource = "Line1";
                     break;
-                case EnumTriggerMode.External:
+                case EnumTriggerMode.Line2:
                     triggerSource = "Line3";
                     break;
                 default: return false;
@@ -674,8 +732,8 @@ namespace Cameras.Basler
         /// <returns></returns>
         public override MechanicalShutter GetMechanicalShutter()
         {
-            var items = new List<EnumMechanicalShutter>() { EnumMechanicalShutter.Connect };
-            var value = EnumMechanicalShutter.Connect;
+            var items = new List<EnumMechanicalShutter>() { EnumMechanicalShutter.Off };
+            var value = EnumMechanicalShutter.Off;
             return new MechanicalShutter(items, value);
         }
 
@@ -685,7 +743,7 @@ namespace Cameras.Basler
         /// <returns></returns>
         public override bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
         {
-            bool ret = mechanicalShutter == EnumMechanicalShutter.Connect ? true : false;
+            bool ret = mechanicalShutter == EnumMechanicalShutter.Off ? true : false;
             if (ret)
                 InternalParamChanged?.Invoke(EnumParamType.MechanicalShutter);
             return ret;
@@ -697,7 +755,7 @@ namespace Cameras.Basler
         public override Rotate GetRotate()
         {
             var items = new List<EnumRotate>() { };
-            var value = EnumRotate.Forward;
+            var value = EnumRotate.RotateDegree0;
             return new Rotate(items, value);
         }
         /// <summary>
@@ -706,7 +764,7 @@ namespace Cameras.Basler
         /// <returns></returns>
         public override bool SetRotate(EnumRotate rotate)
         {
-            bool ret = rotate == EnumRotate.Forward ? true : false;
+            bool ret = rotate == EnumRotate.RotateDegree0 ? true : false;
             if (ret)
                 InternalParamChanged?.Invoke(EnumParamType.Rotate);
             return ret;
@@ -719,8 +777,8 @@ namespace Cameras.Basler
         {
             return new UserSet()
             {
-                Items = new List<EnumUserSet>() { EnumUserSet.UserSet0 },
-                Value = EnumUserSet.UserSet0,
+                Items = new List<EnumUserSet>() { EnumUserSet.Default },
+                Value = EnumUserSet.Default,
             };
         }
         /// <summary>
@@ -729,7 +787,7 @@ namespace Cameras.Basler
         /// <returns></returns>
         public override bool SetUserSetSelector(EnumUserSet userSet)
         {
-            bool ret = userSet == EnumUserSet.UserSet0 ? true : false;
+            bool ret = userSet == EnumUserSet.Default ? true : false;
             if (ret)
                 InternalParamChanged?.Invoke(EnumParamType.UserSet);
             return ret;
@@ -768,12 +826,12 @@ namespace Cameras.Basler
                     {
                         case PixelType.Mono8:
                         case PixelType.Mono8signed:
-                            pixelDepth = EnumPixelFormat.Bit8;
+                            pixelDepth = EnumPixelFormat.Mono8;
                             break;
                         case PixelType.Mono12packed:
                         case PixelType.Mono12p:
                         case PixelType.Mono12:
-                            pixelDepth = EnumPixelFormat.Bit12;
+                            pixelDepth = EnumPixelFormat.Mono12;
                             break;
                     }
                     if (pixelDepth != null)

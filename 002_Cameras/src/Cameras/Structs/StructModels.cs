@@ -32,7 +32,7 @@ namespace Cameras.Structs
         /// <summary>
         /// 相机属性位
         /// </summary>
-        public ulong Properties;
+        public EnumProperties Properties;
         /// <summary>
         /// 相机英文型号
         /// </summary>

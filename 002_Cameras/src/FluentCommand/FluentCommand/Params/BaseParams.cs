@@ -314,7 +314,7 @@ namespace Cameras.Parms
             Value = value;
         }
 
-        public EnumParamType ParamType => EnumParamType.Gain;
+        public EnumParamType ParamType => EnumParamType.DigitalShift;
         /// <summary>暗电流最小值
         /// 
         /// </summary>
@@ -695,7 +695,7 @@ namespace Cameras.Parms
         {
         }
 
-        public EnumParamType ParamType => EnumParamType.UsetSet;
+        public EnumParamType ParamType => EnumParamType.UserSet;
         /// <summary>
         /// 可选用户集数量
         /// </summary>

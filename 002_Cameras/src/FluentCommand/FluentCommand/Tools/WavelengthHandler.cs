@@ -25,7 +25,7 @@ namespace Cameras.Tools
             }
             for (int i = 0; i < n.Length; i++)
             {
-                lam[i] = (float)Math.Round(DataFitHelper.FitResult(n[i], coefficients), 2);
+                lam[i] = (float)Math.Round(Hyperspectral.Tools.PolynomialFitter.PredictFloat(coefficients, n[i]), 2);
             }
             return lam;
         }

@@ -1,0 +1,36 @@
+using System;
+using System.Linq;
+
+namespace Cameras.Tools
+{
+    /// <summary>
+    /// 采集数据处理
+    /// </summary>
+    public static class GrabDataHandler
+    {
+        /// <summary>
+        /// 只保留指定序号的波段（行）
+        /// </summary>
+        /// <param name="grabData"></param>
+        /// <param name="bandIndexs">波段序号</param>
+        public static void SKIPBank(this GrabData grabData, int[] bandIndexs)
+        {
+            int rowLength = grabData.Values.Length / grabData.Bands;
+            byte[] values = new byte[rowLength * bandIndexs.Length];
+            for (int i = 0; i < bandIndexs.Length; i++)
+                Buffer.BlockCopy(grabData.Values, bandIndexs[i] * rowLength, values, i * rowLength, rowLength);
+            grabData.Values = values;
+            grabData.Bands = bandIndexs.Length;
+        }
+        /// <summary>
+        /// 只保留从起始波段开始的指定数量的波段（行）
+        /// </summary>
+        /// <param name="grabData"></param>
+        /// <param name="start">起始波段</param>
+        /// <param name="number">波段数量</param>
+        public static void SKIPBank(this GrabData grabData, int start, int number)
+        {
+            SKIPBank(grabData, Enumerable.Range(start, number).ToArray());
+        }
+    }
+}
