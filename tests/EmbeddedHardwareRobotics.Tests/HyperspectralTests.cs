@@ -73,11 +73,14 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(new[] { 2 * V(2, 1, 2), 2 * V(3, 3, 2) }, new[] { seen.Min(), seen.Max() });
             Assert.Equal(6, seen.Count);
 
-            spe.ParallelForWithHandle(new Rectangle(0, 0, 1, 5), (x, y, p, d) => d.Select(v => v + 1000).ToArray());
-            Assert.Equal(1000 + V(0, 4, 3), spe[0, 4][3]);
+            spe.ParallelForWithHandle(new Rectangle(0, 1, 1, 4), (x, y, p, d) => d.Select(v => v + 1000).ToArray());
+            Assert.Equal(new[] { V(0, 0, 3), 1000 + V(0, 4, 3) }, new[] { spe[0, 0][3], spe[0, 4][3] });
             int frames = 0;
             spe.ForFrame(0, 6, (i, line) => frames += line.Length == spe.SizeOfLine ? 1 : 0, 2);
             Assert.Equal(3, frames);
+            var visited = new ConcurrentBag<int>();
+            spe.ParallelForFrame(0, 3, 6, 2, (i, p, d) => visited.Add(d.ToFloat(12)[3] == spe[i, 4][1] ? i : -1), 2);
+            Assert.Equal(new[] { 0, 2, 4 }, visited.OrderBy(i => i));
 
             // 新建空立方体，逐行写入后由调用者保存头文件
             string path = Path.Combine(dir, "new");
@@ -197,8 +200,19 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(src[3, 1], dst[1, 2]);
             Assert.Equal(new float[4], dst[1, 0]);
 
-            using (var r = bil.Rotaion(src, 180))
-                Assert.Equal(src[1, 3], r[4, 1]);
+            using var odd = Cube("o", 5, 3, 2, V);
+            using (var r = bil.Rotaion(odd, 180))
+            {
+                Assert.Equal(odd[1, 0], r[3, 2]);
+                Assert.Equal(odd[2, 0], r[2, 2]);
+            }
+            using (var r = bil.Rotaion(odd, 90))
+            {
+                Assert.Equal((3, 5), (r.Lines, r.Samples));
+                Assert.Equal(odd[1, 0], r[2, 1]);
+            }
+            using (var r = bil.Rotaion(odd, 270))
+                Assert.Equal(odd[1, 0], r[0, 3]);
             bil.ShiftX(src, 2);
             Assert.Equal(new float[] { 0, 1, 2, 3 }, src[2, 0]);
             Assert.Equal(V(4, 0, 0), src[0, 0][0]);
@@ -207,6 +221,8 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(cov[0, 0], cov[3, 3], 2);
             Assert.Equal(cov[0, 0], cov[1, 2], 2);
             Assert.True(cov[0, 0] > 0);
+            Assert.Equal(2, bil.GetCovarianceMatrix(src, new[] { 1, 3 }).RowCount);
+            Assert.Equal(2, SpectraFactory.SpectraOfSurface(EnumInterleave.bil).GetCovarianceMatrix(src, 0, 0, 6, 5, new[] { 1, 3 }).ColumnCount);
         }
 
         [Fact]

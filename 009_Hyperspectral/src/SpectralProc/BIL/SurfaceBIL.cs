@@ -328,7 +328,7 @@ namespace Hyperspectral.SpectralProc.BIL
             CancellationTokenSource cts = null, Action cancel = null
             )
         { 
-            var incCov = new IncrementalCovarianceMatrix(spe.Bands);
+            var incCov = new IncrementalCovarianceMatrix(supportBands?.Length ?? spe.Bands);
             var dataQueue = new ConcurrentQueue<float[]>();
 
             bool threadRunning = true;

@@ -933,7 +933,7 @@ namespace Hyperspectral.SpectralFile {
                     int lineIndex = lineStartIndex + _x;
                     // 把一行的数据加载进内存
                     var lineData = Tools.Numbers.ToFloat(this[lineIndex], Hdr.DataType);
-                    var handledLineData = new float[lineData.Length];
+                    var handledLineData = (float[])lineData.Clone();
                     for(int i = 0; i < _s; i++) {
                         int sampleIndex = sampleStartIndex + i;
                         float[] handledData, data = new float[Hdr.Bands];
@@ -1040,7 +1040,7 @@ namespace Hyperspectral.SpectralFile {
                     throw new InvalidArgumentsException();
 
                 int lineStartIndex = x;
-                int _l = Math.Min(width, Lines - x);
+                int _l = Math.Min(width, Lines - x) / step;
                 int _s = Math.Min(height, Samples - y);
                 int count = 0;
                 int sum = Bands * _s;

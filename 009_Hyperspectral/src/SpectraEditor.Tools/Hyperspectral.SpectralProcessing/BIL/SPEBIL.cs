@@ -484,7 +484,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 case 180:
                     {
                         var temp = new SPE(Guid.NewGuid().ToString(), spe.Hdr.Clone(), "");
-                        for (int l = 0, la = spe.Lines - 1; l < la; l++, la--)
+                        for (int l = 0, la = spe.Lines - 1; l <= la; l++, la--)
                         {
                             var line_l = spe[l];
                             var line_la = spe[la];
@@ -507,19 +507,27 @@ namespace Hyperspectral.SpectralProc.BIL
                             temp[la] = line_l;
                             temp[l] = line_la;
                         }
-                        if (temp.Lines % 2 != 0)
-                        {
-                            int mid = temp.Lines / 2;
-                            temp[mid] = spe[mid];
-                        }
                         return temp;
                     }
+                case 90:
                 case 270:
                     {
-                        var temp = new SPE(Guid.NewGuid().ToString(), spe.Hdr.Clone(), "");
-                        for (int line = 0; line < spe.Lines; line++)
+                        // 行列互换 顺时针90度: 新(行,列) = 原(列, Samples-1-行); 270度: 新(行,列) = 原(Lines-1-列, 行)
+                        var hdr = spe.Hdr.Clone();
+                        (hdr.Lines, hdr.Samples) = (spe.Samples, spe.Lines);
+                        var temp = new SPE(Guid.NewGuid().ToString(), hdr, "");
+                        for (int line = 0; line < temp.Lines; line++)
                         {
-                            temp[line] = spe[line];
+                            var lineData = new byte[temp.SizeOfLine];
+                            for (int sample = 0; sample < temp.Samples; sample++)
+                            {
+                                var point = angle == 90 ? spe.GetPointData(sample, spe.Samples - 1 - line) : spe.GetPointData(spe.Lines - 1 - sample, line);
+                                for (int band = 0; band < spe.Bands; band++)
+                                {
+                                    Array.Copy(point, band * spe.SizeOfBand, lineData, (sample + band * temp.Samples) * spe.SizeOfBand, spe.SizeOfBand);
+                                }
+                            }
+                            temp[line] = lineData;
                         }
                         return temp;
                     }
@@ -537,7 +545,7 @@ namespace Hyperspectral.SpectralProc.BIL
         /// <param name="cancel">取消注册</param>
         public override MathNet.Numerics.LinearAlgebra.Matrix<float> GetCovarianceMatrix(SPE spe, int[] supportBands = null, Action<float> onProgress = null, CancellationTokenSource cts = null, Action cancel = null)
         {
-            var incCov = new IncrementalCovarianceMatrix(spe.Bands);
+            var incCov = new IncrementalCovarianceMatrix(supportBands?.Length ?? spe.Bands);
             var dataQueue = new ConcurrentQueue<float[]>();
 
             bool threadRunning = true;
