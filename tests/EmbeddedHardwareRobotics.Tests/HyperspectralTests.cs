@@ -271,6 +271,7 @@ namespace EmbeddedHardwareRobotics.Tests
             float[] raw = { 50, 90, 130, 170 }, black = { 10, 10, 10, 10 }, white = { 210, 210, 110, 110 };
             Assert.Equal(new float[] { 40, 80, 120, 160 }, line.BlackCalibrationFormLine(raw, black, 2, 2));
             Assert.Equal(new float[] { 0.2f, 0.4f, 1.2f, 1.6f }, line.ReflexCalibrationFromLine(raw, black, white, new[] { 1f, 1f }, 2, 2));
+            Assert.Equal(new[] { 100.25f, 0 }, point.BlackCalibration(new[] { 100.25f, 5 }, new[] { 0f, 10 }));
             Assert.Equal(new float[] { 0.2f, 0.4f }, point.ReflexCalibrationFromPoint(new float[] { 50, 90 }, new float[] { 10, 10 }, new float[] { 210, 210 }, new[] { 1f, 1f }));
             Assert.Equal(new float[] { 101, 181, 261, 341 }, line.ReflexCalibrationFromPoint(raw, new[] { 2f, 2f }, new[] { 1f, 1f }, 2, 2));
             Assert.Equal(new float[] { 90, 170 }, line.ToPoint(raw, 2, 2, 1));
@@ -428,9 +429,12 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(new[] { new Point(3, 0), new Point(6, 0) }, surface.CreateDiagonalAverageClusters(0, 0, 10, 1, 2).Select(p => new Point(p.X, 0)));
 
             var pts = new List<Point> { new(0, 0), new(1, 0), new(0, 1), new(20, 20), new(21, 20), new(20, 21) };
-            var clusters = KMeans.Cluster(pts, 2, 5, (a, b) => (float)Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y)), null, new List<Point> { new(0, 0), new(1, 0) });
+            Func<Point, Point, float> planeDist = (a, b) => (float)Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+            var clusters = KMeans.Cluster(pts, 2, 5, planeDist, null, new List<Point> { new(0, 0), new(1, 0) });
             Assert.Single(clusters.Take(3).Select(c => c.Index).Distinct());
             Assert.NotEqual(clusters[0].Index, clusters[5].Index);
+            pts.AddRange(new Point[] { new(40, 0), new(41, 0), new(40, 1) });
+            Assert.Equal(new[] { 0, 0, 0, 1, 1, 1, 2, 2, 2 }, KMeans.Cluster(pts, 3, 5, planeDist).Select(c => c.Index));
         }
 
         [Fact]
@@ -469,10 +473,9 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(1f, v.VectorNormalize().Sum(x => x * x), 4);
             Assert.Equal(v.Standardize(), v.StandardNormalTransform());
             Assert.Equal(new float[] { 1, 2, 3 }, new float[] { 3, 5, 7 }.MultipScatterCorrection(new float[] { 1, 2, 3 }).Select(x => (float)Math.Round(x, 4)));
-            var baseline = new float[] { 5, 5, 5, 9, 5, 5 }.FirstDerivativeBaselineCorrention(1);
-            Assert.Equal(baseline[0], baseline[5]);
-            Assert.True(baseline[3] - baseline[0] == 4);
-            Assert.Equal(6, new float[] { 5, 5, 5, 9, 5, 5 }.SecondDerivativeBaselineCorrention(1).Length);
+            float[] peak = { 100, 100, 100, 110, 140, 100, 100, 100 }, corrected = { 0, 0, 0, 10, 40, 0, 0, 0 };
+            Assert.Equal(corrected, peak.FirstDerivativeBaselineCorrention(1));
+            Assert.Equal(corrected, peak.SecondDerivativeBaselineCorrention(1));
 
             var c = PolynomialFitter.Fit(new double[] { 0, 1, 2, 3 }, new double[] { 1, 3, 9, 19 }, 2);
             Assert.Equal(13.5f, PolynomialFitter.PredictFloat(c, 2.5), 3);

@@ -12,7 +12,7 @@ namespace Hyperspectral.Index
         {
             return new List<IndexParam>
             {
-                new IndexParam{ Name = "R550" , Value = 550 , DescriptionZH = "500nm附近波长",DescriptionEN = "Reflectance at 500nm" }
+                new IndexParam{ Name = "R550" , Value = 550 , DescriptionZH = "550nm附近波长",DescriptionEN = "Reflectance at 550nm" }
                 , new IndexParam{ Name = "R700" , Value = 700 , DescriptionZH = "700nm附近波长",DescriptionEN = "Reflectance at 700nm" }
                 , new IndexParam{ Name = "R800" , Value = 800 , DescriptionZH = "800nm附近波长",DescriptionEN = "Reflectance at 800nm" }
           };

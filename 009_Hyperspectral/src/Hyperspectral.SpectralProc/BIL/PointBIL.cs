@@ -196,7 +196,7 @@ namespace Hyperspectral.SpectralProc.BIL
             {
                 float pointValue = pointData[i];
                 float blackValue = blackData[i];
-                resData[i] = (ushort)Math.Max(0.0f, pointValue - blackValue);
+                resData[i] = Math.Max(0.0f, pointValue - blackValue);
             }
 
             return resData;

@@ -90,7 +90,7 @@ namespace Hyperspectral.Tools
             List<Point> ret = new List<Point>();
             for (int i = 0; i < count; i++)
             {
-                float index = (float)(i + 1) / (float)(count + 1) * count;
+                float index = (float)(i + 1) / (float)(count + 1) * points.Count;
                 ret.Add(points[(int)index]);
             }
             return ret;

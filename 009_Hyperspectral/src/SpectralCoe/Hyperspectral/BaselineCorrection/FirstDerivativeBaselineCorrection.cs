@@ -53,8 +53,8 @@ namespace Hyperspectral.Tools.BaselineCorrection
     {
       // 找出一阶导数接近于零的区域作为基线
       // 这些区域是原始光谱变化平缓的区域
-      baseline = firstDerivative
-      .Where(x => System.Math.Abs(x) < threshold)
+      baseline = values
+      .Where((x, i) => System.Math.Abs(firstDerivative[i]) < threshold)
       .Average();
 
       return baseline;

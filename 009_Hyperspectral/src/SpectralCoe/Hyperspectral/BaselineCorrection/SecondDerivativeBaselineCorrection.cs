@@ -53,8 +53,8 @@ namespace Hyperspectral.Tools.BaselineCorrection
     {
       // 找出二阶导数接近于零的区域作为基线
       // 这些区域是原始光谱变化平缓的区域
-      baseline = secondDerivative
-      .Where(x => System.Math.Abs(x) < threshold)
+      baseline = values
+      .Where((x, i) => System.Math.Abs(secondDerivative[i]) < threshold)
       .Average();
 
       return baseline;
