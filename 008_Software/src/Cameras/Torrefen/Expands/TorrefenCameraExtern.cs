@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Cameras.Structs;
 using Cameras.Tools;
+using Singlechips;
 
 namespace Cameras.Torrefen.Expands
 {
@@ -328,7 +329,7 @@ namespace Cameras.Torrefen.Expands
         /// <returns></returns>
         internal bool GetExposureMode(out EnumExposureMode exposureMode, out List<EnumExposureMode> exposureModes)
         {
-            exposureMode = EnumExposureMode.Timed;
+            exposureMode = EnumExposureMode.Off;
             exposureModes = new List<EnumExposureMode>();
 
             if (!_device.IsValid) return false;
@@ -359,8 +360,8 @@ namespace Cameras.Torrefen.Expands
         {
             return exposureMode switch
             {
-                0 => EnumExposureMode.Timed,
-                _ => EnumExposureMode.Timed
+                0 => EnumExposureMode.Off,
+                _ => EnumExposureMode.Off
             };
         }
 
@@ -373,7 +374,7 @@ namespace Cameras.Torrefen.Expands
         {
             return exposureMode switch
             {
-                EnumExposureMode.Timed => 0,
+                EnumExposureMode.Off => 0,
                 _ => 0,
             };
         }
@@ -387,7 +388,7 @@ namespace Cameras.Torrefen.Expands
         {
             if (!_device.IsValid) return false;
 
-            return exposureMode == EnumExposureMode.Timed;
+            return exposureMode == EnumExposureMode.Off;
         }
 
         /// <summary>
@@ -398,8 +399,8 @@ namespace Cameras.Torrefen.Expands
         /// <returns></returns>
         internal bool GetFlipDir(out EnumDirection widthDirection, out EnumDirection heightDirection)
         {
-            heightDirection = EnumDirection.Forward;
-            widthDirection = EnumDirection.Forward;
+            heightDirection = EnumDirection.Original;
+            widthDirection = EnumDirection.Original;
 
             if (!_device.IsValid) return false;
 
@@ -413,15 +414,15 @@ namespace Cameras.Torrefen.Expands
             switch (buffer[0])
             {
                 case 0:
-                    heightDirection = EnumDirection.Forward;
-                    widthDirection = EnumDirection.Forward;
+                    heightDirection = EnumDirection.Original;
+                    widthDirection = EnumDirection.Original;
                     break;
                 case 1:
                     heightDirection = EnumDirection.Reverse;
-                    widthDirection = EnumDirection.Forward;
+                    widthDirection = EnumDirection.Original;
                     break;
                 case 2:
-                    heightDirection = EnumDirection.Forward;
+                    heightDirection = EnumDirection.Original;
                     widthDirection = EnumDirection.Reverse;
                     break;
                 case 3:
@@ -429,8 +430,8 @@ namespace Cameras.Torrefen.Expands
                     widthDirection = EnumDirection.Reverse;
                     break;
                 default:
-                    heightDirection = EnumDirection.Forward;
-                    widthDirection = EnumDirection.Forward;
+                    heightDirection = EnumDirection.Original;
+                    widthDirection = EnumDirection.Original;
                     break;
             }
 
@@ -562,28 +563,28 @@ namespace Cameras.Torrefen.Expands
         /// <returns></returns>
         internal bool GetTriggerMode(out EnumTriggerMode triggerMode, out List<EnumTriggerMode> triggerModes)
         {
-            triggerMode = EnumTriggerMode.Continous;
+            triggerMode = EnumTriggerMode.Off;
             triggerModes = new List<EnumTriggerMode>
             {
-                EnumTriggerMode.Continous,
-                EnumTriggerMode.Hard,
-                EnumTriggerMode.Soft
+                EnumTriggerMode.Off,
+                EnumTriggerMode.Line1,
+                EnumTriggerMode.Software
             };
 
             if (!_device.IsValid) return false;
 
             int[] buffer = new int[8];
-            var cmdLength = 0;
+            var cmdLength = 32;
             var result = TorrefenCameraSdk.TorrefenIr_GetTriggerMode(_device, buffer, ref cmdLength);
             if (buffer[0] == 0)
             {
-                triggerMode = EnumTriggerMode.Continous;
+                triggerMode = EnumTriggerMode.Off;
             }
             else
             {
                 int[] buffer1 = new int[8];
                 result = result && TorrefenCameraSdk.TorrefenIr_GetTriggerSource(_device, buffer1, ref cmdLength);
-                triggerMode = buffer1[0] == 0 ? EnumTriggerMode.Hard : EnumTriggerMode.Soft;
+                triggerMode = buffer1[0] == 0 ? EnumTriggerMode.Line1 : EnumTriggerMode.Software;
             }
 
             return result;
@@ -600,16 +601,16 @@ namespace Cameras.Torrefen.Expands
 
             var result = false;
 
-            if (triggerMode == EnumTriggerMode.Continous)
+            if (triggerMode == EnumTriggerMode.Off)
             {
                 result = TorrefenCameraSdk.TorrefenIr_SetTriggerMode(_device, 0);
             }
-            else if (triggerMode == EnumTriggerMode.Hard)
+            else if (triggerMode == EnumTriggerMode.Line1)
             {
                 result = TorrefenCameraSdk.TorrefenIr_SetTriggerMode(_device, 1);
                 result = result && TorrefenCameraSdk.TorrefenIr_SetTriggerSource(_device, 0);
             }
-            else if (triggerMode == EnumTriggerMode.Soft)
+            else if (triggerMode == EnumTriggerMode.Software)
             {
                 result = TorrefenCameraSdk.TorrefenIr_SetTriggerMode(_device, 1);
                 result = result && TorrefenCameraSdk.TorrefenIr_SetTriggerSource(_device, 1);

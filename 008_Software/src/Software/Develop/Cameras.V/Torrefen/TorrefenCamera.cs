@@ -37,7 +37,7 @@ namespace Cameras.Torrefen
             {
                 if (!camera.OpenDevice(info.Information))
                 {
-                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.OpenDeviceFailed));
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
                 }
                 camera.SetBandROI(0, 0);
                 base.OpenCamera();
@@ -59,7 +59,7 @@ namespace Cameras.Torrefen
 
                 if (!camera.CloseCamera())
                 {
-                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.CloseDeviceFailed));
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.关闭相机失败));
                 }
                 base.CloseCamera();
             }
@@ -177,7 +177,7 @@ namespace Cameras.Torrefen
                             PixelFormat = temp,
                             Values = data,
                             Milliseconds = this.GrabTime,
-                            FrameId = framdId
+                            FrameId = framdId++
                         };
 
                         GrabedData?.Invoke(pdata);
@@ -202,13 +202,13 @@ namespace Cameras.Torrefen
 
         public override BandBinning GetBandBinning()
         {
-            return new BandBinning(new List<EnumBinning> { EnumBinning.X1 }, EnumBinning.X1);
+            return new BandBinning(new List<EnumBinning> { EnumBinning.Binning1 }, EnumBinning.Binning1);
         }
 
         public override BandDirection GetBandDirection()
         {
             camera.GetFlipDir(out EnumDirection bands, out EnumDirection samples);
-            return new BandDirection(new List<EnumDirection> { EnumDirection.Forward, EnumDirection.Reverse }, samples);
+            return new BandDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, samples);
         }
 
         public override BandROI GetBandROI()
@@ -228,7 +228,7 @@ namespace Cameras.Torrefen
 
         public override ExposureMode GetExposureMode()
         {
-            return new ExposureMode(new List<EnumExposureMode> { EnumExposureMode.Timed }, EnumExposureMode.Timed);
+            return new ExposureMode(new List<EnumExposureMode> { EnumExposureMode.Off }, EnumExposureMode.Off);
         }
 
         public override ExposureTime GetExposureTime()
@@ -251,13 +251,13 @@ namespace Cameras.Torrefen
 
         public override SampleBinning GetSampleBinning()
         {
-            return new SampleBinning(new List<EnumBinning> { EnumBinning.X1 }, EnumBinning.X1);
+            return new SampleBinning(new List<EnumBinning> { EnumBinning.Binning1 }, EnumBinning.Binning1);
         }
 
         public override SampleDirection GetSampleDirection()
         {
             camera.GetFlipDir(out EnumDirection bands, out EnumDirection samples);
-            return new SampleDirection(new List<EnumDirection> { EnumDirection.Forward, EnumDirection.Reverse }, bands);
+            return new SampleDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, bands);
         }
 
         public override Samples GetSamples()
@@ -289,10 +289,10 @@ namespace Cameras.Torrefen
 
         public override bool SetBandBinning(EnumBinning binning)
         {
-            var ret = binning == EnumBinning.X1;
+            var ret = binning == EnumBinning.Binning1;
             if (ret)
             {
-                InternalParamChanged?.Invoke(new[] { EnumParamType.BandBinnig });
+                InternalParamChanged?.Invoke(new[] { EnumParamType.BandBinning });
             }
             return ret;
         }
@@ -303,6 +303,17 @@ namespace Cameras.Torrefen
             if (ret)
             {
                 InternalParamChanged?.Invoke(new[] { EnumParamType.BandDirection, EnumParamType.BandROI });
+            }
+            return ret;
+        }
+
+        public override bool SetBandROI(BandZone bandZone)
+        {
+            //关闭时恢复全部波段
+            var ret = bandZone.Enable ? camera.SetBandROI(bandZone.Offset.Value, bandZone.Size.Value) : camera.SetBandROI(0, 0);
+            if (ret)
+            {
+                InternalParamChanged?.Invoke(new[] { EnumParamType.BandROI, EnumParamType.Bands });
             }
             return ret;
         }
@@ -346,7 +357,7 @@ namespace Cameras.Torrefen
 
         public override bool SetSampleBinning(EnumBinning binning)
         {
-            var ret = binning == EnumBinning.X1;
+            var ret = binning == EnumBinning.Binning1;
             if (ret)
             {
                 InternalParamChanged?.Invoke(new[] { EnumParamType.SampleBinning });
@@ -405,12 +416,12 @@ namespace Cameras.Torrefen
 
         public override BinningMode GetBinningMode()
         {
-            return new BinningMode(new List<EnumBinningMode> { EnumBinningMode.Normal }, EnumBinningMode.Normal);
+            return new BinningMode(new List<EnumBinningMode> { EnumBinningMode.Sum }, EnumBinningMode.Sum);
         }
 
         public override bool SetBinningMode(EnumBinningMode binningMode)
         {
-            var ret = binningMode == EnumBinningMode.Normal;
+            var ret = binningMode == EnumBinningMode.Sum;
             if (ret)
             {
                 InternalParamChanged?.Invoke(new[] { EnumParamType.BinningMode });
@@ -435,12 +446,12 @@ namespace Cameras.Torrefen
 
         public override MechanicalShutter GetMechanicalShutter()
         {
-            return new MechanicalShutter(new List<EnumMechanicalShutter> { EnumMechanicalShutter.SoftwareControl }, EnumMechanicalShutter.SoftwareControl);
+            return new MechanicalShutter(new List<EnumMechanicalShutter> { EnumMechanicalShutter.Off }, EnumMechanicalShutter.Off);
         }
 
         public override bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
         {
-            var ret = mechanicalShutter == EnumMechanicalShutter.SoftwareControl;
+            var ret = mechanicalShutter == EnumMechanicalShutter.Off;
             if (ret)
             {
                 InternalParamChanged?.Invoke(new[] { EnumParamType.MechanicalShutter });
@@ -450,12 +461,12 @@ namespace Cameras.Torrefen
 
         public override Rotate GetRotate()
         {
-            return new Rotate(new List<EnumRotate>(), EnumRotate.None);
+            return new Rotate(new List<EnumRotate>(), EnumRotate.RotateDegree0);
         }
 
         public override bool SetRotate(EnumRotate rotate)
         {
-            var ret = rotate == EnumRotate.None;
+            var ret = rotate == EnumRotate.RotateDegree0;
             if (ret)
             {
                 InternalParamChanged?.Invoke(new[] { EnumParamType.Rotate });

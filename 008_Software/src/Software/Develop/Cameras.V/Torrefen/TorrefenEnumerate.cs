@@ -1,6 +1,7 @@
 using Cameras.Structs;
 using Cameras.Tools;
 using Cameras.Torrefen.Expands;
+using Singlechips.Cmd;
 using System.Collections.Generic;
 
 namespace Cameras.Torrefen
@@ -25,10 +26,10 @@ namespace Cameras.Torrefen
                     }
                     var temp2 = new TorrefenCameraInfo
                     {
-                        ConnectionMethod = EnumConnectionMethod.USB,
+                        ConnectionMethod = EnumConnectionMethod.GigE,
                         SensorName = parameter.name,
                         SensorSN = parameter.serial_num,
-                        SensorType = EnumSensorType.TORREFEN,
+                        SensorType = EnumSensorType.CamV,
                         SensorUrl = parameter.url,
                         Information = parameter,
                     };
@@ -36,8 +37,8 @@ namespace Cameras.Torrefen
                     if (temp.Flag1 == 0xAA && temp.Flag2 == 0x5A)
                     {
                         temp2.DeviceCode = temp.DeviceCode;
-                        temp2.ModelName = BytesHandler.Bytes2String(temp.ModelName);
-                        temp2.SerialNumber = BytesHandler.Bytes2String(temp.SerialNumber);
+                        temp2.ModelName = CmdHelper.Bytes2String(temp.ModelName);
+                        temp2.SerialNumber = CmdHelper.Bytes2String(temp.SerialNumber);
                         temp2.Coefficients = temp1.Coefficients;
                         temp2.Binning = temp1.Binning;
                         temp2.Bands = temp1.Bands;
