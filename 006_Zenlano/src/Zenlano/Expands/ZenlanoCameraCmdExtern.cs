@@ -118,19 +118,19 @@ namespace Cameras.Zenlano.Expands
             int speed;
             if (!HasDevice() || ZenlanoCamSdk.ZenlanoCam_ReturnUSBType(_handle, out speed) != 0)
             {
-                return EnumConnectionMethod.Normal;
+                return EnumConnectionMethod.USB2;
             }
 
             switch (speed)
             {
                 case 2:
-                    return EnumConnectionMethod.Normal;
+                    return EnumConnectionMethod.USB2;
                 case 3:
-                    return EnumConnectionMethod.Usb3;
+                    return EnumConnectionMethod.USB3;
                 case 1:
-                    return EnumConnectionMethod.Usb30p;
+                    return EnumConnectionMethod.USB3;
                 default:
-                    return EnumConnectionMethod.Normal;
+                    return EnumConnectionMethod.USB2;
             }
         }
 
@@ -279,7 +279,7 @@ namespace Cameras.Zenlano.Expands
                     pixelFormats.Add(EnumPixelFormat.Mono8);
                     break;
                 case 12:
-                    pixelFormats.Add(EnumPixelFormat.Mono12p);
+                    pixelFormats.Add(EnumPixelFormat.Mono12);
                     break;
                 case 14:
                     pixelFormats.Add(EnumPixelFormat.Mono14);
@@ -309,7 +309,7 @@ namespace Cameras.Zenlano.Expands
                     pixelFormat = EnumPixelFormat.Mono8;
                     break;
                 case 12:
-                    pixelFormat = EnumPixelFormat.Mono12p;
+                    pixelFormat = EnumPixelFormat.Mono12;
                     break;
                 case 14:
                     pixelFormat = EnumPixelFormat.Mono14;
@@ -628,11 +628,11 @@ namespace Cameras.Zenlano.Expands
             var autoExposure = false;
             if (HasDevice() && ZenlanoCamSdk.ZenlanoCam_ReturnAgcInf(_handle, out autoExposure) == 0)
             {
-                exposureMode = autoExposure ? EnumExposureMode.Continuous : EnumExposureMode.Timed;
+                exposureMode = autoExposure ? EnumExposureMode.Continuous : EnumExposureMode.Off;
                 return;
             }
 
-            exposureMode = EnumExposureMode.Timed;
+            exposureMode = EnumExposureMode.Off;
         }
 
         public bool SetExposureMode(EnumExposureMode exposureMode)
@@ -645,13 +645,13 @@ namespace Cameras.Zenlano.Expands
         {
             var flip = false;
             var success = HasDevice() && ZenlanoCamSdk.ZenlanoCam_ReturnHFlipInf(_handle, out flip) == 0;
-            direction = flip ? EnumDirection.Leftward : EnumDirection.Rightward;
+            direction = flip ? EnumDirection.Reverse : EnumDirection.Original;
             return success;
         }
 
         public bool SetSampleDirection(EnumDirection direction)
         {
-            var flip = direction == EnumDirection.Leftward;
+            var flip = direction == EnumDirection.Reverse;
             return HasDevice() && ZenlanoCamSdk.ZenlanoCam_SendHFlip(_handle, flip) == 0;
         }
 
@@ -659,13 +659,13 @@ namespace Cameras.Zenlano.Expands
         {
             var flip = false;
             var success = HasDevice() && ZenlanoCamSdk.ZenlanoCam_ReturnVFlipInf(_handle, out flip) == 0;
-            direction = flip ? EnumDirection.Leftward : EnumDirection.Rightward;
+            direction = flip ? EnumDirection.Reverse : EnumDirection.Original;
             return success;
         }
 
         public bool SetBandDirection(EnumDirection direction)
         {
-            var flip = direction == EnumDirection.Leftward;
+            var flip = direction == EnumDirection.Reverse;
             return HasDevice() && ZenlanoCamSdk.ZenlanoCam_SendVFlip(_handle, flip) == 0;
         }
 

@@ -1,5 +1,3 @@
-using Cameras.Entitys;
-using Cameras.Imple;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,29 +38,29 @@ namespace Cameras.Zenlano
             // 使用设备枚举时的索引号打开相机
             if (!camera.OpenDevice(cameraInfo.DeviceIndex))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomOpenCameraFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
             Console.WriteLine("SetBinningMode");
             if (!camera.SetBinningMode( //设置取带方式
                 ZenlanoCam_BinningMode.binningSum))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomOpenCameraFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
             Console.WriteLine("SetTriggerEnable");
 
             if (!camera.SetTriggerEnable(false)) //设置外触发
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomOpenCameraFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
             Console.WriteLine("SetSampleBinning");
-            if (!camera.SetSampleBinning(EnumBinning.Disable)) // 设置 列像素合并
+            if (!camera.SetSampleBinning(EnumBinning.Binning1)) // 设置 列像素合并
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomOpenCameraFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
             Console.WriteLine("SetBandBinning");
-            if (!camera.SetBandBinning(EnumBinning.Disable)) // 设置 行像素合并
+            if (!camera.SetBandBinning(EnumBinning.Binning1)) // 设置 行像素合并
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomOpenCameraFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
             Console.WriteLine("GetHeightMax");
             camera.GetHeightMax(out var y, out var height, out var heightMin, out var heightInc);
@@ -71,7 +69,7 @@ namespace Cameras.Zenlano
 
             if (!camera.SetRoi(0,true,y,height)) //设置ROI 1通道
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomOpenCameraFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
             Console.WriteLine("OpenCamera  Ok ");
             base.OpenCamera();
@@ -79,6 +77,7 @@ namespace Cameras.Zenlano
 
         public override void CloseCamera()
         {
+            StopGrab();
             camera.CloseDevice();
             base.CloseCamera();
         }
@@ -89,7 +88,7 @@ namespace Cameras.Zenlano
                 return;
             if (!camera.StartDevice()) // 让相机进入图像采集模式并准备触发
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomOpenCameraFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
 
             try
@@ -112,7 +111,7 @@ namespace Cameras.Zenlano
             }
             catch (Exception e)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomStartGrabThreadFail), e);
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败), e);
             }
         }
 
@@ -131,7 +130,7 @@ namespace Cameras.Zenlano
             }
             catch (Exception e)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraConfigCustomStopGrabFail), e);
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.停止采集失败), e);
             }
         }
 
@@ -174,7 +173,7 @@ namespace Cameras.Zenlano
             ret = camera.GetFps(out float fps);
             if (!ret) // 获取帧频失败
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
 
             // 获取帧频支持的取值范围
@@ -183,7 +182,7 @@ namespace Cameras.Zenlano
             ret = camera.GetFpsRange(out range_high, out range_low);
             if (!ret) // 获取帧频取值范围失败
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
 
             fps = Math.Max(Math.Min(fps, range_high), range_low);
@@ -197,8 +196,8 @@ namespace Cameras.Zenlano
 
             return new ExposureMode(
                         new List<EnumExposureMode>() {
-                            EnumExposureMode.Timed,   // 定时曝光，固定时间
-                            EnumExposureMode.TriggerWidth,    // 脉宽曝光，跟随触发脉冲
+                            EnumExposureMode.Off,   // 定时曝光，固定时间
+                            EnumExposureMode.Continuous,    // 脉宽曝光，跟随触发脉冲
                         },
                         mode);
         }
@@ -211,14 +210,14 @@ namespace Cameras.Zenlano
             ret = camera.GetExposureTime(out exp);
             if (!ret) // 获取曝光失败
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
             // 获取曝光支持的数值范围
             float range_low, range_high;
             ret = camera.GetExposureTimeRange(out range_high, out range_low);
             if (!ret) // 获取曝光时间数值范围失败
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
             exp = Math.Max(Math.Min(exp, range_high), range_low);
             return new ExposureTime(range_high, range_low, exp);
@@ -231,13 +230,13 @@ namespace Cameras.Zenlano
             ret = camera.GetGain(out analogFactor);
             if (!ret) // 获取增益值失败
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
 
             ret = camera.GetGainRange(out int range_high, out int range_low);
             if (!ret) // 获取增益数值范围失败
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
             return new Gain(range_high, range_low, analogFactor);
         }
@@ -267,12 +266,12 @@ namespace Cameras.Zenlano
 
             if (!camera.GetWidthMax(out _, out var sampleMax, out var sampleMin, out var sampleInc))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
 
             if (!camera.GetWidth(out sample))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
             return new Cameras.Parms.Samples((uint)sampleInc, (uint)sampleMax, 
                 (uint)sampleMin, (uint)sample);
@@ -291,12 +290,12 @@ namespace Cameras.Zenlano
             // 获取相机高度
             if (!camera.GetHeightMax(out _, out var bandMax, out var bandMin, out var bandInc))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
 
             if (!camera.GetHeight(out var band))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
 
             return new Cameras.Parms.Bands((uint)bandInc, (uint)bandMax, (uint)bandMin, (uint)band);
@@ -348,13 +347,13 @@ namespace Cameras.Zenlano
             var ret = camera.GetTriggerEnable(out var currEnable);
             if (!ret) // 获取取帧模式设置失败
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.WrapperCameraParamGetAcquisitionFrameRateFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.获取相机参数失败));
             }
-            var currentMode = currEnable ? EnumTriggerMode.External : EnumTriggerMode.Off;
+            var currentMode = currEnable ? EnumTriggerMode.Line1 : EnumTriggerMode.Off;
             return new TriggerMode(
                 new List<EnumTriggerMode>() {
                     EnumTriggerMode.Off,
-                    EnumTriggerMode.External,
+                    EnumTriggerMode.Line1,
                 },
                 currentMode);
         }
@@ -424,7 +423,7 @@ namespace Cameras.Zenlano
             camera.GetSampleDirection(out EnumDirection dir);
             return new Cameras.Parms.SampleDirection(new List<EnumDirection>()
             {
-                EnumDirection.left_right, EnumDirection.right_left
+                EnumDirection.Original, EnumDirection.Reverse
             }, dir);
         }
 
@@ -432,7 +431,7 @@ namespace Cameras.Zenlano
         {
             var result = camera.SetSampleDirection(direction);
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.SmaVFlip);
+                InternalParamChanged?.Invoke(EnumParamType.SampleDirection);
 
             return result;
         }
@@ -442,7 +441,7 @@ namespace Cameras.Zenlano
             camera.GetBandDirection(out EnumDirection dir);
             return new Cameras.Parms.BandDirection(new List<EnumDirection>()
             {
-                EnumDirection.left_right, EnumDirection.right_left
+                EnumDirection.Original, EnumDirection.Reverse
             }, dir);
         }
 
@@ -450,7 +449,7 @@ namespace Cameras.Zenlano
         {
             var result = camera.SetBandDirection(direction);
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.BandVFlip);
+                InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.BandDirection);
 
             return result;
         }
@@ -479,13 +478,13 @@ namespace Cameras.Zenlano
         {
             return new BinningMode(new List<EnumBinningMode>()
             {
-                EnumBinningMode.Disable
-            },EnumBinningMode.Disable);
+                EnumBinningMode.Sum
+            },EnumBinningMode.Sum);
         }
 
         public override bool SetBinningMode(EnumBinningMode binningMode)
         {
-            var result = binningMode == EnumBinningMode.Disable;
+            var result = binningMode == EnumBinningMode.Sum;
             if (result)
                 InternalParamChanged?.Invoke(EnumParamType.BinningMode);
 
@@ -511,13 +510,13 @@ namespace Cameras.Zenlano
         {
             return new MechanicalShutter(new List<EnumMechanicalShutter>()
             {
-                EnumMechanicalShutter.Disable
-            }, EnumMechanicalShutter.Disable);
+                EnumMechanicalShutter.Off
+            }, EnumMechanicalShutter.Off);
         }
 
         public override bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
         {
-            var result = mechanicalShutter == EnumMechanicalShutter.Disable;
+            var result = mechanicalShutter == EnumMechanicalShutter.Off;
 
             if (result)
                 InternalParamChanged?.Invoke(EnumParamType.MechanicalShutter);
@@ -528,12 +527,12 @@ namespace Cameras.Zenlano
         public override Rotate GetRotate()
         {
             // 获取相机纠正
-            return new Rotate(new List<EnumRotate>(), EnumRotate.None);
+            return new Rotate(new List<EnumRotate>(), EnumRotate.RotateDegree0);
         }
 
         public override bool SetRotate(EnumRotate rotate)
         {
-            var result = rotate == EnumRotate.None;
+            var result = rotate == EnumRotate.RotateDegree0;
             if (result)
                 InternalParamChanged?.Invoke(EnumParamType.Rotate);
 

@@ -1,5 +1,3 @@
-using Cameras.Entitys;
-using Cameras.Imple;
 using Cameras.Zenlano.Entitys;
 using Cameras.Zenlano.Expands;
 using System;
@@ -35,9 +33,9 @@ namespace Cameras.Zenlano
                             {
                                 DeviceIndex = i,
                                 Device = result[i],
-                                SensorType = EnumSensorType.HSI_SB5,
+                                SensorType = EnumSensorType.CamTH,
                                 SensorSN = sn,
-                                ConnectionMethod = result[i].driverType == "NET" ? EnumConnectionMethod.Gige: cameraCmd.GetUSB3()
+                                ConnectionMethod = result[i].driverType == "NET" ? EnumConnectionMethod.GigE: cameraCmd.GetUSB3()
                             });
                     }
                 }
