@@ -285,6 +285,27 @@ namespace Cameras.Zenlano
             return new Cameras.Parms.BandBinning(list, currFormat);
         }
 
+        public override bool SetSampleBinning(EnumBinning binning)
+        {
+            var result = camera.SetSampleBinning(binning);
+            if (result)
+                InternalParamChanged?.Invoke(EnumParamType.SampleBinning, EnumParamType.Samples);
+
+            return result;
+        }
+
+        public override bool SetBandBinning(EnumBinning binning)
+        {
+            var result = camera.SetBandBinning(binning);
+            if (result)
+            {
+                zones.Clear();
+                InternalParamChanged?.Invoke(EnumParamType.BandBinning, EnumParamType.Bands, EnumParamType.BandROI);
+            }
+
+            return result;
+        }
+
         public override Cameras.Parms.Bands GetBands()
         {
             // 获取相机高度
@@ -333,6 +354,22 @@ namespace Cameras.Zenlano
                 zones1.Add(new BandZone(zone.Index, zone.Enable, new Integer(zone.Offset.Max, zone.Offset.Min, zone.Offset.Inc, zone.Offset.Value), new Integer(zone.Size.Max, zone.Size.Min, zone.Size.Inc, zone.Size.Value)));
             }
             return new BandROI(zones1);
+        }
+
+        public override bool SetBandROI(BandZone bandZone)
+        {
+            int top = bandZone.Offset.Value, height = bandZone.Size.Value;
+            if (bandZone.Index == 0 && !bandZone.Enable) // 0 通道关闭时恢复为整个窗口，同 OpenCamera
+                camera.GetHeightMax(out top, out height, out _, out _);
+
+            var result = camera.SetRoi(bandZone.Index, bandZone.Enable, top, height);
+            if (result)
+            {
+                zones.Clear();
+                InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands);
+            }
+
+            return result;
         }
 
         public override Cameras.Parms.TriggerActivation GetTriggerActivation()
