@@ -289,13 +289,13 @@ namespace Cameras.Garlalin
                     case 5:
                         switch (binning)
                         {
-                            case EnumBinning.One:
+                            case EnumBinning.Binning1:
                                 select = -1;
                                 break;
-                            case EnumBinning.Two:
+                            case EnumBinning.Binning2:
                                 select = 2;
                                 break;
-                            case EnumBinning.Four:
+                            case EnumBinning.Binning4:
                                 select = 5;
                                 break;
                         }
@@ -305,13 +305,13 @@ namespace Cameras.Garlalin
                     case 6:
                         switch (binning)
                         {
-                            case EnumBinning.One:
+                            case EnumBinning.Binning1:
                                 select = 0;
                                 break;
-                            case EnumBinning.Two:
+                            case EnumBinning.Binning2:
                                 select = 3;
                                 break;
-                            case EnumBinning.Four:
+                            case EnumBinning.Binning4:
                                 select = 6;
                                 break;
                         }
@@ -321,13 +321,13 @@ namespace Cameras.Garlalin
                     case 7:
                         switch (binning)
                         {
-                            case EnumBinning.One:
+                            case EnumBinning.Binning1:
                                 select = 1;
                                 break;
-                            case EnumBinning.Two:
+                            case EnumBinning.Binning2:
                                 select = 4;
                                 break;
-                            case EnumBinning.Four:
+                            case EnumBinning.Binning4:
                                 select = 7;
                                 break;
                         }
@@ -347,10 +347,10 @@ namespace Cameras.Garlalin
                 int select = -1;
                 switch (binning)
                 {
-                    case EnumBinning.Two:
+                    case EnumBinning.Binning2:
                         select = 2;
                         break;
-                    case EnumBinning.Four:
+                    case EnumBinning.Binning4:
                         select = 5;
                         break;
                 }
@@ -417,13 +417,13 @@ namespace Cameras.Garlalin
                     case 1:
                         switch (binning)
                         {
-                            case EnumBinning.One:
+                            case EnumBinning.Binning1:
                                 select = -1;
                                 break;
-                            case EnumBinning.Two:
+                            case EnumBinning.Binning2:
                                 select = 0;
                                 break;
-                            case EnumBinning.Four:
+                            case EnumBinning.Binning4:
                                 select = 1;
                                 break;
                         }
@@ -433,13 +433,13 @@ namespace Cameras.Garlalin
                     case 4:
                         switch (binning)
                         {
-                            case EnumBinning.One:
+                            case EnumBinning.Binning1:
                                 select = 2;
                                 break;
-                            case EnumBinning.Two:
+                            case EnumBinning.Binning2:
                                 select = 3;
                                 break;
-                            case EnumBinning.Four:
+                            case EnumBinning.Binning4:
                                 select = 4;
                                 break;
                         }
@@ -449,13 +449,13 @@ namespace Cameras.Garlalin
                     case 7:
                         switch (binning)
                         {
-                            case EnumBinning.One:
+                            case EnumBinning.Binning1:
                                 select = 5;
                                 break;
-                            case EnumBinning.Two:
+                            case EnumBinning.Binning2:
                                 select = 6;
                                 break;
-                            case EnumBinning.Four:
+                            case EnumBinning.Binning4:
                                 select = 7;
                                 break;
                         }
@@ -475,10 +475,10 @@ namespace Cameras.Garlalin
                 int select = -1;
                 switch (binning)
                 {
-                    case EnumBinning.Two:
+                    case EnumBinning.Binning2:
                         select = 0;
                         break;
-                    case EnumBinning.Four:
+                    case EnumBinning.Binning4:
                         select = 1;
                         break;
                 }
@@ -683,11 +683,11 @@ namespace Cameras.Garlalin
             switch (source)
             {
                 case 1:
-                    return EnumTriggerMode.ExternalTriggerImmediate;
+                    return EnumTriggerMode.Line1;
                 case 2:
-                    return EnumTriggerMode.ExternalTriggerDelay;
+                    return EnumTriggerMode.Line2;
                 case 6:
-                    return EnumTriggerMode.InternalTrigger;
+                    return EnumTriggerMode.Software;
                 default:
                     return null;
             }
@@ -703,11 +703,11 @@ namespace Cameras.Garlalin
         {
             switch (source)
             {
-                case EnumTriggerMode.ExternalTriggerImmediate:
+                case EnumTriggerMode.Line1:
                     return 1;
-                case EnumTriggerMode.ExternalTriggerDelay:
+                case EnumTriggerMode.Line2:
                     return 2;
-                case EnumTriggerMode.InternalTrigger:
+                case EnumTriggerMode.Software:
                     return 6;
             }
             throw new ArgumentOutOfRangeException(nameof(source));
@@ -791,7 +791,7 @@ namespace Cameras.Garlalin
                     value = DllModule.INS_Gige_SetIp(cameraHandle, newip, senser.GigE.SysMask, senser.GigE.SysGateway, true);
                     if (value == 1) { break; } else { number--; }
                 } while (number > 0);
-                if (value != 1) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraOpenFaile)); }
+                if (value != 1) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败)); }
                 senser.GigE.Ip = newip;
                 senser.GigE.Mask = senser.GigE.SysMask;
                 senser.GigE.Gateway = senser.GigE.SysGateway;
@@ -816,17 +816,17 @@ namespace Cameras.Garlalin
                         break;
                     }
                 }
-                if (!success) throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraOpenFaile));
+                if (!success) throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
 
             var result = DllModule.INS_OpenDevice(cameraHandle, usrConnectEventCallback, IntPtr.Zero);
-            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraOpenFaile)); }
+            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败)); }
             //关闭制冷功能
             SetParamInt("SensorTemperatureControlMode", 1);
             SetParamInt("Semi_AutoTemperature", 1);
 
             result = DllModule.INS_RegisterStreamEvent(cameraHandle, null, IntPtr.Zero);
-            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraOpenFaile)); }
+            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败)); }
 
             SetParamString("AcquisitionMode", "Continuous");
             //设置参数为默认值方便单次曝光时间为默认调试
@@ -841,10 +841,11 @@ namespace Cameras.Garlalin
         /// <exception cref="Exception"></exception>
         public override void CloseCamera()
         {
+            if (IsGrab) StopGrab();
             try
             {
                 int result = DllModule.INS_CloseDevice(cameraHandle); ;
-                if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraCloseFaile)); }
+                if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.关闭相机失败)); }
             }
             finally
             {
@@ -864,7 +865,7 @@ namespace Cameras.Garlalin
 
             int result;
             result = DllModule.INS_SetBufferCount(cameraHandle, cacheQuantity - 1);
-            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraGrabFail)); }
+            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败)); }
 
             GetParamInt("PixelFormat", out var format);
             GlobalPixelFormat = CastPixelFormat(format) ?? EnumPixelFormat.Mono8;
@@ -874,7 +875,7 @@ namespace Cameras.Garlalin
             CaptureThread.Start();
 
             result = DllModule.INS_StartStreaming(cameraHandle, null, IntPtr.Zero);
-            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraGrabFail)); }
+            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败)); }
 
             base.StartGrab();
         }
@@ -890,7 +891,7 @@ namespace Cameras.Garlalin
             CaptureThread.Join();
             int result = DllModule.INS_StopStreaming(cameraHandle);
 
-            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.CodeCameraStopFaile)); }
+            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.停止采集失败)); }
             base.StopGrab();
         }
 
@@ -916,12 +917,21 @@ namespace Cameras.Garlalin
         public override BandBinning GetBandBinning()//可用
         {
             var binning = GetHeightBinning();
-            return new BandBinning(new List<EnumBinning> { EnumBinning.One, EnumBinning.Two, EnumBinning.Four },(EnumBinning)binning);
+            return new BandBinning(new List<EnumBinning> { EnumBinning.Binning1, EnumBinning.Binning2, EnumBinning.Binning4 },(EnumBinning)binning);
+        }
+
+        public override bool SetBandBinning(EnumBinning binning)
+        {
+            var result = SetHeightBinning(binning);
+            if (result)
+                //波段合并  波段数  波段选择
+                InternalParamChanged?.Invoke(EnumParamType.BandBinning, EnumParamType.Bands, EnumParamType.BandROI);
+            return result;
         }
 
         public override BandDirection GetBandDirection()//不考虑
         {
-            return new BandDirection(new List<EnumDirection> { EnumDirection.Forward },EnumDirection.Forward);
+            return new BandDirection(new List<EnumDirection> { EnumDirection.Original },EnumDirection.Original);
         }
 
         public override BandROI GetBandROI()//可用 不同波段的数量 裁剪规则的限制
@@ -981,6 +991,27 @@ namespace Cameras.Garlalin
             return new BandROI(zonesCopy);
         }
 
+        public override bool SetBandROI(BandZone bandZone)
+        {
+            var binning = GetHeightBinning();
+            SensorHeightMax(binning, out var y, out var min, out var max, out var inc);
+            //区域起始行（传感器行），与 GetBandROI 的换算相反
+            var result = SetParamInt(string.Format("Region{0}StartLine", bandZone.Index + 1), (bandZone.Offset.Value + y) * binning);
+
+            //打开的区域从第一个起连续：打开第 i 个即打开它之前的全部，关闭第 i 个即关闭它及之后的全部
+            GetParamBoolean("MulLineROIEnable", out var enableMulti);
+            GetParamInt("ROINumber", out var roiNum);
+            roiNum = enableMulti ? roiNum : 0;
+            roiNum = bandZone.Enable ? Math.Max(roiNum, bandZone.Index + 1) : Math.Min(roiNum, bandZone.Index);
+            if (result && roiNum > 0)
+                result = SetParamInt("ROINumber", roiNum);
+            result = result && SetParamBoolean("MulLineROIEnable", roiNum > 0);
+            if (result)
+                //波段选择  波段数
+                InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands);
+            return result;
+        }
+
         public override Bands GetBands()//可用
         {
             var binning = GetHeightBinning();
@@ -1000,7 +1031,7 @@ namespace Cameras.Garlalin
 
         public override ExposureMode GetExposureMode()//不支持
         {
-            return new ExposureMode(new List<EnumExposureMode> { EnumExposureMode.Timed },EnumExposureMode.Timed);
+            return new ExposureMode(new List<EnumExposureMode> { EnumExposureMode.Off },EnumExposureMode.Off);
         }
 
         public override ExposureTime GetExposureTime()
@@ -1027,14 +1058,23 @@ namespace Cameras.Garlalin
         public override SampleBinning GetSampleBinning()
         {
             var binning = GetWidthBinning();
-            return new SampleBinning(new List<EnumBinning> { EnumBinning.One, EnumBinning.Two, EnumBinning.Four }, (EnumBinning)binning);
+            return new SampleBinning(new List<EnumBinning> { EnumBinning.Binning1, EnumBinning.Binning2, EnumBinning.Binning4 }, (EnumBinning)binning);
+        }
+
+        public override bool SetSampleBinning(EnumBinning binning)
+        {
+            var result = SetWidthBinging(binning);
+            if (result)
+                //空间合并  空间维数
+                InternalParamChanged?.Invoke(EnumParamType.SampleBinning, EnumParamType.Samples);
+            return result;
         }
 
         public override SampleDirection GetSampleDirection()
         {
             GetParamBoolean("ReverseX", out var pValue);
-            EnumDirection direction = pValue ? EnumDirection.Reverse : EnumDirection.Forward;
-            return new SampleDirection(new List<EnumDirection> { EnumDirection.Forward, EnumDirection.Reverse },
+            EnumDirection direction = pValue ? EnumDirection.Reverse : EnumDirection.Original;
+            return new SampleDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse },
                 direction);
         }
 
@@ -1067,16 +1107,16 @@ namespace Cameras.Garlalin
             EnumTriggerMode triggerMode;
             if (!flag)
             {
-                triggerMode = EnumTriggerMode.OFF;
+                triggerMode = EnumTriggerMode.Off;
             }
             else
             {
                 GetParamInt("TriggerSource", out var value);
-                triggerMode = CastTriggerSource(value) ?? EnumTriggerMode.ExternalTriggerImmediate;
+                triggerMode = CastTriggerSource(value) ?? EnumTriggerMode.Line1;
             }
 
-            return new TriggerMode(new List<EnumTriggerMode> { EnumTriggerMode.OFF, EnumTriggerMode.ExternalTriggerImmediate,
-                EnumTriggerMode.ExternalTriggerDelay,EnumTriggerMode.InternalTrigger }, triggerMode);
+            return new TriggerMode(new List<EnumTriggerMode> { EnumTriggerMode.Off, EnumTriggerMode.Line1,
+                EnumTriggerMode.Line2,EnumTriggerMode.Software }, triggerMode);
         }
 
         public override bool SetAcquisitionFrameRate(float frameRate)
@@ -1084,25 +1124,25 @@ namespace Cameras.Garlalin
             var result = SetParamInt("AcquisitionFrameRate", (int)frameRate);
             if (result)
                 //曝光率
-                InternalParamChanged?.Invoke(EnumParamType.CCD_FrameRate);
+                InternalParamChanged?.Invoke(EnumParamType.AcquisitionFrameRate);
             return result;
         }
 
         public override bool SetBandDirection(EnumDirection direction)
         {
-            bool result = direction == EnumDirection.Forward;
+            bool result = direction == EnumDirection.Original;
             if (result)
                 //波段选择  波段数
-                InternalParamChanged?.Invoke(EnumParamType.CCD_BandSelect, EnumParamType.CCD_BandNum);
+                InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands);
             return result;
         }
 
         public override bool SetExposureMode(EnumExposureMode exposureMode)
         {
-            bool result = exposureMode == EnumExposureMode.Timed;
+            bool result = exposureMode == EnumExposureMode.Off;
             if (result)
                 //曝光模式
-                InternalParamChanged?.Invoke(EnumParamType.CCD_ExposureMode);
+                InternalParamChanged?.Invoke(EnumParamType.ExposureMode);
             return result;
         }
 
@@ -1111,7 +1151,7 @@ namespace Cameras.Garlalin
             var result = SetParamInt("ExposureTime", (int)exposureTime);
             if (result)
                 //行周期  曝光率
-                InternalParamChanged?.Invoke(EnumParamType.CCD_ExposureTime, EnumParamType.CCD_FrameRate);
+                InternalParamChanged?.Invoke(EnumParamType.ExposureTime, EnumParamType.AcquisitionFrameRate);
             return result;
         }
 
@@ -1121,7 +1161,7 @@ namespace Cameras.Garlalin
             bool result = SetParamFloat("DigitalGain", gain);
             if (result)
                 //模拟增益
-                InternalParamChanged?.Invoke(EnumParamType.CCD_Gain);
+                InternalParamChanged?.Invoke(EnumParamType.Gain);
             return result;
         }
 
@@ -1130,7 +1170,7 @@ namespace Cameras.Garlalin
             var result = SetParamInt("PixelFormat", CastPixelFormat(pixelFormat));
             if (result)
                 //相机数据格式  曝光率
-                InternalParamChanged?.Invoke(EnumParamType.CCD_DataFormat, EnumParamType.CCD_FrameRate);
+                InternalParamChanged?.Invoke(EnumParamType.PixelFormat, EnumParamType.AcquisitionFrameRate);
             return result;
         }
 
@@ -1140,7 +1180,7 @@ namespace Cameras.Garlalin
             bool oper = SetParamBoolean("ReverseX", result);
             if (oper)
                 //相机镜像
-                InternalParamChanged?.Invoke(EnumParamType.CCD_MirrorSwitch);
+                InternalParamChanged?.Invoke(EnumParamType.SampleDirection);
             return oper;
         }
 
@@ -1159,7 +1199,7 @@ namespace Cameras.Garlalin
             var oper = SetParamInt("TriggerActivation", result);
             if (oper)
                 //触发极性
-                InternalParamChanged?.Invoke(EnumParamType.CCD_TriggerPolarity);
+                InternalParamChanged?.Invoke(EnumParamType.TriggerActivation);
             return oper;
         }
 
@@ -1167,7 +1207,7 @@ namespace Cameras.Garlalin
         {
             bool oper;
 
-            if (triggerMode == EnumTriggerMode.OFF)
+            if (triggerMode == EnumTriggerMode.Off)
             {
                 oper = SetParamBoolean("TriggerMode", false);
             }
@@ -1181,7 +1221,7 @@ namespace Cameras.Garlalin
 
             if (oper)
                 //触发方式
-                InternalParamChanged?.Invoke(EnumParamType.CCD_TriggerMode);
+                InternalParamChanged?.Invoke(EnumParamType.TriggerMode);
             return oper;
         }
 
@@ -1198,7 +1238,7 @@ namespace Cameras.Garlalin
         {
             var result = true;
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.CCD_TriggerMode);
+                InternalParamChanged?.Invoke(EnumParamType.DigitalShift);
             return result;
         }
 
@@ -1228,7 +1268,7 @@ namespace Cameras.Garlalin
         {
             var result = SetParamInt("binning_mode", (int)binningMode);
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.CCD_Sensor_Mode);
+                InternalParamChanged?.Invoke(EnumParamType.BinningMode);
             return result;
         }
 
@@ -1250,7 +1290,7 @@ namespace Cameras.Garlalin
         {
             var result = true;
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.CCD_Mode_Calibrate);
+                InternalParamChanged?.Invoke(EnumParamType.AutoExposureTimeUpperLimit);
             return result;
         }
         /// <summary>
@@ -1259,7 +1299,7 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public override MechanicalShutter GetMechanicalShutter()
         {
-            var autoExposureTimeUpperLimit = new MechanicalShutter(new List<EnumMechanicalShutter>() { EnumMechanicalShutter.OFF }, EnumMechanicalShutter.OFF);
+            var autoExposureTimeUpperLimit = new MechanicalShutter(new List<EnumMechanicalShutter>() { EnumMechanicalShutter.Off }, EnumMechanicalShutter.Off);
             return autoExposureTimeUpperLimit;
         }
 
@@ -1270,9 +1310,9 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public override bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
         {
-            var result = mechanicalShutter == EnumMechanicalShutter.OFF;
+            var result = mechanicalShutter == EnumMechanicalShutter.Off;
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.CCD_NatVideo);
+                InternalParamChanged?.Invoke(EnumParamType.MechanicalShutter);
             return result;
         }
 
@@ -1282,7 +1322,7 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public override Rotate GetRotate()
         {
-            var rotate = new Rotate(new List<EnumRotate>() { }, EnumRotate.Off);
+            var rotate = new Rotate(new List<EnumRotate>() { }, EnumRotate.RotateDegree0);
             return rotate;
         }
 
@@ -1293,9 +1333,9 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public override bool SetRotate(EnumRotate rotate)
         {
-            var result = rotate == EnumRotate.Off;
+            var result = rotate == EnumRotate.RotateDegree0;
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.CCD_RotateSwitch);
+                InternalParamChanged?.Invoke(EnumParamType.Rotate);
             return result;
         }
 
@@ -1309,7 +1349,7 @@ namespace Cameras.Garlalin
         {
             var result = userSet == EnumUserSet.Default;
             if (result)
-                InternalParamChanged?.Invoke(EnumParamType.CCD_UserSetSelector);
+                InternalParamChanged?.Invoke(EnumParamType.UserSetSelector);
             return result;
         }
 
