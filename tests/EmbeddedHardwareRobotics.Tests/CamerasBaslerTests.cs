@@ -37,7 +37,7 @@ namespace EmbeddedHardwareRobotics.Tests
             return camera;
         }
 
-        static List<GrabData> Grab(Cameras.Camera camera, int count, Action whileGrabbing = null)
+        internal static List<GrabData> Grab(Cameras.Camera camera, int count, Action whileGrabbing = null)
         {
             var frames = new List<GrabData>();
             camera.GrabedData += d => { lock (frames) frames.Add(d); };

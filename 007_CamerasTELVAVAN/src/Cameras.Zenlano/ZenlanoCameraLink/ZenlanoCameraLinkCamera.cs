@@ -78,7 +78,7 @@ namespace Cameras.ZenlanoCameraLink
             var filename = GetCCFPath(MaxWidth, MaxHeight, Bitdepth);
             if (string.IsNullOrEmpty(filename) || !File.Exists(filename))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraFileLost));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.未找到采集卡配置文件));
             }
             if (cameraLink != null)
             {
@@ -90,15 +90,15 @@ namespace Cameras.ZenlanoCameraLink
             cameraLink.FrameReceived += CameraLink_FrameReceived;
             if (cameraLink == null)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraOpenFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }
             //打开相机
             if (!ZenlanoCameraCmdExtern.Init())
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraOpenFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             if (!ZenlanoCameraCmdExtern.OpenCOM(cmaerainfo.Device))
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraConnectFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.未找到串口));
             if (!ZenlanoCameraCmdExtern.StartCOM())
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraConnectFail));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.未找到串口));
 
             var offsetY = 0;
             var offsetX = 0;
@@ -134,7 +134,7 @@ namespace Cameras.ZenlanoCameraLink
         {
             if (!IsOpen || IsGrab) return;
             if (cameraLink == null)
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraNotOpen));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败));
             ZenlanoCameraCmdExtern.GetRoi(out _, out _, out var width, out var height);
             cameraLink.SetBitDepth(14);
             cameraLink.SetHeight(height);
@@ -158,7 +158,7 @@ namespace Cameras.ZenlanoCameraLink
         public override void StopGrab()
         {
             if (cameraLink == null)
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraNotGrab));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.停止采集失败));
             cameraLink.StopGrab();
             base.StopGrab();
         }
@@ -184,14 +184,14 @@ namespace Cameras.ZenlanoCameraLink
         }
         /// <summary>
         /// 曝光模式
-        /// 固定模式：EnumExposureMode.OFF
+        /// 固定模式：EnumExposureMode.Off
         /// 连续模式：EnumExposureMode.Continuous
         /// 单帧模式： EnumExposureMode.Once
         /// </summary>
         /// <returns></returns>
         public override ExposureMode GetExposureMode()
         {
-            var mode = EnumExposureMode.OFF;
+            var mode = EnumExposureMode.Off;
             return new ExposureMode(new List<EnumExposureMode> { mode }, mode);
         }
         /// <summary>
@@ -236,7 +236,7 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override PixelFormat GetPixelFormat()
         {
-            var mode = EnumPixelFormat.Gray14;
+            var mode = EnumPixelFormat.Mono14;
             return new PixelFormat(new List<EnumPixelFormat> { mode }, mode);
         }
         /// <summary>
@@ -246,7 +246,7 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override SampleBinning GetSampleBinning()
         {
-            EnumBinning binning = EnumBinning.X1;
+            EnumBinning binning = EnumBinning.Binning1;
             return new SampleBinning(new List<EnumBinning> { binning }, binning);
         }
         /// <summary>
@@ -272,7 +272,7 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override BandBinning GetBandBinning()
         {
-            EnumBinning binning = EnumBinning.X1;
+            EnumBinning binning = EnumBinning.Binning1;
             return new BandBinning(new List<EnumBinning> { binning }, binning);
         }
 
@@ -314,6 +314,25 @@ namespace Cameras.ZenlanoCameraLink
                 });
         }
         /// <summary>
+        /// 设置波段区域（相机只有一个窗口，关闭时为全高）
+        /// </summary>
+        /// <param name="bandZone"></param>
+        /// <returns></returns>
+        public override bool SetBandROI(BandZone bandZone)
+        {
+            ZenlanoCameraCmdExtern.GetRoi(out var offsetY, out _, out var width, out _);
+            var offsetX = bandZone.Enable ? bandZone.Offset.Value : 0;
+            var height = bandZone.Enable && bandZone.Size.Value > 0 ? bandZone.Size.Value : MaxHeight;
+            if (_inf?.ToCameraWaveLengthByBandNumber(1) > 0)
+            {
+                offsetX += _inf.ToCameraWaveLengthByBandStart(1);
+                height = Math.Min(height, _inf.ToCameraWaveLengthByBandNumber(1));
+            }
+            var flag = ZenlanoCameraCmdExtern.SetRoi(offsetY, offsetX, width, height);
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands, EnumParamType.Wavelength);
+            return flag;
+        }
+        /// <summary>
         /// 	触发边沿
         /// FallingEdge：下降沿；
         /// RisingEdge：上升沿；
@@ -341,8 +360,8 @@ namespace Cameras.ZenlanoCameraLink
             {
                 throw new Exception("GetTriggerMode fail");
             }
-            var mode = trigger ? EnumTriggerMode.Off : EnumTriggerMode.On;
-            return new TriggerMode(new List<EnumTriggerMode> { EnumTriggerMode.Off, EnumTriggerMode.On }, mode);
+            var mode = trigger ? EnumTriggerMode.Off : EnumTriggerMode.Line1;
+            return new TriggerMode(new List<EnumTriggerMode> { EnumTriggerMode.Off, EnumTriggerMode.Line1 }, mode);
         }
 
         /// <summary>
@@ -363,8 +382,8 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetExposureMode(EnumExposureMode exposureAuto)
         {
-            var flag = exposureAuto == EnumExposureMode.OFF;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.ExposureAuto);
+            var flag = exposureAuto == EnumExposureMode.Off;
+            if (flag) InternalParamChanged?.Invoke(EnumParamType.ExposureMode);
             return flag;
         }
         /// <summary>
@@ -392,7 +411,7 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetPixelFormat(EnumPixelFormat pixelFormat)
         {
-            var flag = pixelFormat == EnumPixelFormat.Gray14;
+            var flag = pixelFormat == EnumPixelFormat.Mono14;
             //更改采集位数会清空之前的设置
             if (flag) InternalParamChanged?.Invoke(EnumParamType.PixelFormat);
             return flag;
@@ -402,7 +421,7 @@ namespace Cameras.ZenlanoCameraLink
         /// </summary>
         public override bool SetSampleBinning(EnumBinning binning)
         {
-            var flag = binning == EnumBinning.X1;
+            var flag = binning == EnumBinning.Binning1;
             InternalParamChanged?.Invoke(EnumParamType.SampleBinning);
             return flag;
         }
@@ -413,7 +432,7 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetBandBinning(EnumBinning binning)
         {
-            var flag = binning == EnumBinning.X1;
+            var flag = binning == EnumBinning.Binning1;
             if (flag) InternalParamChanged?.Invoke(EnumParamType.BandBinning);
             return flag;
         }
@@ -447,8 +466,8 @@ namespace Cameras.ZenlanoCameraLink
         public override SampleDirection GetSampleDirection()
         {
             ZenlanoCameraCmdExtern.GetHFlip(out var hfilp);
-            var direction = hfilp ? EnumDirection.Reverse : EnumDirection.Forward;
-            return new SampleDirection(new List<EnumDirection> { EnumDirection.Forward, EnumDirection.Reverse }, direction);
+            var direction = hfilp ? EnumDirection.Reverse : EnumDirection.Original;
+            return new SampleDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, direction);
         }
 
         public override bool SetSampleDirection(EnumDirection direction)
@@ -466,8 +485,8 @@ namespace Cameras.ZenlanoCameraLink
         public override BandDirection GetBandDirection()
         {
             ZenlanoCameraCmdExtern.GetVFlip(out var vfilp);
-            var direction = vfilp ? EnumDirection.Reverse : EnumDirection.Forward;
-            return new BandDirection(new List<EnumDirection> { EnumDirection.Forward, EnumDirection.Reverse }, direction);
+            var direction = vfilp ? EnumDirection.Reverse : EnumDirection.Original;
+            return new BandDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, direction);
         }
 
         public override bool SetBandDirection(EnumDirection direction)
@@ -492,12 +511,12 @@ namespace Cameras.ZenlanoCameraLink
 
         public override BinningMode GetBinningMode()
         {
-            return new BinningMode(new List<EnumBinningMode> { EnumBinningMode.Off }, EnumBinningMode.Off);
+            return new BinningMode(new List<EnumBinningMode> { EnumBinningMode.Sum }, EnumBinningMode.Sum);
         }
 
         public override bool SetBinningMode(EnumBinningMode binningMode)
         {
-            var flag = binningMode == EnumBinningMode.Off;
+            var flag = binningMode == EnumBinningMode.Sum;
             if (flag) InternalParamChanged?.Invoke(EnumParamType.BinningMode);
             return flag;
         }
@@ -517,23 +536,23 @@ namespace Cameras.ZenlanoCameraLink
 
         public override MechanicalShutter GetMechanicalShutter()
         {
-            return new MechanicalShutter(new List<EnumMechanicalShutter> { EnumMechanicalShutter.Close }, EnumMechanicalShutter.Close);
+            return new MechanicalShutter(new List<EnumMechanicalShutter> { EnumMechanicalShutter.Off }, EnumMechanicalShutter.Off);
         }
 
         public override bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
         {
-            var flag = mechanicalShutter == EnumMechanicalShutter.Close;
+            var flag = mechanicalShutter == EnumMechanicalShutter.Off;
             if (flag) InternalParamChanged?.Invoke(EnumParamType.MechanicalShutter);
             return flag;
         }
         public override Rotate GetRotate()
         {
-            return new Rotate(new List<EnumRotate> { }, EnumRotate.RotateNone);
+            return new Rotate(new List<EnumRotate> { }, EnumRotate.RotateDegree0);
         }
 
         public override bool SetRotate(EnumRotate rotate)
         {
-            var flag = rotate == EnumRotate.RotateNone;
+            var flag = rotate == EnumRotate.RotateDegree0;
             if (flag) InternalParamChanged?.Invoke(EnumParamType.Rotate);
             return flag;
         }

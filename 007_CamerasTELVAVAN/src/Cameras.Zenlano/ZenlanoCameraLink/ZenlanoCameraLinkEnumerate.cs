@@ -31,10 +31,10 @@ namespace Cameras.ZenlanoCameraLink
                             cameras.Add(new ZenlanoCameraLinkInfo()
                             {
                                 Device = com,
-                                SensorType = EnumSensorType.CameraLink,
+                                SensorType = EnumSensorType.CamTHCL,
                                 SensorSN = sn,
                                 Resource = resource,
-                                ConnectionMethod = EnumConnectionMethod.CameraLinkCL,
+                                ConnectionMethod = EnumConnectionMethod.CameraLink,
                             });
                         }
                     }
