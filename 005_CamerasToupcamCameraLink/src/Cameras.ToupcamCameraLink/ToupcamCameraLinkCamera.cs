@@ -1,7 +1,7 @@
 using Cameras.Parms;
 using Cameras.Tools;
 using Cameras.ToupcamCameraLink.Entitys;
-using Cameras.ToupcamCameraLink.Expands;
+using Cameras.ZenlanoCameraLink.Expands;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +11,7 @@ namespace Cameras.ToupcamCameraLink
 {
     public class ToupcamCameraLinkCamera : Camera
     {
-        private ToupcamCameraLinkExtern cameraLink;
+        private ZenlanoCameraLinkExtern cameraLink;
 
         private readonly ToupcamCameraCmdExterm camera;
 
@@ -45,7 +45,7 @@ namespace Cameras.ToupcamCameraLink
             CheckCameraInfo();
             if (!camera.Init(cmaerainfo.PortNum))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.ERRCODE_5));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.初始化相机失败));
             }
             //波段采集起始位必须为波段递增值的整数倍
             var cwl = _inf.ToCameraWaveLength();
@@ -57,7 +57,7 @@ namespace Cameras.ToupcamCameraLink
             var ccfPath = GetCCFPath(width, height, (int)format);
             if (string.IsNullOrEmpty(ccfPath) || !File.Exists(ccfPath))
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.ERRCODE_2));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.未找到采集卡配置文件));
             }
             //如果之前有打开过,先释放当前打开
             if (cameraLink != null)
@@ -66,11 +66,11 @@ namespace Cameras.ToupcamCameraLink
                 cameraLink.Dispose();
                 cameraLink = null;
             }
-            cameraLink = new ToupcamCameraLinkExtern(cmaerainfo.Resource, ccfPath, 128);
+            cameraLink = new ZenlanoCameraLinkExtern(cmaerainfo.Resource, ccfPath, 128);
             cameraLink.FrameReceived += CameraLink_FrameReceived;
             if (cameraLink == null)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.ERRCODE_5));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.初始化相机失败));
             }
             //频阅顺序模式
             camera.SetExpoReadMode(1);
@@ -97,7 +97,7 @@ namespace Cameras.ToupcamCameraLink
         {
             if (cameraLink == null)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.ERRCODE_10));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败));
             }
             //相机录制前设置
             camera.GetBandROI(out var bstart, out var bend, out var BandCount);
@@ -130,7 +130,7 @@ namespace Cameras.ToupcamCameraLink
         {
             if (cameraLink == null)
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.ERRCODE_11));
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.停止采集失败));
             }
             cameraLink.StopGrab();
             base.StopGrab();
@@ -175,10 +175,24 @@ namespace Cameras.ToupcamCameraLink
             return new SampleBinning(range, current);
         }
 
+        public override bool SetSampleBinning(EnumBinning binning)
+        {
+            var ok = camera.SetSampleBinning(binning);
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.SampleBinning);
+            return ok;
+        }
+
         public override BandBinning GetBandBinning()
         {
             camera.GetBandBinning(out var current, out var range);
             return new BandBinning(range, current);
+        }
+
+        public override bool SetBandBinning(EnumBinning binning)
+        {
+            var ok = camera.SetBandBinning(binning);
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.BandBinning);
+            return ok;
         }
 
         public override Cameras.Parms.PixelFormat GetPixelFormat()
@@ -250,6 +264,21 @@ namespace Cameras.ToupcamCameraLink
                 bandZones.Add(bandZone);
             }
             return new Cameras.Parms.BandROI(bandZones);
+        }
+
+        public override bool SetBandROI(Cameras.Parms.BandZone bandZone)
+        {
+            //替换该序号的波段区域,只下发打开的区域,都关闭时恢复整个波段
+            camera.GetBandROI(out var bstart, out var bend, out var BandCount);
+            if (bandZone.Index < 0 || bandZone.Index >= bend.Length) return false;
+            bstart[bandZone.Index] = bandZone.Offset.Value;
+            bend[bandZone.Index] = bandZone.Enable ? bandZone.Size.Value : BandCount;
+            var zones = Enumerable.Range(0, bend.Length).Where(i => bend[i] < BandCount).ToArray();
+            var ok = zones.Length == 0
+                ? camera.SetBandROI(new int[1], new int[1])
+                : camera.SetBandROI(zones.Select(i => bstart[i]).ToArray(), zones.Select(i => bend[i]).ToArray());
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands);
+            return ok;
         }
 
         public override Gain GetGain()
@@ -362,12 +391,12 @@ namespace Cameras.ToupcamCameraLink
 
         public override Rotate GetRotate()
         {
-            return new Rotate(new List<EnumRotate>(), EnumRotate.Normal);
+            return new Rotate(new List<EnumRotate>(), EnumRotate.RotateDegree0);
         }
 
         public override bool SetRotate(EnumRotate rotate)
         {
-            var ok = rotate == EnumRotate.Normal;
+            var ok = rotate == EnumRotate.RotateDegree0;
             if (ok) InternalParamChanged?.Invoke(EnumParamType.Rotate);
             return ok;
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cameras.ToupcamCameraLink.Expands;
+using Cameras.ZenlanoCameraLink.Expands;
 using Cameras.ToupcamCameraLink.Entitys;
 using Cameras.Tools;
 
@@ -20,13 +20,13 @@ namespace Cameras.ToupcamCameraLink
                 int portNum = Convert.ToInt32(n.TrimStart(new char[] { 'C', 'O', 'M' }));
                 if (camera.Init(portNum) && camera.GetSN(out var sn) && !string.IsNullOrEmpty(sn))
                 {
-                    var resource = ToupcamCameraLinkExtern.GetAvailableAcquisitionResources().Where(x => x.ResourceName.Contains("CameraLink Full Mono")).FirstOrDefault();
+                    var resource = ZenlanoCameraLinkExtern.GetAvailableAcquisitionResources().Where(x => x.ResourceName.Contains("CameraLink Full Mono")).FirstOrDefault();
                     if (resource != null)
                     {
                         cameras.Add(new ToupcamCameraLinkInfo()
                         {
                             SensorSN = sn,
-                            SensorType = EnumSensorType.Spatial,
+                            SensorType = EnumSensorType.CamTCL,
                             PortNum = portNum,
                             Resource = resource,
                             ConnectionMethod = EnumConnectionMethod.CameraLink,

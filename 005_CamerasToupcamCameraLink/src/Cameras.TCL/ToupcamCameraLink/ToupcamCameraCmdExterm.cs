@@ -99,11 +99,11 @@ namespace Cameras.ToupcamCameraLink
 
             cameraCmd.GetModel(out var model);
 
-            if (cameraCmd.IsSupportBitdepth(8)) supportedFormats.Add(EnumPixelFormat.Bit8);
-            if (cameraCmd.IsSupportBitdepth(10)) supportedFormats.Add(EnumPixelFormat.Bit10);
-            if (cameraCmd.IsSupportBitdepth(12)) supportedFormats.Add(EnumPixelFormat.Bit12);
-            if (cameraCmd.IsSupportBitdepth(14)) supportedFormats.Add(EnumPixelFormat.Bit14);
-            if (cameraCmd.IsSupportBitdepth(16)) supportedFormats.Add(EnumPixelFormat.Bit16);
+            if (cameraCmd.IsSupportBitdepth(8)) supportedFormats.Add(EnumPixelFormat.Mono8);
+            if (cameraCmd.IsSupportBitdepth(10)) supportedFormats.Add(EnumPixelFormat.Mono10);
+            if (cameraCmd.IsSupportBitdepth(12)) supportedFormats.Add(EnumPixelFormat.Mono12);
+            if (cameraCmd.IsSupportBitdepth(14)) supportedFormats.Add(EnumPixelFormat.Mono14);
+            if (cameraCmd.IsSupportBitdepth(16)) supportedFormats.Add(EnumPixelFormat.Mono16);
 
             return true;
         }
@@ -302,8 +302,8 @@ namespace Cameras.ToupcamCameraLink
         internal bool GetTriggerMode(out EnumTriggerMode triggerMode, out System.Collections.Generic.List<EnumTriggerMode> supportedModes)
         {
             bool isTriggerEnabled = cameraCmd.TriggerEnabled;
-            triggerMode = isTriggerEnabled ? EnumTriggerMode.Input : EnumTriggerMode.Off;
-            supportedModes = new System.Collections.Generic.List<EnumTriggerMode> { EnumTriggerMode.Off, EnumTriggerMode.Input };
+            triggerMode = isTriggerEnabled ? EnumTriggerMode.Line1 : EnumTriggerMode.Off;
+            supportedModes = new System.Collections.Generic.List<EnumTriggerMode> { EnumTriggerMode.Off, EnumTriggerMode.Line1 };
             return true;
         }
 
@@ -315,15 +315,15 @@ namespace Cameras.ToupcamCameraLink
 
         internal bool GetTriggerActivation(out EnumTriggerActivation triggerActivation, out System.Collections.Generic.List<EnumTriggerActivation> supportedActivations)
         {
-            triggerActivation = EnumTriggerActivation.RISING_EDGE;
+            triggerActivation = EnumTriggerActivation.RisingEdge;
             switch (cameraCmd.InputActivation)
             {
-                case 0: triggerActivation = EnumTriggerActivation.RISING_EDGE; break;
-                case 1: triggerActivation = EnumTriggerActivation.FALLING_EDGE; break;
-                case 2: triggerActivation = EnumTriggerActivation.LEVEL_HIGH; break;
-                case 3: triggerActivation = EnumTriggerActivation.LEVEL_LOW; break;
+                case 0: triggerActivation = EnumTriggerActivation.RisingEdge; break;
+                case 1: triggerActivation = EnumTriggerActivation.FallingEdge; break;
+                case 2: triggerActivation = EnumTriggerActivation.LevelHigh; break;
+                case 3: triggerActivation = EnumTriggerActivation.LevelLow; break;
             }
-            supportedActivations = new System.Collections.Generic.List<EnumTriggerActivation> { EnumTriggerActivation.RISING_EDGE, EnumTriggerActivation.FALLING_EDGE, EnumTriggerActivation.LEVEL_HIGH, EnumTriggerActivation.LEVEL_LOW };
+            supportedActivations = new System.Collections.Generic.List<EnumTriggerActivation> { EnumTriggerActivation.RisingEdge, EnumTriggerActivation.FallingEdge, EnumTriggerActivation.LevelHigh, EnumTriggerActivation.LevelLow };
             return true;
         }
 
@@ -331,10 +331,10 @@ namespace Cameras.ToupcamCameraLink
         {
             switch (triggerActivation)
             {
-                case EnumTriggerActivation.RISING_EDGE: cameraCmd.InputActivation = 0; break;
-                case EnumTriggerActivation.FALLING_EDGE: cameraCmd.InputActivation = 1; break;
-                case EnumTriggerActivation.LEVEL_HIGH: cameraCmd.InputActivation = 2; break;
-                case EnumTriggerActivation.LEVEL_LOW: cameraCmd.InputActivation = 3; break;
+                case EnumTriggerActivation.RisingEdge: cameraCmd.InputActivation = 0; break;
+                case EnumTriggerActivation.FallingEdge: cameraCmd.InputActivation = 1; break;
+                case EnumTriggerActivation.LevelHigh: cameraCmd.InputActivation = 2; break;
+                case EnumTriggerActivation.LevelLow: cameraCmd.InputActivation = 3; break;
             }
             return true;
         }
@@ -384,8 +384,8 @@ namespace Cameras.ToupcamCameraLink
 
         internal bool GetExposureMode(out EnumExposureMode exposureMode, out System.Collections.Generic.List<EnumExposureMode> supportedModes)
         {
-            exposureMode = cameraCmd.AutoExposure ? EnumExposureMode.AutoOnce : EnumExposureMode.Off;
-            supportedModes = new System.Collections.Generic.List<EnumExposureMode> { EnumExposureMode.Off, EnumExposureMode.AutoOnce };
+            exposureMode = cameraCmd.AutoExposure ? EnumExposureMode.Once : EnumExposureMode.Off;
+            supportedModes = new System.Collections.Generic.List<EnumExposureMode> { EnumExposureMode.Off, EnumExposureMode.Once };
             return true;
         }
 
@@ -398,7 +398,7 @@ namespace Cameras.ToupcamCameraLink
                     autoExposure = false;
                     break;
                 case EnumExposureMode.Continuous:
-                case EnumExposureMode.AutoOnce:
+                case EnumExposureMode.Once:
                     autoExposure = true;
                     break;
             }
@@ -408,26 +408,26 @@ namespace Cameras.ToupcamCameraLink
 
         internal bool GetSampleDirection(out EnumDirection direction, out System.Collections.Generic.List<EnumDirection> supportedDirections)
         {
-            direction = EnumDirection.Forward;
-            supportedDirections = new System.Collections.Generic.List<EnumDirection> {EnumDirection.Forward};
+            direction = EnumDirection.Original;
+            supportedDirections = new System.Collections.Generic.List<EnumDirection> {EnumDirection.Original};
             return true;
         }
 
         internal bool SetSampleDirection(EnumDirection direction)
         {
-            return direction == EnumDirection.Forward;
+            return direction == EnumDirection.Original;
         }
 
         internal bool GetBandDirection(out EnumDirection direction, out System.Collections.Generic.List<EnumDirection> supportedDirections)
         {
-            direction = EnumDirection.Forward;
-            supportedDirections = new System.Collections.Generic.List<EnumDirection> { EnumDirection.Forward };
+            direction = EnumDirection.Original;
+            supportedDirections = new System.Collections.Generic.List<EnumDirection> { EnumDirection.Original };
             return true;
         }
 
         internal bool SetBandDirection(EnumDirection direction)
         {
-            return direction == EnumDirection.Forward;
+            return direction == EnumDirection.Original;
         }
 
         internal bool SoftwareTrigger()
@@ -466,24 +466,24 @@ namespace Cameras.ToupcamCameraLink
 
         internal bool GetMechanicalShutter(out EnumMechanicalShutter mechanicalShutter, out System.Collections.Generic.List<EnumMechanicalShutter> supportedShutters)
         {
-            mechanicalShutter = EnumMechanicalShutter.Open;
-            supportedShutters = new System.Collections.Generic.List<EnumMechanicalShutter> { EnumMechanicalShutter.Open };
+            mechanicalShutter = EnumMechanicalShutter.On;
+            supportedShutters = new System.Collections.Generic.List<EnumMechanicalShutter> { EnumMechanicalShutter.On };
 
             if (cameraCmd.IsSupportShutter)
             {
-                mechanicalShutter = cameraCmd.Shutter == 1 ? EnumMechanicalShutter.Open : EnumMechanicalShutter.Close;
-                supportedShutters.Add(EnumMechanicalShutter.Close);
+                mechanicalShutter = cameraCmd.Shutter == 1 ? EnumMechanicalShutter.On : EnumMechanicalShutter.Off;
+                supportedShutters.Add(EnumMechanicalShutter.Off);
             }
             return true;
         }
 
         internal bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
         {
-            bool ret = mechanicalShutter == EnumMechanicalShutter.Open;
+            bool ret = mechanicalShutter == EnumMechanicalShutter.On;
             if (cameraCmd.IsSupportShutter)
             {
-                cameraCmd.Shutter = mechanicalShutter == EnumMechanicalShutter.Open ? 1 : 0;
-                ret = cameraCmd.Shutter == (mechanicalShutter == EnumMechanicalShutter.Open ? 1 : 0);
+                cameraCmd.Shutter = mechanicalShutter == EnumMechanicalShutter.On ? 1 : 0;
+                ret = cameraCmd.Shutter == (mechanicalShutter == EnumMechanicalShutter.On ? 1 : 0);
             }
             return ret;
         }
