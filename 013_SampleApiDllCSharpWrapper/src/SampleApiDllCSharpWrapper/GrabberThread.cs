@@ -25,7 +25,42 @@ namespace IXMELIO
     private bool m_IsRun;
     private bool m_IsFinishGrab;
 
-    private unsafe BrateLio.Ranger3* mp_R3;
+    private readonly Func<CSImgT> m_grab;
+
+    public GrabberThread(Func<CSImgT> grab)
+    {
+      m_grab = grab;
+      m_req = RequireCode.REQ_Nothing;
+      m_sleepTime = 50u;
+      m_IsFinishGrab = true;
+    }
+
+    public void run()
+    {
+      m_IsRun = true;
+      while (true)
+      {
+        if (_doRequest()) break;
+        if (m_req == RequireCode.REQ_Nothing)
+        {
+          m_IsFinishGrab = false;
+          CSImgT img = m_grab();
+          if (img != null)
+          {
+            lock (locker_data)
+            {
+              m_ImageData.Add(img);
+              m_IsGrabbed = true;
+            }
+          }
+          m_IsFinishGrab = true;
+        }
+        if (_doRequest()) break;
+        Module1.Sleep((uint)getSleepTime());
+      }
+      _clear_and_break();
+      m_IsRun = false;
+    }
 
     private void ReleaseImageData()
     {

@@ -9,8 +9,21 @@ namespace IXMELIO.TRI
 		private bool m_enable_CPP_Grab_thread;
 		private System.Threading.Thread m_Thread;
 		private GrabberThread mp_gt;
-		private object locker_GetData;
-		private object locker_Start;
+		private object locker_GetData = new object();
+		private object locker_Start = new object();
+
+		public unsafe Trispector(string ip_mac, bool isIP)
+		{
+			mp_tri = Module1.NewTrispector(ip_mac, isIP);
+			mp_gt = new GrabberThread(GrabOne);
+		}
+
+		private unsafe CSImgT GrabOne()
+		{
+			ushort[] range; int width, height; long id;
+			return Module1.GetTrispectorImage(mp_tri, out range, out width, out height, out id) == SickCam.CAM_STATUS.All_OK
+				? new CSImgT(id, width, height, range) : null;
+		}
 
 		private unsafe void ReleaseNative()
 		{

@@ -1,15 +1,11 @@
 using System;
-using Microsoft.VisualC.StlClr;
-using Microsoft.VisualC.StlClr.Generic;
+using System.Collections.Generic;
 namespace cliext
 {
-  internal class ImageDataList : cliext.impl.NodeListCore
+  internal class ImageDataList : List<IXMELIO.CSImgT>, IDisposable
   {
-    public ImageDataList(ImageDataList _Right) : base(_Right) {}
-    public ImageDataList() : base() {}
-    public override Object Clone()
-    {
-      return (new ImageDataList(this));
-    }
+    public void clear() { Clear(); }
+    public bool empty() { return Count == 0; }
+    public void Dispose() { Clear(); }
   }
 }
