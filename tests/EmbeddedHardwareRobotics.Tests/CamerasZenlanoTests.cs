@@ -40,6 +40,19 @@ namespace EmbeddedHardwareRobotics.Tests
         }
 
         [Fact]
+        public void SetParams_SkipsBandBinning_OnACameraWithFixedWavelengths()
+        {
+            var camera = Open(i => i.FixedWavelengths = new[] { 450f, 550f, 650f });
+            camera.SetParams(new BandBinning { Value = EnumBinning.Binning2 });
+            Assert.Equal(EnumBinning.Binning1, camera.GetBandBinning().Value);
+            camera.CloseCamera();
+
+            var plain = Open();
+            plain.SetParams(new BandBinning { Value = EnumBinning.Binning2 });
+            Assert.Equal(EnumBinning.Binning2, plain.GetBandBinning().Value);
+        }
+
+        [Fact]
         public void Enumerate_Open_SetParams_Grab_Stop_Close()
         {
             var infos = new ZenlanoEnumerate().GetCameras();
