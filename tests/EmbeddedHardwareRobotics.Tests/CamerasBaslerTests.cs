@@ -122,6 +122,15 @@ namespace EmbeddedHardwareRobotics.Tests
             // 第 0 行 = 4 合并后的第 2 行（412 nm）；替身的像素值 = (列 + 行) × 曝光（毫秒）× 合并像素数
             Assert.Equal((3 + 2) * 4, frame.Values[3 * 2] | frame.Values[3 * 2 + 1] << 8);
 
+            // 5030 加视频带窗口（4 合并后第 24–73 行，544–838 nm）：固定波长从窗口的行中选，帧的每行与其波长同为一个传感器行
+            var fixedWindow = Open(i => { i.DeviceCode = 5030; i.BandStart = 96; i.BandNumber = 200; });
+            var fw = fixedWindow.GetWavelength();
+            Assert.Equal((30, 544f, 838f), (fw.Value.Length, fw.Value[0], fw.Value[29]));
+            var windowFrame = Grab(fixedWindow, 1)[0];
+            Assert.Equal(30, windowFrame.Bands);
+            // 第 0 列的像素值 / 4 = 合并后的传感器行，其波长为 400 + 6 × 行
+            Assert.Equal(fw.Value, Enumerable.Range(0, 30).Select(j => 400f + 6 * ((windowFrame.Values[j * 1280] | windowFrame.Values[j * 1280 + 1] << 8) / 4)));
+
             var reversed = Open(i => i.RevereseBands = true);
             reversed.SetParams();
             Assert.Equal(EnumDirection.Reverse, reversed.GetBandDirection().Value);

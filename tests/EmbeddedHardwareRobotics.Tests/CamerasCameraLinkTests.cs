@@ -92,13 +92,15 @@ namespace EmbeddedHardwareRobotics.Tests
         [Fact]
         public void Zenlano_AValueOutOfTheCamerasRange_IsRefused()
         {
-            var camera = OpenZenlano();
+            // 从第 0 行起的标定窗口（200 行）也打开，与波长数一致
+            var camera = OpenZenlano(0, 200);
+            Assert.Equal((200u, 200), (camera.GetBands().Value, camera.GetWavelength().Value.Length));
             Assert.True(camera.SetAcquisitionFrameRate(100));
             // 100 帧/秒时曝光最长 10000 µs
             Assert.False(camera.SetExposureTime(20000));
             Assert.False(camera.SetGain(17));
             Assert.False(camera.SetBandROI(new BandZone(0, true, new Integer { Value = 500 }, new Integer { Value = 64 })));
-            Assert.Equal((1000f, 10000f, 1f, 512u), (camera.GetExposureTime().Value, camera.GetExposureTime().Max, camera.GetGain().Value, camera.GetBands().Value));
+            Assert.Equal((1000f, 10000f, 1f, 200u), (camera.GetExposureTime().Value, camera.GetExposureTime().Max, camera.GetGain().Value, camera.GetBands().Value));
         }
 
         [Fact]

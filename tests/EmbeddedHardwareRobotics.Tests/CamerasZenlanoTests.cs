@@ -39,12 +39,20 @@ namespace EmbeddedHardwareRobotics.Tests
             lock (frames) return frames.ToList();
         }
 
+        /// <summary>第 j 行第 0 列的像素值（640 列，16 位）</summary>
+        static int Pixel(GrabData frame, int j) => frame.Values[j * 1280] | frame.Values[j * 1280 + 1] << 8;
+
         [Fact]
-        public void SetParams_SkipsBandBinning_OnACameraWithFixedWavelengths()
+        public void FixedWavelengths_SkipBandBinning_AndKeepTheirSensorRows()
         {
-            var camera = Open(i => i.FixedWavelengths = new[] { 450f, 550f, 650f });
+            var camera = Open(i => { i.Coefficients = new[] { 400f, 1f }; i.Bands = 256; i.Binning = 1; i.FixedWavelengths = new[] { 450f, 550f, 650f }; });
             camera.SetParams(new BandBinning { Value = EnumBinning.Binning2 });
             Assert.Equal(EnumBinning.Binning1, camera.GetBandBinning().Value);
+            // 相机打开整个传感器，帧只保留第 50、150、250 行；像素值 = 列 + 行
+            Assert.Equal(new[] { 450f, 550f, 650f }, camera.GetWavelength().Value);
+            var frame = Grab(camera, 1)[0];
+            Assert.Equal(3, frame.Bands);
+            Assert.Equal(new[] { 50, 150, 250 }, Enumerable.Range(0, 3).Select(j => Pixel(frame, j)));
             camera.CloseCamera();
 
             var plain = Open();
@@ -99,6 +107,15 @@ namespace EmbeddedHardwareRobotics.Tests
             camera.StartGrab();
             camera.CloseCamera();
             Assert.Equal(1, stopped);
+
+            // 标定窗口（第 40 行起 160 行）下区域偏移从窗口第一行计：区域 (20, 40) 是传感器第 60–99 行
+            var windowed = Open(i => { i.Coefficients = new[] { 400f, 1f }; i.Bands = 256; i.Binning = 1; i.BandStart = 40; i.BandNumber = 160; });
+            Assert.True(windowed.SetBandROI(new BandZone(0, true, new Integer { Value = 20 }, new Integer { Value = 40 })));
+            var zone = windowed.GetBandROI().BandZones[0];
+            Assert.Equal((true, 20, 40), (zone.Enable, zone.Offset.Value, zone.Size.Value));
+            var rows = Grab(windowed, 1)[0];
+            Assert.Equal(Enumerable.Range(0, 40).Select(j => 400f + Pixel(rows, j)), windowed.GetWavelength().Value);
+            Assert.Equal(460f, windowed.GetWavelength().Value[0]);
         }
 
         [Fact]

@@ -191,9 +191,16 @@ namespace Cameras
                 var bands = GetBands();
                 int toBands = wave.Bands * wave.Binning / (int)bb.Value;
                 int toBandS = wave.BandStart * wave.Binning / (int)bb.Value;
-                int toBandN = (int)Math.Min(wave.BandNumber * wave.Binning / (int)bb.Value, bands.Max);
+                // 固定波长时 GetBands 为固定的数量，窗口不按它截
+                int toBandN = (int)Math.Min(wave.BandNumber * wave.Binning / (int)bb.Value, _inf.ToCameraWaveLengthByFixedCount() > 0 ? int.MaxValue : bands.Max);
                 fc = WavelengthHandler.GetWaveLength(wave.Bands, wave.Coefficients, toBands);
                 fo = fc.ToArray();
+                // 截到相机打开的视频带窗口，固定波长的索引按窗口内的行计
+                if (wave.BandNumber > 0)
+                {
+                    fo = fo.Skip(toBandS).Take(toBandN).ToArray();
+                    fc = fc.Skip(toBandS).Take(toBandN).ToArray();
+                }
                 if (wave.FixedWavelengths is not null && wave.FixedWavelengths.Length > 0)
                 {
                     FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, wave.FixedWavelengths);
@@ -209,11 +216,6 @@ namespace Cameras
                         case 50150: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 150, 4, 400); break;
                         case 50180: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 180, 3.33f, 400); break;
                         default:
-                            if (wave.BandNumber > 0)
-                            {
-                                fo = fo.Skip(toBandS).Take(toBandN).ToArray();
-                                fc = fc.Skip(toBandS).Take(toBandN).ToArray();
-                            }
                             var bandROI = GetBandROI();
                             fo = WavelengthHandler.WaveLengthROI(fo, bandROI.BandZones);
                             break;

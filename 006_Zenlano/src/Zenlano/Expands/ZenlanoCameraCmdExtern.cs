@@ -175,12 +175,6 @@ namespace Cameras.Zenlano.Expands
             heightMin = 4;
             heightInc = 2;
 
-            if (_inf?.ToCameraWaveLengthByFixedCount() > 0)
-            {
-                heightMax = _inf.ToCameraWaveLengthByFixedCount();
-                return true;
-            }
-
             if (_inf?.ToCameraWaveLengthByBandNumber(1) > 0)
             {
                 y = _inf.ToCameraWaveLengthByBandStart(BandBinning);

@@ -328,7 +328,7 @@ namespace Cameras.Zenlano
             if (zones.Count == 0)
             {
                 camera.GetRoiNum(out int zenlanoCamRoiMax);
-                camera.GetHeightMax(out _, out var curRoiHeight, out var roiOffsetlimit, out var inc);
+                camera.GetHeightMax(out var top, out var curRoiHeight, out var roiOffsetlimit, out var inc);
                 int zoneCount = curRoiHeight - Math.Max(0, roiOffsetlimit);
                 for (int i = 0; i < zenlanoCamRoiMax; i++)
                 {
@@ -338,7 +338,7 @@ namespace Cameras.Zenlano
                     {
                         zones.Add(new BandZone(i,
                              camExist,
-                            new Cameras.Parms.Integer(zoneCount, 0, inc, offset),
+                            new Cameras.Parms.Integer(zoneCount, 0, inc, offset - top), // 偏移从窗口第一行计
                             new Cameras.Parms.Integer(curRoiHeight, roiOffsetlimit, inc, height)));
                     }
                     else
@@ -358,9 +358,10 @@ namespace Cameras.Zenlano
 
         public override bool SetBandROI(BandZone bandZone)
         {
-            int top = bandZone.Offset.Value, height = bandZone.Size.Value;
+            camera.GetHeightMax(out var y, out var windowHeight, out _, out _);
+            int top = y + bandZone.Offset.Value, height = bandZone.Size.Value; // 偏移从窗口第一行计
             if (bandZone.Index == 0 && !bandZone.Enable) // 0 通道关闭时恢复为整个窗口，同 OpenCamera
-                camera.GetHeightMax(out top, out height, out _, out _);
+                (top, height) = (y, windowHeight);
 
             var result = camera.SetRoi(bandZone.Index, bandZone.Enable, top, height);
             if (result)

@@ -104,7 +104,7 @@ namespace Cameras.ZenlanoCameraLink
             var offsetX = 0;
             var width = (int)cameraLink.Width;
             var height = (int)cameraLink.Height;
-            if (_inf.ToCameraWaveLengthByBandStart(1) > 0)
+            if (_inf.ToCameraWaveLengthByBandNumber(1) > 0)
             {
                 offsetX = _inf.ToCameraWaveLengthByBandStart(1);
                 height = _inf.ToCameraWaveLengthByBandNumber(1);
