@@ -216,6 +216,8 @@ namespace EmbeddedHardwareRobotics.Tests
             bil.ShiftX(src, 2);
             Assert.Equal(new float[] { 0, 1, 2, 3 }, src[2, 0]);
             Assert.Equal(V(4, 0, 0), src[0, 0][0]);
+            bil.ShiftX(src, -2 - src.Lines);
+            Assert.Equal(new float[] { 200, 201, 202, 203 }, src[2, 0]);
 
             var cov = bil.GetCovarianceMatrix(src);
             Assert.Equal(cov[0, 0], cov[3, 3], 2);
@@ -283,6 +285,14 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(new float[] { 50, 45, 260, 170 }, ushorts.ToFloat(14));
             ushorts.Line(14, 2, 2, new Dictionary<int, float[]> { [0] = new[] { 2f, 1f }, [1] = new[] { 1f, 1f } }, 2, 2);
             Assert.Equal(new float[] { 100, 45, 260, 170 }, ushorts.ToFloat(14));
+            var deep = new float[] { 40000, 10, 10, 10 }.ToByte(12);
+            line.LineLensCalibration(deep, 2, 2, 12, new[] { 2f, 1f, 1f, 1f });
+            Assert.Equal(ushort.MaxValue, deep.ToFloat(12)[0]);
+            var bright = new byte[] { 200, 100, 50, 250 };
+            line.LineLensCalibration(bright, 2, 2, 0, new[] { 1.5f, 1f, 1f, 1.2f });
+            Assert.Equal(new byte[] { 255, 100, 50, 255 }, bright);
+            bright.Line(0, 2, 2, new Dictionary<int, float[]> { [0] = new[] { 1f, 3f }, [1] = new[] { 1f, 1f } }, 2, 2);
+            Assert.Equal(new byte[] { 255, 255, 50, 255 }, bright);
             Assert.Equal(new float[] { 45, 170 }, new Spectrum43Finder(new[] { 600f, 700f }, 5).Find(new float[] { 45, 170 }.ToByte(14), 14).Where((v, i) => i == 24 || i == 34));
 
             var bgr = line.ToBGR(raw.ToByte(4), 2, 2, 4, (1, 0, 0), (170f, 255f, 255f));
@@ -331,6 +341,21 @@ namespace EmbeddedHardwareRobotics.Tests
             File.WriteAllBytes(path, bytes);
             using var white = new CorrectionData(path);
             Assert.False(white.VerifCorrectionData());
+
+            // 首行的损坏同样被发现；旧版本的校验码（末行前四分之一字节的十六进制，此处为 2f）仍然通过
+            string other = SaveWhite(Path.Combine(dir, "o")), old = Path.Combine(dir, "old" + CorrectionData.FILE_EXTENSION_WHITE);
+            bytes = File.ReadAllBytes(other);
+            bytes[bytes.Length - 3 * 16 + 8] ^= 0x40;
+            File.WriteAllBytes(other, bytes);
+            using var bad = new CorrectionData(other);
+            Assert.False(bad.VerifCorrectionData());
+            using (var fresh = new CorrectionData(SaveWhite(Path.Combine(dir, "n"))))
+            {
+                fresh.Header.MD5 = "00000040";
+                fresh.Save(old);
+            }
+            using var oldWhite = new CorrectionData(old);
+            Assert.True(oldWhite.VerifCorrectionData());
         }
 
         [Fact]
@@ -355,6 +380,18 @@ namespace EmbeddedHardwareRobotics.Tests
                 Assert.Equal(new[] { 1 }, back.GetTargetWaveIndex(new[] { 590f }));
                 Assert.Equal(type == LensCorrectionHeader.CorrectionType.Line ? new float[] { 2, 6 } : new float[] { 202, 206 },
                     back.GetTargetPointData(1, 1, new[] { 0, 1 }, 2));
+
+                // 行尾的损坏被发现；旧版本的校验码（首行或尾行前四分之一字节的十六进制，此处为 0f、1f）仍然通过
+                string bad = Path.Combine(dir, "bad" + type + LensCorrectionData.FILE_EXTENSION), old = Path.Combine(dir, "old" + type + LensCorrectionData.FILE_EXTENSION);
+                var bytes = File.ReadAllBytes(path);
+                bytes[^4] ^= 0x40;
+                File.WriteAllBytes(bad, bytes);
+                using (var corrupted = new LensCorrectionData(bad))
+                    Assert.False(corrupted.VerifCorrectionData());
+                back.Header.MD5 = "000000000000803f";
+                back.Save(old);
+                using (var oldData = new LensCorrectionData(old))
+                    Assert.True(oldData.VerifCorrectionData());
             }
         }
 
@@ -409,6 +446,14 @@ namespace EmbeddedHardwareRobotics.Tests
             var first = new List<float>();
             pca.For(0, 0, 6, 5, (x, y, d) => { first.Add(d[0]); Assert.True(Math.Abs(d[1]) < 1e-3); });
             Assert.Equal(30, first.Distinct().Count());
+
+            // 60个波段：特征分解收敛，两个主成分互不相关
+            using var wide = Cube("w", 20, 20, 60, (l, s, b) => MathF.Sin((l * 20 + s) * 0.013f * b) + (l * 7 + s * 13 + b * 29) % 11 * 0.03f, 4);
+            new PCAHelper().PrincipalComponentAnalysis(wide, path + "w", 2);
+            using var widePca = new SPE(path + "w");
+            var c = new List<float[]>();
+            widePca.For(0, 0, 20, 20, (x, y, d) => c.Add(d));
+            Assert.Equal(0, c.Sum(v => (double)v[0] * v[1]) / Math.Sqrt(c.Sum(v => (double)v[0] * v[0]) * c.Sum(v => (double)v[1] * v[1])), 6);
         }
 
         [Fact]
@@ -435,6 +480,9 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.NotEqual(clusters[0].Index, clusters[5].Index);
             pts.AddRange(new Point[] { new(40, 0), new(41, 0), new(40, 1) });
             Assert.Equal(new[] { 0, 0, 0, 1, 1, 1, 2, 2, 2 }, KMeans.Cluster(pts, 3, 5, planeDist).Select(c => c.Index));
+            // 大图像的像素坐标：坐标和超出 int
+            var image = Enumerable.Range(0, 600_000).Select(i => new Point(4000 + i % 2000, i / 2000)).ToList();
+            Assert.Equal(image.Count, KMeans.Cluster(image, 2, 2, planeDist, null, new List<Point> { new(5000, 150), new(0, 10000) }).Count(c => c.Index == 0));
         }
 
         [Fact]
@@ -476,6 +524,7 @@ namespace EmbeddedHardwareRobotics.Tests
             float[] peak = { 100, 100, 100, 110, 140, 100, 100, 100 }, corrected = { 0, 0, 0, 10, 40, 0, 0, 0 };
             Assert.Equal(corrected, peak.FirstDerivativeBaselineCorrention(1));
             Assert.Equal(corrected, peak.SecondDerivativeBaselineCorrention(1));
+            Assert.Equal(peak, peak.SecondDerivativeBaselineCorrention(0));
 
             var c = PolynomialFitter.Fit(new double[] { 0, 1, 2, 3 }, new double[] { 1, 3, 9, 19 }, 2);
             Assert.Equal(13.5f, PolynomialFitter.PredictFloat(c, 2.5), 3);
@@ -485,6 +534,7 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(new byte[] { 0x10, 0x00 }, new byte[] { 0x01, 0x00 }.To16BitBy12Bit());
             Assert.Equal(new byte[] { 3, 4, 1, 2 }, new byte[] { 1, 2, 3, 4 }.ToByteArray(2).Reverse().SelectMany(x => x).ToArray());
             Assert.Equal(2.5f, new float[][] { new float[] { 1, 4 }, new float[] { 4, 1 } }.ToAverage()[0]);
+            Assert.Equal(1234.5f, Enumerable.Repeat(1234.5f, 4_000_000).ToArray().ToAverage(2000, 2000, new Rectangle(0, 0, 2000, 2000)));
         }
 
         [Fact]

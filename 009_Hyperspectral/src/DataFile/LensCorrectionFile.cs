@@ -96,7 +96,15 @@ namespace Hyperspectral.LensCorrectionFile
                 throw new ArgumentException("Please check file extension");
             }
             _raw = MemoryMappedFile.CreateFromFile(fileName, FileMode.Open);
-            Header = new LensCorrectionHeader(_raw);
+            try
+            {
+                Header = new LensCorrectionHeader(_raw);
+            }
+            catch
+            {
+                _raw.Dispose();
+                throw;
+            }
             this._readOnly = true;//打开文件既为只读模式   
         }
         public LensCorrectionData(MemoryMappedFile raw)
@@ -117,7 +125,7 @@ namespace Hyperspectral.LensCorrectionFile
             {
                 _raw = MemoryMappedFile.CreateOrOpen(mapName, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);//创建内存映射文件
             }
-            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            else
             {
                 _tempMapPath = Path.Combine(Path.GetTempPath(), mapName);
                 _raw = MemoryMappedFile.CreateFromFile(_tempMapPath, FileMode.Create, null, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);
@@ -440,7 +448,7 @@ namespace Hyperspectral.LensCorrectionFile
                     case LensCorrectionHeader.CorrectionType.Line:
                         {
                             var dataArr = GetLineData();
-                            hashBytes = md5.TransformFinalBlock(Numbers.ToByteArray(dataArr), 0, dataArr.Length);
+                            md5.TransformFinalBlock(Numbers.ToByteArray(dataArr), 0, SizeOfLine);
                             progress?.Invoke(1, 1, true);
                             break;
                         }
@@ -449,11 +457,11 @@ namespace Hyperspectral.LensCorrectionFile
                             for (int i = 0; i < Lines; i++)
                             {
                                 var dataArr = GetFaceData(i);
-                                md5.TransformBlock(Numbers.ToByteArray(dataArr), 0, dataArr.Length, null, 0);
+                                md5.TransformBlock(Numbers.ToByteArray(dataArr), 0, SizeOfLine, null, 0);
                                 progress?.Invoke(i + 1, Lines + 1, false);
                             }
                             var dataArr2 = GetLineData();
-                            hashBytes = md5.TransformFinalBlock(Numbers.ToByteArray(dataArr2), 0, dataArr2.Length);
+                            md5.TransformFinalBlock(Numbers.ToByteArray(dataArr2), 0, SizeOfLine);
                             progress?.Invoke(Lines + 1, Lines + 1, true);
                             break;
                         }
@@ -462,6 +470,7 @@ namespace Hyperspectral.LensCorrectionFile
                             throw new NotImplementedException();
                         }
                 }
+                hashBytes = md5.Hash;
             }
             return hashBytes.ToMd5();
         }
@@ -481,10 +490,11 @@ namespace Hyperspectral.LensCorrectionFile
         }
         /// <summary>
         /// 验证校正数据，使用传入的数据产生的MD5与协议中的MD5相比较
+        /// （旧版本的校验码是首行或尾行前四分之一字节的十六进制，这样的文件仍然认为有效）
         /// </summary>
         public bool VerifCorrectionData(Action<int, int, bool> progress = null)
         {
-            return Header.MD5 == GetMD5(progress);
+            return Header.MD5 == GetMD5(progress) || Header.MD5 == GetLineData().ToByteArray().Take(SizeOfLine / 4).ToArray().ToMd5();
         }
         /// <summary>
         /// 保存校正文件

@@ -128,7 +128,7 @@ public static class Numbers
             return 0f;
         }
 
-        float sum = 0f;
+        double sum = 0;
         int count = 0;
 
         for (int y = rectangle.Top; y < rectangle.Bottom; y++)
@@ -141,7 +141,7 @@ public static class Numbers
             }
         }
 
-        return sum / count;
+        return (float)(sum / count);
     }
 
     public static unsafe ushort[] ToUShort(this byte[] data)

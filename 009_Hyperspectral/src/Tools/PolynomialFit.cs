@@ -61,7 +61,7 @@ public class PolynomialFitter
             // 消去
             for (int k = i + 1; k < n; k++)
             {
-                var factor = A[k, i] / A[i, i];
+                var factor = A[i, i] == 0 ? 0 : A[k, i] / A[i, i];
                 for (int j = i; j < n; j++)
                     A[k, j] -= factor * A[i, j];
                 b[k] -= factor * b[i];

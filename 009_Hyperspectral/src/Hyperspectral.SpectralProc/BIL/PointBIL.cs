@@ -643,14 +643,14 @@ namespace Hyperspectral.SpectralProc.BIL
         /// <summary>
         /// 单点提取光谱伪彩色
         /// </summary>
-        public override byte[] ToBGR(SpectralFile.SPE spe, Point point, (int channel_b, int channel_g, int channel_r) channels, (float threshold_b, float threshold_g, float threshold_r) thresholds)
+        public override byte[] ToBGR(SpectralFile.SPE spe, Point point, (int channel_r, int channel_g, int channel_b) channels, (float threshold_r, float threshold_g, float threshold_b) thresholds)
         {
             var res = new byte[3];
             spe.ParallelFor(new Point[] { point }, (x, y, data) =>
             {
-                res[0] = Tools.Numbers.ToByte(data[channels.channel_r] / thresholds.threshold_r * 255);
+                res[0] = Tools.Numbers.ToByte(data[channels.channel_b] / thresholds.threshold_b * 255);
                 res[1] = Tools.Numbers.ToByte(data[channels.channel_g] / thresholds.threshold_g * 255);
-                res[2] = Tools.Numbers.ToByte(data[channels.channel_b] / thresholds.threshold_b * 255);
+                res[2] = Tools.Numbers.ToByte(data[channels.channel_r] / thresholds.threshold_r * 255);
             }, null, null);
             return res;
         }

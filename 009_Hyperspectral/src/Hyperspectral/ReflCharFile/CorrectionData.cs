@@ -60,7 +60,15 @@ namespace Hyperspectral.ReflCharFile
             if (!fileName.EndsWith(FILE_EXTENSION_BLACK) && !fileName.EndsWith(FILE_EXTENSION_WHITE))
                 throw new ArgumentException("Please check file extension");
             _raw = MemoryMappedFile.CreateFromFile(fileName, FileMode.Open);
-            Header = new CorrectionHeader(_raw);
+            try
+            {
+                Header = new CorrectionHeader(_raw);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
             if (Header.DataType == CorrectionHeader.CorrectionDataType.BlackCorrection && !fileName.EndsWith(FILE_EXTENSION_BLACK))
             {
                 Dispose();
@@ -92,7 +100,7 @@ namespace Hyperspectral.ReflCharFile
                 _raw = MemoryMappedFile.CreateOrOpen(mapName, (long)Lines * SizeOfLine,
                 MemoryMappedFileAccess.ReadWrite);
             }
-            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            else
             {
                 string tempPathW = Path.Combine(Path.GetTempPath(), mapName);
                 _tempMapPath = tempPathW;
@@ -265,19 +273,18 @@ namespace Hyperspectral.ReflCharFile
             }
             using (MD5 md5Hash = MD5.Create())
             {
-                byte[] bs = null;
                 for (int line = 0; line < Lines; ++line)
                 {
                     float[] value = GetLineData(line);
                     if (line == Lines - 1)
-                        bs = md5Hash.TransformFinalBlock(value.ToByteArray(), 0, value.Length);
+                        md5Hash.TransformFinalBlock(value.ToByteArray(), 0, SizeOfLine);
                     else
-                        md5Hash.TransformBlock(value.ToByteArray(), 0, 0, bs, 0);
+                        md5Hash.TransformBlock(value.ToByteArray(), 0, SizeOfLine, null, 0);
                     if (progress != null)
                         progress(line, Lines, false);
                 }
 
-                Header.MD5 = bs.ToMd5();
+                Header.MD5 = md5Hash.Hash.ToMd5();
                 if (progress != null)
                     progress(Lines, Lines, false);
             }
@@ -296,16 +303,18 @@ namespace Hyperspectral.ReflCharFile
                 {
                     float[] value = GetLineData(line);
                     if (line == Lines - 1)
-                        md5 = md5Hash.TransformFinalBlock(value.ToByteArray(), 0, value.Length);
+                        md5Hash.TransformFinalBlock(value.ToByteArray(), 0, SizeOfLine);
                     else
-                        md5Hash.TransformBlock(value.ToByteArray(), 0, 0, md5, 0);
+                        md5Hash.TransformBlock(value.ToByteArray(), 0, SizeOfLine, null, 0);
                     if (progress != null)
                         progress(line, Lines, false);
                 }
+                md5 = md5Hash.Hash;
                 if (progress != null)
                     progress(Lines, Lines, false);
             }
-            return Header.MD5 == md5.ToMd5();
+            //旧版本的校验码是最后一行前四分之一字节的十六进制，这样的文件仍然认为有效
+            return Header.MD5 == md5.ToMd5() || Header.MD5 == GetLineData(Lines - 1).ToByteArray().Take(SizeOfLine / 4).ToArray().ToMd5();
         }
 
         /// <summary>

@@ -74,10 +74,10 @@ namespace Hyperspectral.Tools
 
                     if (validData.Count > 0)
                     {
-                        int totalX = validData.Sum(v => v.Point.X);
-                        int totalY = validData.Sum(v => v.Point.Y);
+                        long totalX = validData.Sum(v => (long)v.Point.X);
+                        long totalY = validData.Sum(v => (long)v.Point.Y);
 
-                        centroids[j] = new Point(totalX / validData.Count, totalY / validData.Count);
+                        centroids[j] = new Point((int)(totalX / validData.Count), (int)(totalY / validData.Count));
                     }
                 }
             }

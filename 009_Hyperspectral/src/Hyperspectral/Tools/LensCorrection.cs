@@ -120,7 +120,7 @@ namespace Hyperspectral.Tools
                             int index = Convert.ToInt32(sam * ratio_sample);
                             index = index > cofLastIndex ? cofLastIndex : index;
                             var value = dataPtr[sam + b * samples];
-                            dataPtr[sam + b * samples] = (byte)(value * cof[index]);
+                            dataPtr[sam + b * samples] = Numbers.ToByte(value * cof[index]);
                         }
                     }
                 }
@@ -154,7 +154,7 @@ namespace Hyperspectral.Tools
                             index = index > cofLastIndex ? cofLastIndex : index;
                             var ptr = ((ushort*)dataPtr) + (b * samples) + sam;
                             var value = *ptr;
-                            *ptr = (ushort)(value * cof[index]);
+                            *ptr = (ushort)Math.Min(value * cof[index], ushort.MaxValue);
                         }
                     }
                 }
@@ -187,7 +187,7 @@ namespace Hyperspectral.Tools
                             int index = Convert.ToInt32(sam * ratio_sample);
                             index = index > cofLastIndex ? cofLastIndex : index;
                             var value = dataPtr[sam + b * samples];
-                            dataPtr[sam + b * samples] = (byte)(value * cof[line][index]);
+                            dataPtr[sam + b * samples] = Numbers.ToByte(value * cof[line][index]);
                         }
                     }
                 }
@@ -226,7 +226,7 @@ namespace Hyperspectral.Tools
                             index = index > cofLastIndex ? cofLastIndex : index;
                             var ptr = ((ushort*)dataPtr) + (b * samples) + sam;
                             var value = *ptr;
-                            *ptr = (ushort)(value * cof[line][index]);
+                            *ptr = (ushort)Math.Min(value * cof[line][index], ushort.MaxValue);
                         }
                     }
                 }

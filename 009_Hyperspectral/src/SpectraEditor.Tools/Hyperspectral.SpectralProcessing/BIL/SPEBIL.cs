@@ -105,6 +105,7 @@ namespace Hyperspectral.SpectralProc.BIL
         public override float[] GetAverageData(SPE spe, List<Point> points, int[] supportBands = null)
         {
             float[] result = new float[supportBands == null ? spe.Bands : supportBands.Length];
+            double[] sum = new double[result.Length];
             int count = 0;
             spe.ParallelFor(points, (x, y, data) =>
             {
@@ -112,14 +113,14 @@ namespace Hyperspectral.SpectralProc.BIL
                 {
                     for (int i = 0; i < result.Length; i++)
                     {
-                        result[i] += data[i];
+                        sum[i] += data[i];
                     }
                     count++;
                 }
             }, supportBands);
             for (int i = 0; i < result.Length; i++)
             {
-                result[i] /= count;
+                result[i] = (float)(sum[i] / count);
             }
             return result;
         }
@@ -134,6 +135,7 @@ namespace Hyperspectral.SpectralProc.BIL
         public override float[] GetAverageData(SPE spe, Point[] points, int[] supportBands = null)
         {
             float[] result = new float[supportBands == null ? spe.Bands : supportBands.Length];
+            double[] sum = new double[result.Length];
             int count = 0;
             spe.ParallelFor(points, (x, y, data) =>
             {
@@ -141,14 +143,14 @@ namespace Hyperspectral.SpectralProc.BIL
                 {
                     for (int i = 0; i < result.Length; i++)
                     {
-                        result[i] += data[i];
+                        sum[i] += data[i];
                     }
                     count++;
                 }
             }, supportBands);
             for (int i = 0; i < result.Length; i++)
             {
-                result[i] /= count;
+                result[i] = (float)(sum[i] / count);
             }
             return result;
         }
@@ -164,6 +166,7 @@ namespace Hyperspectral.SpectralProc.BIL
         public override float[] GetAveragedFrameFromMultiple(SPE spe, int start, int count, int step = 1)
         {
             float[] result = new float[spe.Bands * spe.Samples];
+            double[] sum = new double[result.Length];
             int _count = 0;
             spe.ParallelForFrame(start, count, (i, data) =>
             {
@@ -172,14 +175,14 @@ namespace Hyperspectral.SpectralProc.BIL
                     var temp = Numbers.ToFloat(data, spe.DataType);
                     for (int j = 0; j < temp.Length; j++)
                     {
-                        result[j] += temp[j];
+                        sum[j] += temp[j];
                     }
                     _count++;
                 }
             }, step);
             for (int i = 0; i < result.Length; i++)
             {
-                result[i] /= _count;
+                result[i] = (float)(sum[i] / _count);
             }
             return result;
         }
@@ -593,7 +596,7 @@ namespace Hyperspectral.SpectralProc.BIL
             {
                 return;
             }
-            if (offset % spe.Lines > 0)
+            if (Math.Abs(offset) >= spe.Lines)
             {
                 offset = offset % spe.Lines;
             }

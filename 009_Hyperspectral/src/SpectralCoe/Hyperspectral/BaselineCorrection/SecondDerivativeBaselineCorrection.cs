@@ -52,9 +52,10 @@ namespace Hyperspectral.Tools.BaselineCorrection
     public double FindBaseline(float threshold)
     {
       // 找出二阶导数接近于零的区域作为基线
-      // 这些区域是原始光谱变化平缓的区域
+      // 这些区域是原始光谱变化平缓的区域；没有这样的点时基线取0，即不做校正
       baseline = values
       .Where((x, i) => System.Math.Abs(secondDerivative[i]) < threshold)
+      .DefaultIfEmpty()
       .Average();
 
       return baseline;

@@ -33,8 +33,8 @@ namespace Hyperspectral.PCA
       // 清洗文件名
       if (fileName.EndsWith(".hdr") || fileName.EndsWith(".spe") || fileName.EndsWith(".gps"))
         fileName = fileName.Substring(0, fileName.Length - 4);
-      // 采样参数不能小于0 不能超出图像的范围
-      if (stepX < 0 || stepX >= spe.Lines || stepY < 0 || stepY >= spe.Samples)
+      // 采样参数不能小于1 不能超出图像的范围
+      if (stepX < 1 || stepX >= spe.Lines || stepY < 1 || stepY >= spe.Samples)
         throw new Exception("Invalid params");
 
       // 输出文件名
@@ -64,7 +64,7 @@ namespace Hyperspectral.PCA
         stepProcess += (stepProcessFactor * 100);
 
         // 使用Jacobi方法计算特征值和特征向量
-        var (eigenValues, eigenVectors) = JacobiEigenDecomposition(covariance, 1000);
+        var (eigenValues, eigenVectors) = JacobiEigenDecomposition(covariance, 10 * orginalComponents * orginalComponents);
 
         // 构建投影矩阵
         var projectionMatrix = CreateProjectionMatrix(eigenValues, eigenVectors, targetComponents, orginalComponents);

@@ -16,7 +16,7 @@ namespace Hyperspectral.SpectralProc
     /// <param name="channels">R G B数据的通道</param>
     /// <param name="thresholds">R G B 阈值</param>
     /// <returns>BGR的24位图片数据</returns>
-    public abstract byte[] ToBGR(SpectralFile.SPE spe, System.Drawing.Point point, (int channel_b, int channel_g, int channel_r) channels, (float threshold_b, float threshold_g, float threshold_r) thresholds);
+    public abstract byte[] ToBGR(SpectralFile.SPE spe, System.Drawing.Point point, (int channel_r, int channel_g, int channel_b) channels, (float threshold_r, float threshold_g, float threshold_b) thresholds);
      
     /// <summary>
     /// 获取多个支持波段（并不是光谱仪中全部的波段）

@@ -188,6 +188,7 @@ namespace Hyperspectral.SpectralFile
         public static double[] ReCalculateGeoPoints(HDR hdr, int linesTarget, int samplesTarget)
         {
             var i000 = GetLocation(hdr, 0, 0);
+            if (i000 == null) return null;
             var i100 = GetLocation(hdr, linesTarget - 1, 0);
             var i110 = GetLocation(hdr, linesTarget - 1, samplesTarget - 1);
             var i001 = GetLocation(hdr, 0, samplesTarget - 1);

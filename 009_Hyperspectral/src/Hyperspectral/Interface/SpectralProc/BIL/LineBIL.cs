@@ -822,7 +822,7 @@ namespace Hyperspectral.SpectralProc.BIL
           {
             int offset = sample + band * samples;
             byte value = datas[offset];
-            datas[offset] = (byte) ((float) value * bandCoefficient(sample));
+            datas[offset] = ((float) value * bandCoefficient(sample)).ToByte();
           }
         }
       }
@@ -848,7 +848,7 @@ namespace Hyperspectral.SpectralProc.BIL
           {
             int offset = sample + band * samples;
             ushort value = ((ushort*) datas)[offset];
-            ((ushort*) datas)[offset] = (ushort) ((float) value * bandCoefficient(sample));
+            ((ushort*) datas)[offset] = (ushort) Math.Min((float) value * bandCoefficient(sample), (float) ushort.MaxValue);
           }
         }
       }
