@@ -60,7 +60,7 @@ namespace Hyperspectral.Tools
             {
                 for (int j = i; j < bandCount; j++)
                 {
-                    float meanProduct = (float)(_sums[i] * _sums[j] / _count);
+                    double meanProduct = _sums[i] * _sums[j] / _count;
 
                     cov[i, j] = (float)((_products[i, j] - meanProduct) / (_count - 1));
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Hyperspectral.Tools
@@ -51,10 +52,10 @@ namespace Hyperspectral.Tools
                     {
                         data[k].Index = minDistanceCentroidIndex;
                     }
-                    var value = ++calcCount;
-                    if (calcCount % Math.Max(1, points.Count / 100) == 0)
+                    var value = Interlocked.Increment(ref calcCount);
+                    if (value % Math.Max(1, points.Count / 100) == 0)
                     {
-                        progress?.Invoke((float)calcCount / data.Count * (i + 1) / iterations, false);
+                        progress?.Invoke((i + (float)value / data.Count) / iterations, false);
                     }
 
                 });

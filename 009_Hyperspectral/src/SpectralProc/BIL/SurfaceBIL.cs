@@ -82,10 +82,9 @@ namespace Hyperspectral.SpectralProc.BIL
                     if(best != result[currX - x + (currY - y) * width])
                         result[currX - x + (currY - y) * width] = (byte)best;
 
-                    index++;
-                    if(index == interval)
+                    if(Interlocked.Increment(ref index) == interval)
                     {
-                        index = 0;
+                        Interlocked.Add(ref index, -interval);
                         progress?.Invoke(iterition, iterations, progressValue, false);
                     }
                         
@@ -215,9 +214,9 @@ namespace Hyperspectral.SpectralProc.BIL
 
                             Interlocked.Increment(ref index);
                         }
-                        if (index == interval)
+                        if (index >= interval)
                         {
-                            index = 0;
+                            Interlocked.Add(ref index, -interval);
                             progress?.Invoke(iterition, iterations, progressValue, false);
                         }
                     }, binningX,  binningY, supportBands, cts, () =>
@@ -348,13 +347,19 @@ namespace Hyperspectral.SpectralProc.BIL
 
             computeThread.Start();
 
-            spe.ParallelFor(x, y, width, height, (cx, cy, progress, spectrum) => {
-                dataQueue.Enqueue(spectrum);
-                onProgress?.Invoke(progress * 0.9f);
-            }, cts: cts, cancel: cancel, supportBands: supportBands);
-            threadRunning = false;
+            try
+            {
+                spe.ParallelFor(x, y, width, height, (cx, cy, progress, spectrum) => {
+                    dataQueue.Enqueue(spectrum);
+                    onProgress?.Invoke(progress * 0.9f);
+                }, cts: cts, cancel: cancel, supportBands: supportBands);
+            }
+            finally
+            {
+                threadRunning = false;
 
-            computeThread.Join();
+                computeThread.Join();
+            }
 
             var covMatrix = incCov.ComputeCovariance();
             onProgress?.Invoke(1);

@@ -759,7 +759,7 @@ namespace Hyperspectral.SpectralFile {
                         }
 
                         // 完成度计算
-                        action?.Invoke(lineIndex, sampleIndex, (++count) * 1f / sum, values);
+                        action?.Invoke(lineIndex, sampleIndex, Interlocked.Increment(ref count) * 1f / sum, values);
                     }
                     stream.SafeMemoryMappedViewHandle.ReleasePointer();
                     stream.Dispose();
@@ -946,7 +946,7 @@ namespace Hyperspectral.SpectralFile {
 
 
                         // 进行数据处理 完成度计算
-                        handledData = action.Invoke(lineIndex, sampleIndex, (++count) * 1f / sum, data);
+                        handledData = action.Invoke(lineIndex, sampleIndex, Interlocked.Increment(ref count) * 1f / sum, data);
 
                         // 把处理好的数据存进结果集
                         for(int j = 0; j < Hdr.Bands; j++) {
@@ -1055,7 +1055,7 @@ namespace Hyperspectral.SpectralFile {
                             return;
                         }
                     }
-                    count++;
+                    int current = Interlocked.Increment(ref count);
                     int lineIndex = lineStartIndex + _x * step;
                     // 把一行的数据加载进内存
                     var startPosition = lineIndex * (long)SizeOfLine;
@@ -1078,7 +1078,7 @@ namespace Hyperspectral.SpectralFile {
                             }
                         }
                     }
-                    action?.Invoke(lineIndex, count * 1f / _l, sampleData);
+                    action?.Invoke(lineIndex, current * 1f / _l, sampleData);
                     stream.SafeMemoryMappedViewHandle.ReleasePointer();
                     stream.Dispose();
                 });
@@ -1203,8 +1203,9 @@ namespace Hyperspectral.SpectralFile {
                     stream.Dispose();
 
                     // 进度控制
-                    if((++count) % interval == 0) {
-                        onProgress?.Invoke(count * 100f / rect.Width, false);
+                    int current = Interlocked.Increment(ref count);
+                    if(current % interval == 0) {
+                        onProgress?.Invoke(current * 100f / rect.Width, false);
                     }
                 });
                 onProgress?.Invoke(100, true);
@@ -1311,8 +1312,9 @@ namespace Hyperspectral.SpectralFile {
                     _stream.Dispose();
 
                     // 进度控制
-                    if((++count) % interval == 0) {
-                        onProgress?.Invoke(count * 100f / Lines, false);
+                    int current = Interlocked.Increment(ref count);
+                    if(current % interval == 0) {
+                        onProgress?.Invoke(current * 100f / Lines, false);
                     }
                 });
                 hdr.Save(hdrFilename);
@@ -1417,8 +1419,9 @@ namespace Hyperspectral.SpectralFile {
                     _stream.Dispose();
 
                     // 进度控制
-                    if((++count) % interval == 0) {
-                        onProgress?.Invoke(count * 100f / hdr.Lines, false);
+                    int current = Interlocked.Increment(ref count);
+                    if(current % interval == 0) {
+                        onProgress?.Invoke(current * 100f / hdr.Lines, false);
                     }
                 });
 
@@ -1518,8 +1521,9 @@ namespace Hyperspectral.SpectralFile {
                 stream.Dispose();
 
                 // 进度控制
-                if((++count) % interval == 0) {
-                    onProgress?.Invoke(count * 100f / Lines, false);
+                int current = Interlocked.Increment(ref count);
+                if(current % interval == 0) {
+                    onProgress?.Invoke(current * 100f / Lines, false);
                 }
             });
 
@@ -1680,7 +1684,7 @@ namespace Hyperspectral.SpectralFile {
 
 
                 // 刷新进度
-                onProgress?.Invoke(++count * 1.0f / Lines, false);
+                onProgress?.Invoke(Interlocked.Increment(ref count) * 1.0f / Lines, false);
             });
             // 完成
             onProgress?.Invoke(100, true);

@@ -312,9 +312,10 @@ namespace Hyperspectral.SpectralProc.BIL
                     data[y * stride + x * 3 + 2] = r;
 
                 }
-                if (++index % interval == 0)
+                int current = Interlocked.Increment(ref index);
+                if (current % interval == 0)
                 {
-                    onProgress?.Invoke(data, index, spe.Lines, false);
+                    onProgress?.Invoke(data, current, spe.Lines, false);
                 }
                 stream.SafeMemoryMappedViewHandle.ReleasePointer();
                 stream.Dispose();
@@ -394,10 +395,10 @@ namespace Hyperspectral.SpectralProc.BIL
                     }
                 }
 
-                Interlocked.Increment(ref currentLine);
-                if (currentLine % interval == 0 || currentLine == spe.Lines)
+                int current = Interlocked.Increment(ref currentLine);
+                if (current % interval == 0 || current == spe.Lines)
                 {
-                    onProgress?.Invoke(bgrData, currentLine, spe.Lines, currentLine == spe.Lines);
+                    onProgress?.Invoke(bgrData, current, spe.Lines, current == spe.Lines);
                 }
             }, 1, cts, cancel);
 
@@ -565,14 +566,19 @@ namespace Hyperspectral.SpectralProc.BIL
             });
             computationThread.Start();
             //计算获取波段对
-            spe.ParallelFor(0, 0, spe.Lines, spe.Samples, (cx, cy, progress, spectrum) =>
+            try
             {
-                dataQueue.Enqueue(spectrum);
-                onProgress?.Invoke(progress * 0.9f);
-            }, 1, 1, supportBands, cts, cancel);
-
-            threadRunning = false;
-            computationThread.Join();
+                spe.ParallelFor(0, 0, spe.Lines, spe.Samples, (cx, cy, progress, spectrum) =>
+                {
+                    dataQueue.Enqueue(spectrum);
+                    onProgress?.Invoke(progress * 0.9f);
+                }, 1, 1, supportBands, cts, cancel);
+            }
+            finally
+            {
+                threadRunning = false;
+                computationThread.Join();
+            }
 
 
             var result = incCov.ComputeCovariance();
@@ -818,9 +824,10 @@ namespace Hyperspectral.SpectralProc.BIL
                     srcStream.Dispose();
                     dstStream.SafeMemoryMappedViewHandle.ReleasePointer();
                     dstStream.Dispose();
-                    if (++index_count % interval == 0)
+                    int current = Interlocked.Increment(ref index_count);
+                    if (current % interval == 0)
                     {
-                        onProgress?.Invoke(index_count * 100.0f / spe.Lines, false);
+                        onProgress?.Invoke(current * 100.0f / spe.Lines, false);
                     }
                 });
 

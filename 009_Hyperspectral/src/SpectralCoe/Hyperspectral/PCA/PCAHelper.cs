@@ -132,15 +132,16 @@ namespace Hyperspectral.PCA
 
       spe.ParallelFor(rect, (x, y, progress, data) =>
       {
+        int current;
         lock (means)
         {
           for (int i = 0; i < means.Length; i++)
           {
             means[i] += data[i];
           }
-          count++;
+          current = ++count;
         }
-        if (count % interval == 0)
+        if (current % interval == 0)
           onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
       }, stepX, stepY, null, cts, cancel);
 
@@ -165,6 +166,7 @@ namespace Hyperspectral.PCA
 
       spe.ParallelFor(rect, (x, y, progress, data) =>
       {
+        int current;
         lock (stdDev)
         {
           for (int i = 0; i < stdDev.Length; i++)
@@ -172,10 +174,10 @@ namespace Hyperspectral.PCA
             double diff = data[i] - means[i];
             stdDev[i] += (diff * diff);
           }
-          count++;
+          current = ++count;
         }
 
-        if (count % interval == 0)
+        if (current % interval == 0)
           onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
       }, stepX, stepY, null, cts, cancel);
 
