@@ -11,6 +11,7 @@ namespace Basler.Pylon
     public interface ICameraInfo
     {
         string this[string key] { get; }
+        bool ContainsKey(string key);
     }
 
     public static class CameraFinder
@@ -22,7 +23,7 @@ namespace Basler.Pylon
         }
     }
 
-    public class Camera
+    public class Camera : IDisposable
     {
         readonly SimulatedDevice device;
 
@@ -58,6 +59,9 @@ namespace Basler.Pylon
                 IsOpen = false;
             }
         }
+
+        /// <summary>关闭相机并释放设备</summary>
+        public void Dispose() => Close();
 
         public void ExecuteSoftwareTrigger()
         {

@@ -48,8 +48,9 @@ namespace Basler.Pylon
             {
                 [CameraInfoKey.VendorName] = "Basler",
                 [CameraInfoKey.SerialNumber] = serialNumber,
-                [CameraInfoKey.UsbPortVersionBcd] = usbPortVersionBcd,
             };
+            // GigE 设备（usbPortVersionBcd 为 null）的信息里没有 USB 端口版本
+            if (usbPortVersionBcd != null) info[CameraInfoKey.UsbPortVersionBcd] = usbPortVersionBcd;
             Enums = EnumValues.ToDictionary(i => i.Key, i => i.Value[0]);
             Enums["PixelFormat"] = "Mono12";
             foreach (var (name, value) in new (string, long)[] { ("SensorWidth", sensorWidth), ("SensorHeight", sensorHeight),
@@ -65,6 +66,8 @@ namespace Basler.Pylon
         }
 
         public string this[string key] => info[key];
+
+        public bool ContainsKey(string key) => info.ContainsKey(key);
 
         /// <summary>设备是否连接</summary>
         public bool Connected { get; private set; } = true;

@@ -207,5 +207,20 @@ namespace EmbeddedHardwareRobotics.Tests
             Assert.Equal(1, lost);
             Assert.DoesNotContain(new BaslerEnumerate().GetCameras(), i => i.SensorSN == device[CameraInfoKey.SerialNumber]);
         }
+
+        [Fact]
+        public void Enumerate_AGigECameraNextToAUsbOne_IsFoundAsGigE()
+        {
+            // GigE 设备的信息里没有 USB 端口版本
+            var gige = new SimulatedDevice("4" + Guid.NewGuid().ToString("N").Substring(0, 7), null, 640, 480);
+            SimulatedDevice.Devices.Add(gige);
+            try
+            {
+                var found = new BaslerEnumerate().GetCameras();
+                Assert.Equal(EnumConnectionMethod.GigE, found.Single(i => i.SensorSN == gige[CameraInfoKey.SerialNumber]).ConnectionMethod);
+                Assert.Equal(EnumConnectionMethod.USB3, found.Single(i => i.SensorSN == "40000001").ConnectionMethod);
+            }
+            finally { SimulatedDevice.Devices.Remove(gige); }
+        }
     }
 }

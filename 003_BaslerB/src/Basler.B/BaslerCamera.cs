@@ -125,6 +125,7 @@ namespace Cameras.Basler
                 if (basler != null)
                 {
                     basler.Close();
+                    basler.Dispose();
                     basler = null;
                 }
                 base.CloseCamera();
@@ -925,8 +926,7 @@ namespace Cameras.Basler
         {
             try
             {
-                basler.Parameters[new BooleanName(nodeName)].TrySetValue(value);
-                return true;
+                return basler.Parameters[new BooleanName(nodeName)].TrySetValue(value);
             }
             catch (Exception ex) { throw new Exception("设置" + nodeName + "值失败", ex); }
         }
@@ -935,8 +935,7 @@ namespace Cameras.Basler
         {
             try
             {
-                basler.Parameters[new EnumName(nodeName)].TrySetValue(value);
-                return true;
+                return basler.Parameters[new EnumName(nodeName)].TrySetValue(value);
             }
             catch (Exception ex) { throw new Exception("设置" + nodeName + "值失败", ex); }
         }
@@ -945,8 +944,7 @@ namespace Cameras.Basler
         {
             try
             {
-                basler.Parameters[new StringName(nodeName)].TrySetValue(value);
-                return true;
+                return basler.Parameters[new StringName(nodeName)].TrySetValue(value);
             }
             catch (Exception ex) { throw new Exception("设置" + nodeName + "值失败", ex); }
         }
@@ -956,8 +954,7 @@ namespace Cameras.Basler
             value = value > max ? max : value < min ? min : value;
             try
             {
-                basler.Parameters[new FloatName(nodeName)].TrySetValue(value);
-                return true;
+                return basler.Parameters[new FloatName(nodeName)].TrySetValue(value);
             }
             catch (Exception ex) { throw new Exception("设置" + nodeName + "值失败", ex); }
         }
@@ -966,8 +963,7 @@ namespace Cameras.Basler
         {
             try
             {
-                basler.Parameters[new FloatName(nodeName)].TrySetValue(value);
-                return true;
+                return basler.Parameters[new FloatName(nodeName)].TrySetValue(value);
             }
             catch (Exception ex) { throw new Exception("设置" + nodeName + "值失败", ex); }
         }
@@ -978,8 +974,7 @@ namespace Cameras.Basler
             value = value > max ? max : value < min ? min : value;
             try
             {
-                basler.Parameters[new IntegerName(nodeName)].TrySetValue(value);
-                return true;
+                return basler.Parameters[new IntegerName(nodeName)].TrySetValue(value);
             }
             catch (Exception ex) { throw new Exception("设置" + nodeName + "值失败", ex); }
         }
@@ -988,8 +983,7 @@ namespace Cameras.Basler
         {
             try
             {
-                basler.Parameters[new IntegerName(nodeName)].TrySetValue(value);
-                return true;
+                return basler.Parameters[new IntegerName(nodeName)].TrySetValue(value);
             }
             catch (Exception ex) { throw new Exception("设置" + nodeName + "值失败", ex); }
         }

@@ -143,7 +143,7 @@ namespace Globalization
         {
             if (GlobalLanguage.LanguageLibrary != null && GlobalLanguage.LanguageLibrary.Prompts != null)
             {
-                Item item = GlobalLanguage.LanguageLibrary.Interfaces.Find(i => i.Key == key.ToString());
+                Item item = GlobalLanguage.LanguageLibrary.Interfaces?.Find(i => i.Key == key.ToString());
                 if (item == null)
                     return key.ToString();
                 else
@@ -161,10 +161,10 @@ namespace Globalization
                     if (item is DictionaryEntry)
                     {
                         DictionaryEntry keyValuePair = ((DictionaryEntry)item);
-                        EnumItem enumItem = GlobalLanguage.LanguageLibrary.Enumerate.Find(i => i.Key == typeof(T).Name);
+                        EnumItem enumItem = GlobalLanguage.LanguageLibrary.Enumerate?.Find(i => i.Key == typeof(T).Name);
                         if (enumItem != null)
                         {
-                            Item cItem = enumItem.Content.Find(i => i.Key == keyValuePair.Value.ToString());
+                            Item cItem = enumItem.Content?.Find(i => i.Key == keyValuePair.Value.ToString());
                             if (cItem != null)
                                 keyValuePair.Value = cItem.Value;
                         }                       
@@ -211,7 +211,7 @@ namespace Globalization
             EnumItem enumItem = GlobalLanguage.LanguageLibrary?.Enumerate?.Find(i => i.Key == typeof(T).Name);
             if (enumItem != null)
             {
-                Item cItem = enumItem.Content.Find(i => i.Key == value.ToString());
+                Item cItem = enumItem.Content?.Find(i => i.Key == value.ToString());
                 if (cItem != null)
                     value = cItem.Value;
             }

@@ -23,6 +23,8 @@ namespace Cameras.Tools
             thread.IsBackground = true;
             thread.Start();
             bool ret = done.WaitOne(timeout);
+            // 超时后线程仍会置位，只在完成时释放
+            if (ret) done.Dispose();
             if (!ret)
             {
                 try

@@ -20,7 +20,7 @@ namespace Cameras.Basler
                         Camera = cameraInfo,
                         SensorSN = cameraInfo[CameraInfoKey.SerialNumber],
                         SensorType = EnumSensorType.None,
-                        ConnectionMethod = (Convert.ToInt32(cameraInfo[CameraInfoKey.UsbPortVersionBcd], 16) == 800) ? EnumConnectionMethod.USB3 : EnumConnectionMethod.GigE
+                        ConnectionMethod = (cameraInfo.ContainsKey(CameraInfoKey.UsbPortVersionBcd) && Convert.ToInt32(cameraInfo[CameraInfoKey.UsbPortVersionBcd], 16) == 800) ? EnumConnectionMethod.USB3 : EnumConnectionMethod.GigE
                     });
                 }
             }
