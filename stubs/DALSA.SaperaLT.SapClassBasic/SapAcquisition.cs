@@ -1,6 +1,7 @@
 // 替身（stand-in）：Sapera LT 的 SapAcquisition（采集卡上的一个采集资源）。
 // Create 从 .ccf 相机文件（INI 格式：Crop Width / Crop Height / Pixel Depth / Taps）读出几何与位深；
 // 之后的参数表按限制读写：裁剪不超过相机文件给出的大小，位深 8–16，Camera Link 配置要装得下 抽头数 × 位深。
+// updateNow 为 false 的设置只记在对象里，等下一次 updateNow 为 true 的设置才一并送到采集卡；GetParameter 读采集卡上的值。
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,7 @@ namespace DALSA.SaperaLT.SapClassBasic
         readonly SapLocation location;
         readonly string ccfFile;
         readonly Dictionary<Prm, int> parameters = new Dictionary<Prm, int>();
+        readonly Dictionary<Prm, int> pending = new Dictionary<Prm, int>();
         int sensorWidth, sensorHeight;
 
         public SapAcquisition(SapLocation location, string ccfFile)
@@ -51,6 +53,7 @@ namespace DALSA.SaperaLT.SapClassBasic
         public bool Destroy()
         {
             parameters.Clear();
+            pending.Clear();
             return true;
         }
 
@@ -63,15 +66,22 @@ namespace DALSA.SaperaLT.SapClassBasic
             if (!parameters.ContainsKey(prm) || prm == Prm.CAMERA_LINK_CONFIGURATION || value <= 0) return false;
             if (prm == Prm.CROP_WIDTH && value > sensorWidth || prm == Prm.CROP_HEIGHT && value > sensorHeight) return false;
             if (prm == Prm.PIXEL_DEPTH && (value < 8 || value > 16)) return false;
-            parameters[prm] = value;
-            return true;
+            return Store(prm, value, updateNow);
         }
 
         public bool SetParameter(Prm prm, Val value, bool updateNow)
         {
             if (prm != Prm.CAMERA_LINK_CONFIGURATION || !parameters.ContainsKey(prm)) return false;
             if (parameters[Prm.TAPS] * parameters[Prm.PIXEL_DEPTH] > ConfigurationBits[(int)value]) return false;
-            parameters[prm] = (int)value;
+            return Store(prm, (int)value, updateNow);
+        }
+
+        bool Store(Prm prm, int value, bool updateNow)
+        {
+            pending[prm] = value;
+            if (!updateNow) return true;
+            foreach (var pair in pending) parameters[pair.Key] = pair.Value;
+            pending.Clear();
             return true;
         }
     }

@@ -8,6 +8,7 @@ using Cameras.Tools;
 using Cameras.ToupcamCameraLink;
 using Cameras.ZenlanoCameraLink;
 using Cameras.ZenlanoCameraLink.Expands;
+using DALSA.SaperaLT.SapClassBasic;
 using Xunit;
 using static EmbeddedHardwareRobotics.Tests.CamerasBaslerTests;
 
@@ -111,6 +112,11 @@ namespace EmbeddedHardwareRobotics.Tests
             grabber.SetWidth(320);
             grabber.SetHeight(100);
             grabber.SetBitDepth(8);
+            // 8 位 × 2 抽头：采集卡上的 Camera Link 配置已换成 Base
+            var acquisition = (SapAcquisition)typeof(ZenlanoCameraLinkExtern)
+                .GetField("acquisition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(grabber);
+            Assert.True(acquisition.GetParameter(SapAcquisition.Prm.CAMERA_LINK_CONFIGURATION, out int configuration));
+            Assert.Equal(SapAcquisition.Val.CAMERA_LINK_CONFIGURATION_BASE, (SapAcquisition.Val)configuration);
             var frames = new List<FrameReceivedEventArgs>();
             grabber.FrameReceived += (s, e) => { lock (frames) frames.Add(e); };
             grabber.StartGrab();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Threading;
 using DALSA.SaperaLT.SapClassBasic;
 
 namespace Cameras.ZenlanoCameraLink.Expands
@@ -333,70 +334,85 @@ namespace Cameras.ZenlanoCameraLink.Expands
 
         private void OnSaperaTransferNotify(object sender, SapXferNotifyEventArgs args)
         {
-            if (buffer == null)
+            // A format change, stop or close holds the lock while it destroys the buffer;
+            // the frame that arrives meanwhile is dropped instead of read from that buffer.
+            if (!Monitor.TryEnter(syncRoot))
             {
                 return;
             }
 
-            if (!isGrabbing)
-            {
-                return;
-            }
-
-            if (args.Trash)
-            {
-                return;
-            }
-
-            if (args.EventType != SapXferPair.XferEventType.EndOfFrame)
-            {
-                return;
-            }
-
-            EventHandler<FrameReceivedEventArgs> handler = FrameReceived;
-
-            if (handler == null)
-            {
-                return;
-            }
-
-            int width = Width;
-            int height = Height;
-            int bitDepth = BitDepth;
-            int bytesPerPixel = Math.Max(1, buffer.BytesPerPixel);
-            int stride = checked(width * bytesPerPixel);
-            int dataSize = checked(stride * height);
-
-            byte[] data = new byte[dataSize];
-
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            EventHandler<FrameReceivedEventArgs> handler;
+            FrameReceivedEventArgs eventArgs;
 
             try
             {
-                IntPtr destination = handle.AddrOfPinnedObject();
-
-                if (!buffer.ReadRect(0, 0, width, height, destination))
+                if (buffer == null)
                 {
                     return;
                 }
+
+                if (!isGrabbing)
+                {
+                    return;
+                }
+
+                if (args.Trash)
+                {
+                    return;
+                }
+
+                if (args.EventType != SapXferPair.XferEventType.EndOfFrame)
+                {
+                    return;
+                }
+
+                handler = FrameReceived;
+
+                if (handler == null)
+                {
+                    return;
+                }
+
+                int width = Width;
+                int height = Height;
+                int bitDepth = BitDepth;
+                int bytesPerPixel = Math.Max(1, buffer.BytesPerPixel);
+                int stride = checked(width * bytesPerPixel);
+                int dataSize = checked(stride * height);
+
+                byte[] data = new byte[dataSize];
+
+                GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+
+                try
+                {
+                    IntPtr destination = handle.AddrOfPinnedObject();
+
+                    if (!buffer.ReadRect(0, 0, width, height, destination))
+                    {
+                        return;
+                    }
+                }
+                finally
+                {
+                    handle.Free();
+                }
+
+                ulong frameIndex = (ulong)(args.EventCount - 1);
+
+                eventArgs = new FrameReceivedEventArgs(
+                    data,
+                    width,
+                    height,
+                    bitDepth,
+                    stride,
+                    frameIndex,
+                    DateTime.UtcNow);
             }
             finally
             {
-                handle.Free();
+                Monitor.Exit(syncRoot);
             }
-
-            ulong frameIndex =
-                ((ulong)(args.EventCount - 1) * (ulong)buffer.Count) +
-                (ulong)buffer.Index;
-
-            FrameReceivedEventArgs eventArgs = new FrameReceivedEventArgs(
-                data,
-                width,
-                height,
-                bitDepth,
-                stride,
-                frameIndex,
-                DateTime.UtcNow);
 
             handler(this, eventArgs);
         }
@@ -494,28 +510,28 @@ namespace Cameras.ZenlanoCameraLink.Expands
                 SetAcquisitionParameter(
                     SapAcquisition.Prm.CAMERA_LINK_CONFIGURATION,
                     SapAcquisition.Val.CAMERA_LINK_CONFIGURATION_BASE,
-                    false);
+                    true);
             }
             else if (totalOutputBits <= 48)
             {
                 SetAcquisitionParameter(
                     SapAcquisition.Prm.CAMERA_LINK_CONFIGURATION,
                     SapAcquisition.Val.CAMERA_LINK_CONFIGURATION_MEDIUM,
-                    false);
+                    true);
             }
             else if (totalOutputBits <= 64)
             {
                 SetAcquisitionParameter(
                     SapAcquisition.Prm.CAMERA_LINK_CONFIGURATION,
                     SapAcquisition.Val.CAMERA_LINK_CONFIGURATION_FULL,
-                    false);
+                    true);
             }
             else if (tapCount == 8)
             {
                 SetAcquisitionParameter(
                     SapAcquisition.Prm.CAMERA_LINK_CONFIGURATION,
                     SapAcquisition.Val.CAMERA_LINK_CONFIGURATION_80BIT,
-                    false);
+                    true);
             }
         }
 

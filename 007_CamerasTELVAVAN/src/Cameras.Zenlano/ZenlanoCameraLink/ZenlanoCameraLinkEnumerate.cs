@@ -16,6 +16,7 @@ namespace Cameras.ZenlanoCameraLink
             var coms = ZenlanoCameraCmdExtern.EnumCOMS();
             if (coms.Length == 0)
             {
+                ZenlanoCameraCmdExtern.UnInit();
                 return cameras;
             }
             foreach (var com in coms)

@@ -20,7 +20,14 @@ namespace Cameras.ZenlanoCameraLink.Expands
         public static ZenlanoCom_Device[] EnumCOMS()
         {
             IntPtr devices = Marshal.AllocHGlobal(1024 * 128);
-            return ZenlanoComSdk.Ptr2Device(devices, (uint)ZenlanoComSdk.ZenlanoCom_EnumCOM(devices));
+            try
+            {
+                return ZenlanoComSdk.Ptr2Device(devices, (uint)ZenlanoComSdk.ZenlanoCom_EnumCOM(devices));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(devices);
+            }
         }
 
         public static bool OpenCOM(ZenlanoCom_Device device)
