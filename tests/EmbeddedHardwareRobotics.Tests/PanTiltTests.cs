@@ -10,6 +10,7 @@ using PanTilt.Cmds;
 using PanTilt.Core;
 using PanTilt.Entities;
 using PanTilt.Enums;
+using PanTilt.Utils;
 using Stubs.Devices;
 using Xunit;
 
@@ -210,10 +211,34 @@ namespace EmbeddedHardwareRobotics.Tests
         }
 
         [Fact]
+        public async Task Udp_ACallerWhoseWaitTimesOut_DoesNotLetTheNextOneInDuringACommand()
+        {
+            using PanTiltHead head = await ConnectUdp();
+            Task<Result<double>> unanswered = m.SendCmdThreadSafe(new ReadHAngle(9));   // 地址 9 无应答：占用约 0.9 s
+            await Task.Delay(50);
+            Task<Result<double>> impatient = m.SendCmdThreadSafe(new ReadHAngle(), 100);
+            await Task.Delay(50);
+            Task<Result<double>> queued = m.SendCmdThreadSafe(new ReadHAngle());
+            Assert.False((await impatient).Success);
+            Assert.True((await queued).Success);
+            Assert.False((await unanswered).Success);
+        }
+
+        public class InitializedSingleton : ManagedSingleton<InitializedSingleton>
+        {
+            public bool Initialized;
+            protected override void Initialize() => Initialized = true;
+        }
+
+        [Fact]
+        public void ManagedSingleton_RunsTheSubclassInitialize() => Assert.True(InitializedSingleton.Instance.Initialized);
+
+        [Fact]
         public async Task Serial_ConnectMoveReadAndClose()
         {
             using PanTiltHead head = new PanTiltHead(true);
             Start(1, head.PortName);
+            Assert.False(await m.ConnectUdp("127.0.0.1", 70000));   // UDP 端口号写错，打开失败后改走串口
             Assert.True(await m.Connect());
             Assert.True(await m.MoveToAngle(EnumBaseAngleType.Horizontal, 3, 30));
             Assert.Equal(3, (await m.ReadHAngle()).Value, 2);

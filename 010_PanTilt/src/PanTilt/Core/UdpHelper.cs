@@ -65,6 +65,7 @@
                         udpClient = new UdpClient();
                         udpClient.Client.ReceiveTimeout = 500;
                         udpClient.Connect(ip, port);
+                        if (cts.IsCancellationRequested) { Close(); return false; }   // 已超时：调用方已报告失败，不留下连接
                         receiveThread = new Thread(ReceiveLoop) { IsBackground = true };
                         receiveThread.Start();
                         return true;
@@ -170,7 +171,7 @@
                 {
                     if (value)
                     {
-                        receiveDatas.Clear();    // 清理上次接收
+                        lock (this.olock) receiveDatas.Clear();    // 清理上次接收
                         this.LastSendTime = DateTime.Now;
                     }
                     this._waitReply = value;
@@ -204,7 +205,7 @@
                         }
                     }
                     if (!(cmd.Async)) waitReply = false;
-                    return new Entities.Result<T>(true, result);
+                    return new Entities.Result<T>(sendPackagesIndex == sendPackages.Count, result);   // 连接中途关闭则未发完
                 });
                 return await task;
             }

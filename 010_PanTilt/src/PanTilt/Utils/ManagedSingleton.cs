@@ -9,7 +9,7 @@ namespace PanTilt.Utils
     /// <typeparam name="T"></typeparam>
     public abstract class ManagedSingleton<T> : IDisposable where T : class, new()
     {
-        private static readonly Lazy<T> _lazyInstance = new Lazy<T>(() => new T(), LazyThreadSafetyMode.ExecutionAndPublication);
+        private static readonly Lazy<T> _lazyInstance = new Lazy<T>(() => { T instance = new T(); (instance as ManagedSingleton<T>)?.Initialize(); return instance; }, LazyThreadSafetyMode.ExecutionAndPublication);   // 创建后调用一次子类的初始化
         private static bool _disposed = false; // 在构造函数中注册进程关闭或者AppDomin卸载时的事件处理程序，以便在需要时进行资源释放
 
 

@@ -437,8 +437,8 @@ namespace PanTilt.Core
         /// </summary>
         public async Task<bool> OpenUdp(string ip, int port, int timeout = 1000)
         {
-            IsUdpMode = true;
-            return await udp.Open(ip, port, timeout);
+            IsUdpMode = await udp.Open(ip, port, timeout);
+            return IsUdpMode;
         }
 
         /// <summary>
@@ -480,6 +480,7 @@ namespace PanTilt.Core
         public async Task<Result<T>> SendCmdThreadSafe<T>(BaseCmd<T> cmd, int timeout = 2000)
         {
 
+            bool acquired = false;  // 只有取得可用标识的调用才在结束时释放它
             try
             {
                 using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(timeout)))
@@ -491,6 +492,7 @@ namespace PanTilt.Core
                             if (IsAvilale)
                             {
                                 IsAvilale = false;
+                                acquired = true;
                                 break;
                             }
                         }
@@ -517,7 +519,7 @@ namespace PanTilt.Core
             }
             finally
             {
-                IsAvilale = true;
+                if (acquired) IsAvilale = true;
             }
         }
 

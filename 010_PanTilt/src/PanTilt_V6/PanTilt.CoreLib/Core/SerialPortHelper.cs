@@ -92,7 +92,7 @@ namespace PanTilt.Core
             {
                 if (value)
                 {
-                    receiveDatas.Clear();
+                    lock (olock) receiveDatas.Clear();
                     LastSendTime = DateTime.Now;
                 }
 
@@ -126,6 +126,7 @@ namespace PanTilt.Core
                     };
 
                     serialPort.Open();
+                    if (cts.IsCancellationRequested) { Close(); return false; }   // 已超时：调用方已报告失败，不留下打开的串口
 
                     serialPort.DataReceived += SerialPort_DataReceived;
                     return true;
@@ -201,7 +202,7 @@ namespace PanTilt.Core
                 }
                 if (!cmd.Async || cmd is SendStop) waitReply = false;
 
-                return new Result<T>() { Success = true, Value = result };
+                return new Result<T>() { Success = sendPackagesIndex == sendPackages.Count, Value = result };   // 串口中途关闭则未发完
             });
             return await task;
         }
@@ -293,7 +294,7 @@ namespace PanTilt.Core
             if (bytesToRead > 0)
             {
                 byte[] buf = new byte[bytesToRead];
-                serialPort.Read(buf, 0, bytesToRead);
+                Array.Resize(ref buf, serialPort.Read(buf, 0, bytesToRead));   // 只保留实际读到的字节
 
                 lock (olock)
                 {
