@@ -29,6 +29,9 @@ namespace Stubs.Devices
         /// <summary>项目代码打开的串口名</summary>
         public string PortName => pty.PortName;
 
+        /// <summary>仅供测试：下一次读到该输入寄存器时回一次异常帧（从站故障，代码 04），模拟一次读失败</summary>
+        public volatile int FailNextInputRead = -1;
+
         public StepMotorDriver(byte slaveAddress = 1)
         {
             this.slaveAddress = slaveAddress;
@@ -108,6 +111,12 @@ namespace Stubs.Devices
                 r.Add((byte)(count * 2));
                 for (int a = address; a < address + count; a++)
                 {
+                    if (fc == 0x04 && a == FailNextInputRead)
+                    {
+                        FailNextInputRead = -1;
+                        Fault(fc, 4);
+                        return;
+                    }
                     int? v = fc == 0x03 ? (holdingAddresses.Contains(a) ? holding[a] : (int?)null) : Input(a);
                     if (v == null)
                     {

@@ -50,6 +50,24 @@ namespace EmbeddedHardwareRobotics.Tests
             Cycle(c.connectCamera, c.startCamera, c.getStatus, c.isGrabbed, c.getImgID, c.stopCamera, c.disconnectCamera);
         }
 
+        // 采集线程在运行时释放：线程须先结束并释放缓存的图像
+        [Fact]
+        public void Dispose_WhileTheGrabThreadRuns_EndsItAndReleasesTheImages()
+        {
+            Ranger3 r = new Ranger3("127.0.0.1", true);
+            Trispector t = new Trispector("00:06:77:0a:0b:0c", false);
+            r.connectCamera(true);
+            t.connectCamera(true);
+            r.startCamera();
+            t.startCamera();
+            WaitFor(r.isGrabbed);
+            WaitFor(t.isGrabbed);
+            r.Dispose();
+            t.Dispose();
+            Assert.False(r.isGrabbed());
+            Assert.False(t.isGrabbed());
+        }
+
         [Fact]
         public void Ranger3_SaveParameterToCSV_ThenLoadParameterFrCSV_AppliesTheFile()
         {

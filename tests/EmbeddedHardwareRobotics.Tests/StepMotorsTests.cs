@@ -112,6 +112,15 @@ namespace EmbeddedHardwareRobotics.Tests
         }
 
         [Fact]
+        public async Task MoveAbs_WithCallbacks_OneFailedSpeedReadWhileMoving_StillWaitsForTheStop()
+        {
+            await OpenAsync();
+            // 匀速开始后，下一次读当前速度（输入寄存器 0x0023）失败一次
+            await motor.MoveAbs(3f, () => driver.FailNextInputRead = 0x23);
+            Assert.Equal(960, motor.Position);
+        }
+
+        [Fact]
         public async Task Rest_ReturnsToTheOrigin()
         {
             await OpenAsync();

@@ -516,7 +516,7 @@ namespace StepMotors
         {
             return Task.Run(async () =>
             {
-                if (_executing)
+                if (Interlocked.Exchange(ref _executing, true))
                 {
                     DebugLogger.Write(nameof(StepMotor), $"Rest skipped because another action is executing, {DebugInfo}");
                     return;
@@ -564,7 +564,7 @@ namespace StepMotors
         {
             return Task.Run(async () =>
             {
-                if (_executing)
+                if (Interlocked.Exchange(ref _executing, true))
                 {
                     DebugLogger.Write(nameof(StepMotor), $"MoveAbs skipped because another action is executing, position={position}, {DebugInfo}");
                     return;
@@ -617,7 +617,7 @@ namespace StepMotors
         {
             return Task.Run(async () =>
             {
-                if (_executing)
+                if (Interlocked.Exchange(ref _executing, true))
                 {
                     DebugLogger.Write(nameof(StepMotor), $"MoveRel skipped because another action is executing, position={position}, {DebugInfo}");
                     return;
@@ -663,7 +663,7 @@ namespace StepMotors
         {
             return Task.Run(() =>
             {
-                if (_executing)
+                if (Interlocked.Exchange(ref _executing, true))
                 {
                     DebugLogger.Write(nameof(StepMotor), $"MoveAlways skipped because another action is executing, {DebugInfo}");
                     return;
@@ -833,6 +833,7 @@ namespace StepMotors
                             }
 
                             Thread.Sleep(100);
+                            runSpeed = 1;
                             continue;
                         }
 

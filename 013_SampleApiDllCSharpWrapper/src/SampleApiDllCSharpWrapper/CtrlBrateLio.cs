@@ -256,6 +256,9 @@ namespace IXMELIO
     {
       if (disposing)
       {
+        mp_gt.sendRequest(RequireCode.REQ_QUIT_RUN);
+        m_Thread?.Join();
+        mp_gt.Dispose();
         ReleaseNativeResources();
       }
     }

@@ -19,11 +19,11 @@ namespace IXMELIO
     private readonly object locker_req = new object();
     private readonly object locker_sleepTime = new object();
 
-    private RequireCode m_req;
+    private volatile RequireCode m_req;
     private uint m_sleepTime;
-    private bool m_IsGrabbed;
-    private bool m_IsRun;
-    private bool m_IsFinishGrab;
+    private volatile bool m_IsGrabbed;
+    private volatile bool m_IsRun;
+    private volatile bool m_IsFinishGrab;
 
     private readonly Func<CSImgT> m_grab;
 

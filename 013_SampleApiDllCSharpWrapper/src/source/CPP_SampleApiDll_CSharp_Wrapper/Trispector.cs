@@ -177,6 +177,9 @@ namespace IXMELIO.TRI
 		{
 			if (disposing)
 			{
+				mp_gt.sendRequest(RequireCode.REQ_QUIT_RUN);
+				m_Thread?.Join();
+				mp_gt.Dispose();
 				ReleaseNative();
 			}
 		}
