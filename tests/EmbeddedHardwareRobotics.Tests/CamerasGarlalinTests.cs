@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Cameras;
 using Cameras.Garlalin;
@@ -119,6 +120,33 @@ namespace EmbeddedHardwareRobotics.Tests
             device.Disconnect();
             Assert.Equal(1, lost);
             Assert.DoesNotContain(new GarlalinEnumerate().GetCameras(), i => i.SensorSN == device.SerialNumber);
+        }
+
+        [Fact]
+        public void SlowSubscriber_GetsEveryFrameInOrder_WhenTheCameraRunsMoreThanTheRingAhead()
+        {
+            var camera = Open();
+            Assert.True(camera.SetParams(new TriggerMode { Value = EnumTriggerMode.Software }, new PixelFormat { Value = EnumPixelFormat.Mono8 },
+                new SampleBinning { Value = EnumBinning.Binning4 }, new BandBinning { Value = EnumBinning.Binning4 }));
+            var gate = new ManualResetEventSlim();
+            var frames = new List<GrabData>();
+            camera.GrabedData += d => { gate.Wait(); lock (frames) frames.Add(d); };
+            camera.StartGrab();
+            // 订阅者还在处理第一帧时相机再出 199 帧（缓存 128 帧）
+            for (int i = 0; i < 200; i++) camera.SoftwareTrigger();
+            Thread.Sleep(1000);
+            gate.Set();
+            Assert.Equal(Enumerable.Range(1, 200).Select(i => (ulong)i), WaitFrames(frames, 200).Select(f => f.FrameId));
+        }
+
+        [Fact]
+        public void StartGrab_OnADisconnectedCamera_Throws_AndEndsItsThreads()
+        {
+            var camera = Open();
+            device.Disconnect();
+            Assert.ThrowsAny<Exception>(() => camera.StartGrab());
+            foreach (var name in new[] { "CaptureThread", "CallbackThread" })
+                Assert.True(((Thread)typeof(GarlalinCamera).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(camera)).Join(2000));
         }
     }
 }

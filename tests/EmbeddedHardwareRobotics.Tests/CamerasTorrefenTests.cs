@@ -120,6 +120,23 @@ namespace EmbeddedHardwareRobotics.Tests
         }
 
         [Fact]
+        public void SlowSubscriber_GetsEveryFrame_WhenTheCameraRunsMoreThanTheRingAhead()
+        {
+            var camera = Open(Attach(factoryData: false));
+            Assert.True(camera.SetTriggerMode(EnumTriggerMode.Software) && camera.SetBandROI(new BandZone(0, true, new Integer { Value = 0 }, new Integer { Value = 8 })));
+            var gate = new ManualResetEventSlim();
+            camera.GrabedData += _ => gate.Wait();
+            var frames = CamerasBaslerTests.Grab(camera, 200, () =>
+            {
+                // 订阅者还在处理第一帧时相机再出 199 帧（缓存 128 帧）
+                for (int i = 0; i < 200; i++) camera.SoftwareTrigger();
+                Thread.Sleep(1000);
+                gate.Set();
+            });
+            Assert.Equal(200, frames.Count);
+        }
+
+        [Fact]
         public void Enumerate_WithoutFactoryFlags_OrWhileOpen_ListsTheCameraWithoutFactoryData()
         {
             var blank = Attach(factoryData: false);

@@ -40,7 +40,7 @@ namespace Cameras.Garlalin
         /// <summary>
         /// 结束线程
         /// </summary>
-        bool ExitThread;
+        volatile bool ExitThread;
 
         /// <summary>
         /// 缓存数量
@@ -115,6 +115,8 @@ namespace Cameras.Garlalin
         {
             while (!ExitThread)
             {
+                //缓存已满时等待回调线程读取，不覆盖未读的数据（写入偏移量不追上读取偏移量，两者相等即为空）
+                if ((captureOffset + 1) % cacheQuantity == callbackOffset) { Thread.Sleep(1); continue; }
                 try
                 {
                     INS_FrameParams pFrameParam = new INS_FrameParams();
@@ -820,7 +822,7 @@ namespace Cameras.Garlalin
             }
 
             var result = DllModule.INS_OpenDevice(cameraHandle, usrConnectEventCallback, IntPtr.Zero);
-            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败)); }
+            if (1 != result) { DllModule.INS_DestroyHandle(cameraHandle); throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败)); }
             //关闭制冷功能
             SetParamInt("SensorTemperatureControlMode", 1);
             SetParamInt("Semi_AutoTemperature", 1);
@@ -875,7 +877,14 @@ namespace Cameras.Garlalin
             CaptureThread.Start();
 
             result = DllModule.INS_StartStreaming(cameraHandle, null, IntPtr.Zero);
-            if (1 != result) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败)); }
+            if (1 != result)
+            {
+                //开始失败时结束已启动的线程
+                ExitThread = true;
+                CallbackThread.Join();
+                CaptureThread.Join();
+                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败));
+            }
 
             base.StartGrab();
         }

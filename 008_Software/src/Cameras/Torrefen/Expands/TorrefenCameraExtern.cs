@@ -130,7 +130,8 @@ namespace Cameras.Torrefen.Expands
 
             _callback = callback;
 
-            //获取数据回调指针
+            //获取数据回调指针（释放上一次的）
+            if (_selfHandle.IsAllocated) _selfHandle.Free();
             _selfHandle = GCHandle.Alloc(_callback);
 
             return TorrefenCameraSdk.TorrefenIr_SetCallBackFun(_device, _callback, GCHandle.ToIntPtr(_selfHandle));
@@ -145,6 +146,7 @@ namespace Cameras.Torrefen.Expands
             if (!_device.IsValid || !IsOpen()) return;
 
             TorrefenCameraSdk.TorrefenIr_SetCallBackFun(_device, null, IntPtr.Zero);
+            if (_selfHandle.IsAllocated) _selfHandle.Free();
         }
 
         #endregion

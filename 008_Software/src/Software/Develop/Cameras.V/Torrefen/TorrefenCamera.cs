@@ -77,9 +77,9 @@ namespace Cameras.Torrefen
         }
 
         private Thread callbackThread;
-        private bool exitThread = false;
-        private int captureOffset;
-        private int callbackOffset;
+        private volatile bool exitThread = false;
+        private volatile int captureOffset;
+        private volatile int callbackOffset;
         private const int cacheQuantity = 128;
         private FrameData[] frames = new FrameData[cacheQuantity];
 
@@ -126,6 +126,8 @@ namespace Cameras.Torrefen
             var imageInfo = Marshal.PtrToStructure<TorrefenCameraSdk.CallbackImageInfo>(pInfo);
             if (pData != IntPtr.Zero)
             {
+                //缓存已满时等待处理线程读取，不覆盖未处理的帧（写入偏移量不追上读取偏移量，两者相等即为空）
+                while (!exitThread && (captureOffset + 1) % cacheQuantity == callbackOffset) Thread.Sleep(1);
                 frames[captureOffset] = new FrameData
                 {
                     Width = (int)imageInfo.Width,
