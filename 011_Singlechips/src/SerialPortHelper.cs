@@ -20,7 +20,10 @@ namespace Singlechips
             {
                 if (value)
                 {
-                    receiveDatas.Clear();
+                    lock (_olockDatas)
+                    {
+                        receiveDatas.Clear();
+                    }
                     LastSendTime = DateTime.Now;
                 }
                 _waitReply = value;
@@ -175,7 +178,7 @@ namespace Singlechips
                 if (!cmd.Async || cmd is SendStop)
                     waitReply = false;
 
-                return new Result<T>(true, result);
+                return new Result<T>(sendPackagesIndex == packages.Count, result);
             });
 
             return await task;
@@ -224,7 +227,8 @@ namespace Singlechips
                 finally
                 {
                     // 批量完成后清理
-                    serialPort.DataReceived += SerialPort_DataReceived;
+                    if (serialPort != null)
+                        serialPort.DataReceived += SerialPort_DataReceived;
                 }
             }, cancellationToken);
         }
@@ -351,7 +355,14 @@ namespace Singlechips
             if (available > 0)
             {
                 var buf = new byte[available];
-                sp.Read(buf, 0, available);
+                try
+                {
+                    sp.Read(buf, 0, available);
+                }
+                catch
+                {
+                    return;// 这些字节已被快速收发（SendCmdFast）直接读走，或串口正被关闭
+                }
 
                 lock (_olockDatas)
                 {

@@ -45,7 +45,7 @@ namespace Stubs.Devices
         public readonly byte[] GrabParams = new byte[13];
         public bool Lamp, Shutter, LaserOn, HeartbeatActive;
         public uint HeartbeatIndex;
-        public int Heartbeats, Frames;
+        public int Heartbeats, Frames, TableEnds;
         public ushort WhiteBoardPosition;
         /// <summary>
         /// 被测目标的距离（毫米）；量程单位为米
@@ -175,10 +175,12 @@ namespace Stubs.Devices
         }
 
         /// <summary>
-        /// 结构体按 50 字节一块读写；块号 FF 是写入的结束帧
+        /// 结构体按 50 字节一块读写；块号 FF 是写入的结束帧（TableEnds 记下收到几次）
         /// </summary>
-        static void Table(byte[] image, byte index, byte[] f, byte[] r, int at, bool write)
+        void Table(byte[] image, byte index, byte[] f, byte[] r, int at, bool write)
         {
+            if (write && index == 0xFF)
+                TableEnds++;
             for (int k = 0, i = index * 50; index != 0xFF && k < 50 && i + k < image.Length; k++)
             {
                 if (write)

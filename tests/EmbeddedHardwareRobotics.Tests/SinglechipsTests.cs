@@ -149,7 +149,9 @@ namespace EmbeddedHardwareRobotics.Tests
                 EnableMotor = false,
                 EnableWavelength = true,
             };
+            int ends = board.TableEnds;
             Assert.True(await chip.SendDeviceInfo(DeviceInfo.Parse(info)));
+            Assert.Equal(ends + 1, board.TableEnds);       // 板子收到了结束帧 FF
             var read = await chip.ReadDeviceInfo();
             Assert.True(read.Success);
             Assert.Equal(12, read.Value.DeviceCode);
@@ -292,6 +294,7 @@ namespace EmbeddedHardwareRobotics.Tests
             var fit = new StructLensLenght { Flag = 0xAA, Num = 1, A = 100f, B = 0.5f, STD = new float[30], Raw = new float[30] };
             fit.Raw[29] = 3.5f;
             Assert.True(await chip.SendLaserCoefficient(fit));
+            Assert.Equal(1, board.TableEnds);
             var back = await chip.ReadLaserCoefficient();
             Assert.Equal(((byte)0xAA, 100f, 0.5f, 3.5f), (back.Value.Flag, back.Value.A, back.Value.B, back.Value.Raw[29]));
 

@@ -138,7 +138,7 @@ namespace Singlechips.Structs
         /// <summary>
         /// 传感器工作区通道数
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6, ArraySubType = UnmanagedType.Struct)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6, ArraySubType = UnmanagedType.U2)]
         public ushort[] Value;
     }
 }

@@ -4,7 +4,7 @@ namespace Singlechips.Structs
 {
     public struct AreaName
     {
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40, ArraySubType = UnmanagedType.Struct)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40, ArraySubType = UnmanagedType.U1)]
         public byte[] Value;
     }
 }

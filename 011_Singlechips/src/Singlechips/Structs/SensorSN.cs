@@ -4,7 +4,7 @@ namespace Singlechips.Structs
 {
     public struct SensorSN
     {
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32, ArraySubType = UnmanagedType.Struct)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32, ArraySubType = UnmanagedType.U1)]
         public byte[] Value;
     }
 }

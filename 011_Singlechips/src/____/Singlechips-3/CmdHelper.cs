@@ -99,7 +99,10 @@ namespace Singlechips.Cmd
         public static byte[] String2Bytes(string content, int len, string encoding = "utf-8")
         {
             byte[] buf = new byte[len];
-            var avaliableBuf = Encoding.GetEncoding(encoding).GetBytes(SubstringByte(content, len));
+            // 按所给编码截到不超过 len 字节：不切断字符，也不带省略号
+            while (Encoding.GetEncoding(encoding).GetByteCount(content) > len)
+                content = content.Substring(0, content.Length - 1);
+            var avaliableBuf = Encoding.GetEncoding(encoding).GetBytes(content);
             avaliableBuf.Take(len).ToArray().CopyTo(buf, 0);
 
             return buf;

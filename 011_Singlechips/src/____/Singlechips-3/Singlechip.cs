@@ -489,6 +489,7 @@ namespace Singlechips
                 this.serialPort.Close();
 
                 result.Success = await this.Open(this.ConnectName, this.heartbeat, this.baudRate);
+                if (!result.Success) this.OnConnectChange(this.ConnectName, false);
             }
 
             return result.Success;

@@ -17,7 +17,7 @@ namespace Singlechips.Cmd.Lens
         /// </summary>
         internal override bool Check(List<byte> buf)
         {
-            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x04 && buf[3] == 0x02;
+            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x04 && buf[3] == 0x02 && buf[4] == 0x00;
         }
 
         internal override bool Handle(List<byte> buf)

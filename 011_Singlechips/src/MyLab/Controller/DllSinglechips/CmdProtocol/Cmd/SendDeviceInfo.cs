@@ -42,7 +42,7 @@ namespace Singlechips.Cmd
             byte[] structToBytes = StructHelper.ToBytes(this.deviceInfo);
             List<byte[]> list = new List<byte[]>();
             CmdHelper.SubPackage(50, structToBytes, out list);
-            for (int index = 0; index < list.Count; ++index)
+            for (int index = 0; index <= list.Count; ++index)
             {
                 byte[] numArray = new byte[SendLength];
                 numArray[0] = 0xAA;
