@@ -1,4 +1,4 @@
-// 替身（stand-in）：云台（010_PanTilt 的 PanTiltManager 所控制的设备），说 7 字节 Pelco-D 式协议及厂家扩展：
+// 替身（stand-in）：云台（PanTilt.Core.PanTiltManager 所控制的设备），说 7 字节 Pelco-D 式协议及厂家扩展：
 // FF 地址 命令1 命令2 数据1 数据2 校验（校验 = 第 1~5 字节累加和）。经 UDP（绑定 127.0.0.1，从同一端点回复）
 // 或串口（伪终端主端）应答。角度、速度、预置位、运动、角度主动返回、温度、电压、工作模式都是真实状态，应答由状态算出。
 using System;

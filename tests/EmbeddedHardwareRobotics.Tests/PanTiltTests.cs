@@ -17,7 +17,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 010：云台管理器经 UDP（127.0.0.1）与串口（伪终端）驱动云台替身。PanTiltManager.Instance 是单例，放在同一个集合里串行执行
+    /// 云台管理器经 UDP（127.0.0.1）与串口（伪终端）驱动云台替身。PanTiltManager.Instance 是单例，放在同一个集合里串行执行
     /// </summary>
     [Collection("PanTiltManager")]
     public class PanTiltTests : IDisposable
