@@ -101,10 +101,10 @@ namespace PanTilt.Core
         /// <summary>
         /// 更新预置位
         /// </summary>
-        /// <param name="PresetNunber">预置位编号</param>
-        public void AddPreset(byte PresetNunber)
+        /// <param name="presetNumber">预置位编号</param>
+        public void AddPreset(byte presetNumber)
         {
-            CurrentPanTiltInfo.AddPreset(PresetNunber);
+            CurrentPanTiltInfo.AddPreset(presetNumber);
             UpdateConfig();
         }
 
@@ -308,7 +308,7 @@ namespace PanTilt.Core
             udp = new UdpHelper(writeLog); // UDP实例
             WriteLogAction = writeLog;
             StateVerifyTimer = new System.Timers.Timer(1000);
-            StateVerifyTimer.Elapsed += TimerCellback;
+            StateVerifyTimer.Elapsed += TimerCallback;
             StateVerifyTimer.Start();
 
             ListenPresetPositionStatusReturnFeedback listenPresetPositionStatusReturnFeedback = new ListenPresetPositionStatusReturnFeedback();
@@ -323,7 +323,7 @@ namespace PanTilt.Core
                 listenPresetPositionStatusReturnFeedback.Add = CommonParamConstant.Add;
                 if (listenAngleReturnFeedback.CheckAndHandle(olock, buf, out BaseAngleInfo))
                 {
-                    ConcurrentQueue.Enqueue(BaseAngleInfo);
+                    angleFeedbackQueue.Enqueue(BaseAngleInfo);
                 }
                 listenPresetPositionStatusReturnFeedback.CheckAndHandle(olock, buf, out PresetPositionStatusReturnFeedbackInfo);
             };
@@ -333,7 +333,7 @@ namespace PanTilt.Core
         /// <summary>
         /// 状态校验
         /// </summary>
-        private async void TimerCellback(object state, System.Timers.ElapsedEventArgs e)
+        private async void TimerCallback(object state, System.Timers.ElapsedEventArgs e)
         {
             if (!IsActive) return;  // 空闲时不执行
 
@@ -383,14 +383,14 @@ namespace PanTilt.Core
         /// </summary>
         public void Close()
         {
-            var t = IsConnected;
+            var wasConnected = IsConnected;
             serialPort?.Close();
             udp?.Close(); // 关闭UDP
             IsUdpMode = false;
             OnStatusChanged(IsOpen);
 
             IsActive = false;
-            if (t)
+            if (wasConnected)
             {
                 IsConnected = false;
                 OnConnectChange(ConnectName, IsConnected);
@@ -489,9 +489,9 @@ namespace PanTilt.Core
                     {
                         lock (lockObject)
                         {
-                            if (IsAvilale)
+                            if (IsAvailable)
                             {
-                                IsAvilale = false;
+                                IsAvailable = false;
                                 acquired = true;
                                 break;
                             }
@@ -519,7 +519,7 @@ namespace PanTilt.Core
             }
             finally
             {
-                if (acquired) IsAvilale = true;
+                if (acquired) IsAvailable = true;
             }
         }
 
@@ -557,8 +557,8 @@ namespace PanTilt.Core
         /// </summary>
         public async Task<bool> Stop()
         {
-            SendStop sendMoveWithSpeed = new SendStop();
-            var result = await SendCmdThreadSafe(sendMoveWithSpeed);
+            SendStop sendStop = new SendStop();
+            var result = await SendCmdThreadSafe(sendStop);
             return result.Success;
         }
 
@@ -591,13 +591,13 @@ namespace PanTilt.Core
             return await Task.Run(async () =>
             {
                 await OpenAngleReturn(true);
-                ConcurrentQueue.Clear();
-                bool bret1 = await SetHAngle(0);
+                angleFeedbackQueue.Clear();
+                bool hReset = await SetHAngle(0);
                 var (byte1, byte2) = AngleHelper.ConvertUnsignedAngleToBytes(0);
                 CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
                 while (!cts.IsCancellationRequested)
                 {
-                    if (ConcurrentQueue.TryDequeue(out object result))
+                    if (angleFeedbackQueue.TryDequeue(out object result))
                     {
                         if (result is BaseAngleInfo angleInfo)
                         {
@@ -609,9 +609,9 @@ namespace PanTilt.Core
                         }
                     }
                 }
-                bool bret2 = await SetVAngle(0);
+                bool vReset = await SetVAngle(0);
 
-                return bret1 && bret2;
+                return hReset && vReset;
             });
         }
 
@@ -654,14 +654,14 @@ namespace PanTilt.Core
         /// </summary>
         public async Task<bool> SetPresetSpeed(byte presetNumber, double speed)
         {
-            PresetConfigInfo c = new PresetConfigInfo()
+            PresetConfigInfo presetConfig = new PresetConfigInfo()
             {
                 H_Speed = speed,
                 V_Speed = speed,
                 PositionNum = presetNumber
             };
 
-            SendPresetSpeed SendPresetSpeed = new SendPresetSpeed(c);
+            SendPresetSpeed SendPresetSpeed = new SendPresetSpeed(presetConfig);
             var result = await SendCmdThreadSafe(SendPresetSpeed);
             return result.Success;
         }
@@ -759,7 +759,7 @@ namespace PanTilt.Core
         /// <summary>
         /// 接收数据并发队列
         /// </summary>
-        private ConcurrentQueue<object> ConcurrentQueue = new ConcurrentQueue<object>();
+        private ConcurrentQueue<object> angleFeedbackQueue = new ConcurrentQueue<object>();
 
         /// <summary>
         /// 线程锁对象
@@ -769,7 +769,7 @@ namespace PanTilt.Core
         /// <summary>
         /// 可用标识
         /// </summary>
-        private volatile bool IsAvilale = true;
+        private volatile bool IsAvailable = true;
 
         #endregion
     }
