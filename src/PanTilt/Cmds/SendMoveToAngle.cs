@@ -23,8 +23,8 @@ namespace PanTilt.Cmds
 
         internal override bool Check(List<byte> buf)
         {
-            var result = iMoveToAngle.EnumAngleType == EnumBaseAngleType.Horizontal ? (byte)0x4B : (byte)0x4D;
-            return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == result;
+            var expectedCmd = iMoveToAngle.EnumAngleType == EnumBaseAngleType.Horizontal ? (byte)0x4B : (byte)0x4D;
+            return buf.Count >= ReceiveLength && buf[0] == 0xFF && buf[1] == Add && buf[2] == expectedCmd;
             // 查询寄存器，解析，检验和处理地址在外面完成 
         }
 

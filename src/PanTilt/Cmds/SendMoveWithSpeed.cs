@@ -25,8 +25,8 @@ namespace PanTilt.Cmds
 
         internal override bool Handle(List<byte> buf)
         {
-            var isUp = PreHandleResponse(buf, SendLength, ReceiveLength);
-            if (isUp == EnumDeviceResponseResult.Right)
+            var preHandleResponseResult = PreHandleResponse(buf, SendLength, ReceiveLength);
+            if (preHandleResponseResult == EnumDeviceResponseResult.Right)
             {
                 return true;
             }

@@ -21,8 +21,8 @@ namespace PanTilt.Cmds
 
         internal override bool Handle(List<byte> buf)
         {
-            var isUp = PreHandleResponse(buf, SendLength, ReceiveLength);
-            if (isUp == EnumDeviceResponseResult.Right)
+            var preHandleResponseResult = PreHandleResponse(buf, SendLength, ReceiveLength);
+            if (preHandleResponseResult == EnumDeviceResponseResult.Right)
             {
                 return true;
             }
@@ -33,13 +33,13 @@ namespace PanTilt.Cmds
         {
             var reList = new List<byte[]>();
             byte[] buf = new byte[SendLength];
-            var convert = CmdHelper.ConvertUnsignedDoubleToBytes(iPresetConfigInfo.StayTime);
+            var stayTimeBytes = CmdHelper.ConvertUnsignedDoubleToBytes(iPresetConfigInfo.StayTime);
             buf[0] = 0xFF;
             buf[1] = (byte)Add;
             buf[2] = 0xF2;
             buf[3] = iPresetConfigInfo.PositionNum;
-            buf[4] = convert.Item1;
-            buf[5] = convert.Item2;
+            buf[4] = stayTimeBytes.Item1;
+            buf[5] = stayTimeBytes.Item2;
             buf[SendLength - 1] = CmdHelper.Sum(buf);
             reList.Add(buf);
             SendBuf = buf.ToList();
