@@ -31,18 +31,18 @@ namespace PanTilt.Utils
         /// <returns></returns>
         public static double ConvertBytesToVerticalAngle(byte vHAngle, byte vLAngle)
         {
-            ushort short_a = (ushort)(vHAngle << 8 | vLAngle);
-            short short_b;
-            if (short_a > 32767)
+            ushort unsignedValue = (ushort)(vHAngle << 8 | vLAngle);
+            short signedValue;
+            if (unsignedValue > 32767)
             {
-                short_b = (short)(short_a - 65536);
+                signedValue = (short)(unsignedValue - 65536);
             }
             else
             {
-                short_b = (short)short_a;
+                signedValue = (short)unsignedValue;
             }
 
-            double angle = (double)short_b / ((double)100);
+            double angle = (double)signedValue / ((double)100);
             return angle;
         }
 
@@ -53,18 +53,18 @@ namespace PanTilt.Utils
         /// <param name="actualAngle"></param>
         public static (byte vHAngle, byte vLAngle) ConvertVerticalAngleToBytes(double actualAngle)
         {
-            int int_a = (int)System.Math.Round(actualAngle * 100, 0);
-            ushort short_a;
-            if (int_a < 0)
+            int signedValue = (int)System.Math.Round(actualAngle * 100, 0);
+            ushort unsignedValue;
+            if (signedValue < 0)
             {
-                short_a = ((ushort)(65536 + int_a));
+                unsignedValue = ((ushort)(65536 + signedValue));
             }
             else
             {
-                short_a = ((ushort)int_a);
+                unsignedValue = ((ushort)signedValue);
             }
-            byte vHAngle = (byte)(short_a >> 8);
-            byte vLAngle = (byte)(short_a & 0xFF);
+            byte vHAngle = (byte)(unsignedValue >> 8);
+            byte vLAngle = (byte)(unsignedValue & 0xFF);
             return (vHAngle,vLAngle);
         }
 

@@ -51,7 +51,7 @@ namespace PanTilt.Utils
         /// <returns></returns>
         public static byte Sum(byte[] buf)
         {
-            byte num = 0;
+            byte sum = 0;
 
             //从第二个字节开始累加，不含最后一个字节
             for (int i = 1; i < buf.Length; i++)
@@ -60,10 +60,10 @@ namespace PanTilt.Utils
                 {
                     break;
                 }
-                num = (byte)(num + buf[i]);
+                sum = (byte)(sum + buf[i]);
             }
 
-            return num;
+            return sum;
         }
         public static string Bytes2String(byte[] duf)
         {
