@@ -33,7 +33,7 @@ namespace PanTilt.Utils
         {
             ushort unsignedValue = (ushort)(vHAngle << 8 | vLAngle);
             short signedValue;
-            if (unsignedValue > 32767)
+            if (unsignedValue > short.MaxValue)
             {
                 signedValue = (short)(unsignedValue - 65536);
             }
@@ -42,8 +42,7 @@ namespace PanTilt.Utils
                 signedValue = (short)unsignedValue;
             }
 
-            double angle = (double)signedValue / ((double)100);
-            return angle;
+            return (double)signedValue / 100;
         }
 
         /// <summary>
