@@ -1,4 +1,4 @@
-// 替身（stand-in）：012_StepMotors 所驱动的 Modbus RTU 步进电机驱动器（从站）。
+// 替身（stand-in）：StepMotors.StepMotor 所驱动的 Modbus RTU 步进电机驱动器（从站）。
 // 挂在伪终端主端，应答功能码 03/04/06/10（CRC16，32 位值高字在低地址），非法功能码/地址/数值回异常帧；
 // 控制字 0x0051 按 CiA402 方式启动定位（绝对/相对）、寻找原点、速度模式，位置以设定速度（脉冲/秒）走向目标。
 using System;

@@ -8,7 +8,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 012：StepMotor 经伪终端驱动 Modbus RTU 驱动器替身（丝杠导程 5 mm、1.8°、8 细分 = 320 脉冲/毫米）
+    /// StepMotor 经伪终端驱动 Modbus RTU 驱动器替身（丝杠导程 5 mm、1.8°、8 细分 = 320 脉冲/毫米）
     /// </summary>
     public class StepMotorsTests : IDisposable
     {
