@@ -136,9 +136,9 @@ namespace StepMotors
             {
                 try
                 {
-                    int speed = Modbus.SendCmd<int>(this._stream, new GetSubdivisionCmd(_slaveAddress));
+                    int code = Modbus.SendCmd<int>(this._stream, new GetSubdivisionCmd(_slaveAddress));
 
-                    switch (speed)
+                    switch (code)
                     {
                         case 0:
                             return 1;    //1位细分数
