@@ -205,7 +205,7 @@ namespace Cameras.ToupcamCameraLink
                 var xOffset = new List<uint>();
                 var yOffset = new List<uint>();
                 var widths = new List<uint>();
-                var heightt = new List<uint>();
+                var roiHeights = new List<uint>();
 
                 for (int i = 0; i < heights.Length; i++)
                 {
@@ -220,10 +220,10 @@ namespace Cameras.ToupcamCameraLink
 
                     if (heights[i] < heightMax)
                     {
-                        xOffset.Add(0); yOffset.Add((uint)yOffsets[i]); widths.Add((uint)widthMax); heightt.Add((uint)heights[i]);
+                        xOffset.Add(0); yOffset.Add((uint)yOffsets[i]); widths.Add((uint)widthMax); roiHeights.Add((uint)heights[i]);
                     }
                 }
-                SetRoiN(xOffset.ToArray(), yOffset.ToArray(), widths.ToArray(), heightt.ToArray());
+                SetRoiN(xOffset.ToArray(), yOffset.ToArray(), widths.ToArray(), roiHeights.ToArray());
             }
             else
             {
@@ -343,16 +343,16 @@ namespace Cameras.ToupcamCameraLink
         {
             if (_pn == "IUC1700KMACL")
             {
-                cameraCmd.GetExpoGainRange(out uint gainMinT, out uint gainMaxT, out uint gainA);
-                gainMin = (int)(gainMinT / 100);
-                gainMax = (int)(gainMaxT / 100);
+                cameraCmd.GetExpoGainRange(out uint gainMinPercent, out uint gainMaxPercent, out uint gainDefaultPercent);
+                gainMin = (int)(gainMinPercent / 100);
+                gainMax = (int)(gainMaxPercent / 100);
                 gain = (int)(cameraCmd.ExpoGain / 100);
             }
             else
             {
                 cameraCmd.GetCGRange(out gainMin, out gainMax, out _);
-                int gaindB = cameraCmd.CG;
-                switch (gaindB)
+                int conversionGain = cameraCmd.CG;
+                switch (conversionGain)
                 {
                     case 1: gain = 1; break;// HCG
                     case 2: gain = 0; break;// LCG
@@ -370,14 +370,14 @@ namespace Cameras.ToupcamCameraLink
             }
             else
             {
-                int gaindB;
+                int conversionGain;
                 switch (gain)
                 {
-                    case 0: gaindB = 2; break;// LCG
-                    case 1: gaindB = 1; break;// HCG
-                    default: gaindB = 0; break;
+                    case 0: conversionGain = 2; break;// LCG
+                    case 1: conversionGain = 1; break;// HCG
+                    default: conversionGain = 0; break;
                 }
-                cameraCmd.CG = gaindB;
+                cameraCmd.CG = conversionGain;
             }
             return true;
         }

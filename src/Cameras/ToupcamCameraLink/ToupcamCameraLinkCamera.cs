@@ -15,7 +15,7 @@ namespace Cameras.ToupcamCameraLink
 
         private readonly ToupcamCameraCmdExterm camera;
 
-        private ToupcamCameraLinkInfo cmaerainfo;
+        private ToupcamCameraLinkInfo cameraInfo;
 
         string GetCCFPath(int width, int height, int bits)
         {
@@ -31,7 +31,7 @@ namespace Cameras.ToupcamCameraLink
         public ToupcamCameraLinkCamera(ICameraInfo senser) : base(senser)
         {
             camera = new ToupcamCameraCmdExterm(senser);
-            cmaerainfo = senser as ToupcamCameraLinkInfo;
+            cameraInfo = senser as ToupcamCameraLinkInfo;
         }
 
         public override event GrabedDataEvent GrabedData;
@@ -43,7 +43,7 @@ namespace Cameras.ToupcamCameraLink
         public override void OpenCamera()
         {
             CheckCameraInfo();
-            if (!camera.Init(cmaerainfo.PortNum))
+            if (!camera.Init(cameraInfo.PortNum))
             {
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.初始化相机失败));
             }
@@ -66,7 +66,7 @@ namespace Cameras.ToupcamCameraLink
                 cameraLink.Dispose();
                 cameraLink = null;
             }
-            cameraLink = new ZenlanoCameraLinkExtern(cmaerainfo.Resource, ccfPath, 128);
+            cameraLink = new ZenlanoCameraLinkExtern(cameraInfo.Resource, ccfPath, 128);
             cameraLink.FrameReceived += CameraLink_FrameReceived;
             if (cameraLink == null)
             {
@@ -100,10 +100,10 @@ namespace Cameras.ToupcamCameraLink
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败));
             }
             //相机录制前设置
-            camera.GetBandROI(out var bstart, out var bend, out var BandCount);
+            camera.GetBandROI(out var offsets, out var heights, out var heightMax);
             //启动sapera前设置采集高度
             //获取波段的输出帧大小
-            var realH = camera.GetRealHeight(bstart, bend, BandCount);
+            var realH = camera.GetRealHeight(offsets, heights, heightMax);
             //启动前设置采集像素位深
             camera.GetPixelFormat(out var format, out _);
             cameraLink.SetBitDepth((int)format);
@@ -138,8 +138,8 @@ namespace Cameras.ToupcamCameraLink
 
         public override Cameras.Parms.AcquisitionFrameRate GetAcquisitionFrameRate()
         {
-            camera.GetFrameRate(out var current, out var min, out var max);
-            return new Cameras.Parms.AcquisitionFrameRate(current, min, max);
+            camera.GetFrameRate(out var max, out var min, out var value);
+            return new Cameras.Parms.AcquisitionFrameRate(max, min, value);
         }
 
         public override bool SetAcquisitionFrameRate(float frameRate)
@@ -151,8 +151,8 @@ namespace Cameras.ToupcamCameraLink
 
         public override ExposureTime GetExposureTime()
         {
-            camera.GetExposureTime(out var current, out var min, out var max);
-            return new ExposureTime(current, min, max);
+            camera.GetExposureTime(out var max, out var min, out var value);
+            return new ExposureTime(max, min, value);
         }
 
         public override bool SetExposureTime(float exposureTime)
@@ -242,14 +242,14 @@ namespace Cameras.ToupcamCameraLink
 
         public override Cameras.Parms.Bands GetBands()
         {
-            camera.GetBandROI(out var bstart, out var bend, out var BandCount);
+            camera.GetBandROI(out var offsets, out var heights, out var heightMax);
             //波段大小
-            var bandsize = camera._heightInc;
-            var bcount = BandCount;
-            var bandMax = camera._heightMin;
+            var bandInc = camera._heightInc;
+            var bandMax = heightMax;
+            var bandMin = camera._heightMin;
             //获取波段的输出帧大小
-            var realH = camera.GetRealHeight(bstart, bend, BandCount);
-            return new Cameras.Parms.Bands((uint)bandsize, (uint)bcount, (uint)bandMax, (uint)realH);
+            var realH = camera.GetRealHeight(offsets, heights, heightMax);
+            return new Cameras.Parms.Bands((uint)bandInc, (uint)bandMax, (uint)bandMin, (uint)realH);
         }
 
         public override BandROI GetBandROI()
@@ -257,10 +257,10 @@ namespace Cameras.ToupcamCameraLink
             //客户端显示一个输出帧内相机偏移量,只显示一个输出帧的波段,注意多个波段可能存在高度值不相同情况比如100 95 100.
             //返回一个输出帧的BandZone
             var bandZones = new List<Cameras.Parms.BandZone>();
-            camera.GetBandROI(out var bstart, out var bend, out var BandCount);
-            for (int i = 0; i < bend.Length; i++)
+            camera.GetBandROI(out var offsets, out var heights, out var heightMax);
+            for (int i = 0; i < heights.Length; i++)
             {
-                var bandZone = new Cameras.Parms.BandZone(i, BandCount != bend[i], new Integer(BandCount - camera._heightMin, 0, camera._heightInc, bstart[i]), new Integer(BandCount, camera._heightMin, camera._heightInc, bend[i]));
+                var bandZone = new Cameras.Parms.BandZone(i, heightMax != heights[i], new Integer(heightMax - camera._heightMin, 0, camera._heightInc, offsets[i]), new Integer(heightMax, camera._heightMin, camera._heightInc, heights[i]));
                 bandZones.Add(bandZone);
             }
             return new Cameras.Parms.BandROI(bandZones);
@@ -269,22 +269,22 @@ namespace Cameras.ToupcamCameraLink
         public override bool SetBandROI(Cameras.Parms.BandZone bandZone)
         {
             //替换该序号的波段区域,只下发打开的区域,都关闭时恢复整个波段
-            camera.GetBandROI(out var bstart, out var bend, out var BandCount);
-            if (bandZone.Index < 0 || bandZone.Index >= bend.Length) return false;
-            bstart[bandZone.Index] = bandZone.Offset.Value;
-            bend[bandZone.Index] = bandZone.Enable ? bandZone.Size.Value : BandCount;
-            var zones = Enumerable.Range(0, bend.Length).Where(i => bend[i] < BandCount).ToArray();
+            camera.GetBandROI(out var offsets, out var heights, out var heightMax);
+            if (bandZone.Index < 0 || bandZone.Index >= heights.Length) return false;
+            offsets[bandZone.Index] = bandZone.Offset.Value;
+            heights[bandZone.Index] = bandZone.Enable ? bandZone.Size.Value : heightMax;
+            var zones = Enumerable.Range(0, heights.Length).Where(i => heights[i] < heightMax).ToArray();
             var ok = zones.Length == 0
                 ? camera.SetBandROI(new int[1], new int[1])
-                : camera.SetBandROI(zones.Select(i => bstart[i]).ToArray(), zones.Select(i => bend[i]).ToArray());
+                : camera.SetBandROI(zones.Select(i => offsets[i]).ToArray(), zones.Select(i => heights[i]).ToArray());
             if (ok) InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands);
             return ok;
         }
 
         public override Gain GetGain()
         {
-            camera.GetGain(out var current, out var min, out var max);
-            return new Gain(current, min, max);
+            camera.GetGain(out var max, out var min, out var value);
+            return new Gain(max, min, value);
         }
 
         public override bool SetGain(float gain)
@@ -365,8 +365,8 @@ namespace Cameras.ToupcamCameraLink
 
         public override AutoExposureTimeUpperLimit GetAutoExposureTimeUpperLimit()
         {
-            camera.GetAutoExposureTimeUpperLimit(out var current, out var min, out var max);
-            return new AutoExposureTimeUpperLimit(current, min, max);
+            camera.GetAutoExposureTimeUpperLimit(out var max, out var min, out var value);
+            return new AutoExposureTimeUpperLimit(max, min, value);
         }
 
         public override bool SetAutoExposureTimeUpperLimit(float autoExposureTimeUpperLimit)

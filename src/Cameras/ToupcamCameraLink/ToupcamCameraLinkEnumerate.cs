@@ -14,10 +14,10 @@ namespace Cameras.ToupcamCameraLink
         public override List<ICameraInfo> GetCameras()
         {
             var cameras = new List<ICameraInfo>();
-            var names = Tools.MultiPlatformSerialPort.GetPortNames();
-            foreach (var n in names)
+            var portNames = Tools.MultiPlatformSerialPort.GetPortNames();
+            foreach (var portName in portNames)
             {
-                int portNum = Convert.ToInt32(n.TrimStart(new char[] { 'C', 'O', 'M' }));
+                int portNum = Convert.ToInt32(portName.TrimStart(new char[] { 'C', 'O', 'M' }));
                 if (camera.Init(portNum) && camera.GetSN(out var sn) && !string.IsNullOrEmpty(sn))
                 {
                     var resource = ZenlanoCameraLinkExtern.GetAvailableAcquisitionResources().Where(x => x.ResourceName.Contains("CameraLink Full Mono")).FirstOrDefault();
