@@ -19,7 +19,7 @@ namespace Cameras.ZenlanoCameraLink
         /// <summary>
         /// 相机信息
         /// </summary>
-        ZenlanoCameraLinkInfo cmaerainfo;
+        ZenlanoCameraLinkInfo cameraInfo;
 
         /// <summary>
         /// 获取CCF配置文件路径
@@ -50,7 +50,7 @@ namespace Cameras.ZenlanoCameraLink
             var waveLength = _inf.ToCameraWaveLength();
             waveLength.BandStart -= waveLength.BandStart % 4;
             waveLength.BandNumber -= waveLength.BandNumber % 4;
-            cmaerainfo = senser as ZenlanoCameraLinkInfo;
+            cameraInfo = senser as ZenlanoCameraLinkInfo;
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Cameras.ZenlanoCameraLink
                 cameraLink.Dispose();
                 cameraLink = null;
             }
-            cameraLink = new ZenlanoCameraLinkExtern(cmaerainfo.Resource, filename, 128);
+            cameraLink = new ZenlanoCameraLinkExtern(cameraInfo.Resource, filename, 128);
             cameraLink.FrameReceived += CameraLink_FrameReceived;
             if (cameraLink == null)
             {
@@ -95,22 +95,22 @@ namespace Cameras.ZenlanoCameraLink
             //打开相机
             if (!ZenlanoCameraCmdExtern.Init())
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
-            if (!ZenlanoCameraCmdExtern.OpenCOM(cmaerainfo.Device))
+            if (!ZenlanoCameraCmdExtern.OpenCOM(cameraInfo.Device))
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.未找到串口));
             if (!ZenlanoCameraCmdExtern.StartCOM())
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.未找到串口));
 
-            var offsetY = 0;
             var offsetX = 0;
+            var offsetY = 0;
             var width = (int)cameraLink.Width;
             var height = (int)cameraLink.Height;
             if (_inf.ToCameraWaveLengthByBandNumber(1) > 0)
             {
-                offsetX = _inf.ToCameraWaveLengthByBandStart(1);
+                offsetY = _inf.ToCameraWaveLengthByBandStart(1);
                 height = _inf.ToCameraWaveLengthByBandNumber(1);
             }
-            ZenlanoCameraCmdExtern.SetRoi(offsetY, offsetX, width, height);
-            ZenlanoCameraCmdExtern.GetRoi(out offsetY, out offsetX, out width, out height);
+            ZenlanoCameraCmdExtern.SetRoi(offsetX, offsetY, width, height);
+            ZenlanoCameraCmdExtern.GetRoi(out offsetX, out offsetY, out width, out height);
             base.OpenCamera();
         }
 
@@ -294,13 +294,13 @@ namespace Cameras.ZenlanoCameraLink
 
         public override BandROI GetBandROI()
         {
-            if (!ZenlanoCameraCmdExtern.GetRoi(out var offsetY, out var offsetX, out var width, out var height))
+            if (!ZenlanoCameraCmdExtern.GetRoi(out var offsetX, out var offsetY, out var width, out var height))
             {
                 throw new Exception("GetBandROI fail");
             }
             if (_inf?.ToCameraWaveLengthByBandNumber(1) > 0)
             {
-                offsetX -= _inf.ToCameraWaveLengthByBandStart(1);
+                offsetY -= _inf.ToCameraWaveLengthByBandStart(1);
             }
             var minBandNumber = 4;
             var incBandnumber = 1;
@@ -309,7 +309,7 @@ namespace Cameras.ZenlanoCameraLink
                 new List<BandZone>
                 {
                     new BandZone(0, height != MaxHeight,
-                    new Integer((int)(MaxHeight - height), 0, incBandnumber, offsetX),
+                    new Integer((int)(MaxHeight - height), 0, incBandnumber, offsetY),
                     new Integer(MaxHeight, minBandNumber, incBandnumber, height))
                 });
         }
@@ -320,17 +320,17 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetBandROI(BandZone bandZone)
         {
-            ZenlanoCameraCmdExtern.GetRoi(out var offsetY, out _, out var width, out _);
-            var offsetX = bandZone.Enable ? bandZone.Offset.Value : 0;
+            ZenlanoCameraCmdExtern.GetRoi(out var offsetX, out _, out var width, out _);
+            var offsetY = bandZone.Enable ? bandZone.Offset.Value : 0;
             var height = bandZone.Enable && bandZone.Size.Value > 0 ? bandZone.Size.Value : MaxHeight;
             if (_inf?.ToCameraWaveLengthByBandNumber(1) > 0)
             {
-                offsetX += _inf.ToCameraWaveLengthByBandStart(1);
+                offsetY += _inf.ToCameraWaveLengthByBandStart(1);
                 height = Math.Min(height, _inf.ToCameraWaveLengthByBandNumber(1));
             }
-            var flag = ZenlanoCameraCmdExtern.SetRoi(offsetY, offsetX, width, height);
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands, EnumParamType.Wavelength);
-            return flag;
+            var ok = ZenlanoCameraCmdExtern.SetRoi(offsetX, offsetY, width, height);
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.BandROI, EnumParamType.Bands, EnumParamType.Wavelength);
+            return ok;
         }
         /// <summary>
         /// 	触发边沿
@@ -355,12 +355,12 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override TriggerMode GetTriggerMode()
         {
-            var trigger = false;
-            if (!ZenlanoCameraCmdExtern.GetInTriggerEnable(ref trigger))
+            var internalTrigger = false;
+            if (!ZenlanoCameraCmdExtern.GetInTriggerEnable(ref internalTrigger))
             {
                 throw new Exception("GetTriggerMode fail");
             }
-            var mode = trigger ? EnumTriggerMode.Off : EnumTriggerMode.Line1;
+            var mode = internalTrigger ? EnumTriggerMode.Off : EnumTriggerMode.Line1;
             return new TriggerMode(new List<EnumTriggerMode> { EnumTriggerMode.Off, EnumTriggerMode.Line1 }, mode);
         }
 
@@ -371,9 +371,9 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetAcquisitionFrameRate(float frameRate)
         {
-            var flag = ZenlanoCameraCmdExtern.SetFps(frameRate);
+            var ok = ZenlanoCameraCmdExtern.SetFps(frameRate);
             InternalParamChanged?.Invoke(EnumParamType.AcquisitionFrameRate);
-            return flag;
+            return ok;
         }
         /// <summary>
         /// 设置曝光模式
@@ -382,9 +382,9 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetExposureMode(EnumExposureMode exposureAuto)
         {
-            var flag = exposureAuto == EnumExposureMode.Off;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.ExposureMode);
-            return flag;
+            var ok = exposureAuto == EnumExposureMode.Off;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.ExposureMode);
+            return ok;
         }
         /// <summary>
         /// 设置曝光时间
@@ -393,16 +393,16 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetExposureTime(float exposureTime)
         {
-            var flag = ZenlanoCameraCmdExtern.SetExposureTime(exposureTime);
+            var ok = ZenlanoCameraCmdExtern.SetExposureTime(exposureTime);
             InternalParamChanged?.Invoke(EnumParamType.ExposureTime, EnumParamType.AcquisitionFrameRate);
-            return flag;
+            return ok;
         }
 
         public override bool SetGain(float gain)
         {
-            var flag = ZenlanoCameraCmdExtern.SetGain((int)gain);
+            var ok = ZenlanoCameraCmdExtern.SetGain((int)gain);
             InternalParamChanged?.Invoke(EnumParamType.Gain);
-            return flag;
+            return ok;
         }
         /// <summary>
         /// 设置采集位数
@@ -411,19 +411,19 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetPixelFormat(EnumPixelFormat pixelFormat)
         {
-            var flag = pixelFormat == EnumPixelFormat.Mono14;
+            var ok = pixelFormat == EnumPixelFormat.Mono14;
             //更改采集位数会清空之前的设置
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.PixelFormat);
-            return flag;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.PixelFormat);
+            return ok;
         }
         /// <summary>
         /// 设置输出通道的数量
         /// </summary>
         public override bool SetSampleBinning(EnumBinning binning)
         {
-            var flag = binning == EnumBinning.Binning1;
+            var ok = binning == EnumBinning.Binning1;
             InternalParamChanged?.Invoke(EnumParamType.SampleBinning);
-            return flag;
+            return ok;
         }
 
         /// <summary>
@@ -432,9 +432,9 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetBandBinning(EnumBinning binning)
         {
-            var flag = binning == EnumBinning.Binning1;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.BandBinning);
-            return flag;
+            var ok = binning == EnumBinning.Binning1;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.BandBinning);
+            return ok;
         }
         /// <summary>
         /// 设置触发方式
@@ -443,9 +443,9 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetTriggerActivation(EnumTriggerActivation triggerActivation)
         {
-            var flag = triggerActivation == EnumTriggerActivation.RisingEdge;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.TriggerActivation);
-            return flag;
+            var ok = triggerActivation == EnumTriggerActivation.RisingEdge;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.TriggerActivation);
+            return ok;
         }
         /// <summary>
         /// 设置跳帧采集
@@ -454,9 +454,9 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override bool SetTriggerMode(EnumTriggerMode triggerMode)
         {
-            var flag = ZenlanoCameraCmdExtern.SetInTriggerEnable(triggerMode == EnumTriggerMode.Off);
+            var ok = ZenlanoCameraCmdExtern.SetInTriggerEnable(triggerMode == EnumTriggerMode.Off);
             InternalParamChanged?.Invoke(EnumParamType.TriggerMode);
-            return flag;
+            return ok;
         }
 
         /// <summary>
@@ -465,16 +465,16 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override SampleDirection GetSampleDirection()
         {
-            ZenlanoCameraCmdExtern.GetHFlip(out var hfilp);
-            var direction = hfilp ? EnumDirection.Reverse : EnumDirection.Original;
+            ZenlanoCameraCmdExtern.GetHFlip(out var hFlip);
+            var direction = hFlip ? EnumDirection.Reverse : EnumDirection.Original;
             return new SampleDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, direction);
         }
 
         public override bool SetSampleDirection(EnumDirection direction)
         {
-            var flag = ZenlanoCameraCmdExtern.SetHFlip(direction == EnumDirection.Reverse);
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.SampleDirection);
-            return flag;
+            var ok = ZenlanoCameraCmdExtern.SetHFlip(direction == EnumDirection.Reverse);
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.SampleDirection);
+            return ok;
         }
 
 
@@ -484,16 +484,16 @@ namespace Cameras.ZenlanoCameraLink
         /// <returns></returns>
         public override BandDirection GetBandDirection()
         {
-            ZenlanoCameraCmdExtern.GetVFlip(out var vfilp);
-            var direction = vfilp ? EnumDirection.Reverse : EnumDirection.Original;
+            ZenlanoCameraCmdExtern.GetVFlip(out var vFlip);
+            var direction = vFlip ? EnumDirection.Reverse : EnumDirection.Original;
             return new BandDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, direction);
         }
 
         public override bool SetBandDirection(EnumDirection direction)
         {
-            var flag = ZenlanoCameraCmdExtern.SetVFlip(direction == EnumDirection.Reverse);
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.BandDirection, EnumParamType.BandROI);
-            return flag;
+            var ok = ZenlanoCameraCmdExtern.SetVFlip(direction == EnumDirection.Reverse);
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.BandDirection, EnumParamType.BandROI);
+            return ok;
         }
 
         public override bool SoftwareTrigger() => false;
@@ -504,9 +504,9 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetDigitalShift(float digitalShift)
         {
-            var flag = true;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.DigitalShift);
-            return flag;
+            var ok = true;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.DigitalShift);
+            return ok;
         }
 
         public override BinningMode GetBinningMode()
@@ -516,9 +516,9 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetBinningMode(EnumBinningMode binningMode)
         {
-            var flag = binningMode == EnumBinningMode.Sum;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.BinningMode);
-            return flag;
+            var ok = binningMode == EnumBinningMode.Sum;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.BinningMode);
+            return ok;
         }
 
         public override AutoExposureTimeUpperLimit GetAutoExposureTimeUpperLimit()
@@ -529,9 +529,9 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetAutoExposureTimeUpperLimit(float autoExposureTimeUpperLimit)
         {
-            var flag = true;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.AutoExposureTimeUpperLimit);
-            return flag;
+            var ok = true;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.AutoExposureTimeUpperLimit);
+            return ok;
         }
 
         public override MechanicalShutter GetMechanicalShutter()
@@ -541,9 +541,9 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetMechanicalShutter(EnumMechanicalShutter mechanicalShutter)
         {
-            var flag = mechanicalShutter == EnumMechanicalShutter.Off;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.MechanicalShutter);
-            return flag;
+            var ok = mechanicalShutter == EnumMechanicalShutter.Off;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.MechanicalShutter);
+            return ok;
         }
         public override Rotate GetRotate()
         {
@@ -552,9 +552,9 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetRotate(EnumRotate rotate)
         {
-            var flag = rotate == EnumRotate.RotateDegree0;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.Rotate);
-            return flag;
+            var ok = rotate == EnumRotate.RotateDegree0;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.Rotate);
+            return ok;
         }
         public override UserSet GetUserSetSelector()
         {
@@ -563,9 +563,9 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetUserSetSelector(EnumUserSet userSet)
         {
-            var flag = userSet == EnumUserSet.Default;
-            if (flag) InternalParamChanged?.Invoke(EnumParamType.UserSet);
-            return flag;
+            var ok = userSet == EnumUserSet.Default;
+            if (ok) InternalParamChanged?.Invoke(EnumParamType.UserSet);
+            return ok;
         }
         public override bool GetUsetSetLoad()
         {

@@ -62,20 +62,20 @@ namespace Cameras.ZenlanoCameraLink.Expands
 
         public static bool CloseCOM()
         {
-            var cnt = ZenlanoComSdk.ZenlanoCom_CloseCOM();
-            return cnt == 0;
+            var result = ZenlanoComSdk.ZenlanoCom_CloseCOM();
+            return result == 0;
         }
 
         public static bool StartCOM()
         {
-            var cnt = ZenlanoComSdk.ZenlanoCom_COMStart();
-            return cnt == 0;
+            var result = ZenlanoComSdk.ZenlanoCom_COMStart();
+            return result == 0;
         }
 
         public static bool StopCOM()
         {
-            var cnt = ZenlanoComSdk.ZenlanoCom_COMStop();
-            return cnt == 0;
+            var result = ZenlanoComSdk.ZenlanoCom_COMStop();
+            return result == 0;
         }
 
         public static bool GetWidth(out uint width)
@@ -119,9 +119,9 @@ namespace Cameras.ZenlanoCameraLink.Expands
         public static bool GetCamSN(out string sn)
         {
             uint value = 0;
-            var flag = ZenlanoComSdk.ZenlanoCom_ReturnCamSN(ref value);
+            var ok = ZenlanoComSdk.ZenlanoCom_ReturnCamSN(ref value);
             sn = value.ToString("X").TrimStart('0');
-            return flag;
+            return ok;
         }
 
         public static bool GetExposureTime(out float exposureTime)
