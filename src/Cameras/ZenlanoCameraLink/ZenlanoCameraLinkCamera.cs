@@ -102,8 +102,8 @@ namespace Cameras.ZenlanoCameraLink
 
             var offsetX = 0;
             var offsetY = 0;
-            var width = (int)cameraLink.Width;
-            var height = (int)cameraLink.Height;
+            var width = cameraLink.Width;
+            var height = cameraLink.Height;
             if (_inf.ToCameraWaveLengthByBandNumber(1) > 0)
             {
                 offsetY = _inf.ToCameraWaveLengthByBandStart(1);
@@ -309,7 +309,7 @@ namespace Cameras.ZenlanoCameraLink
                 new List<BandZone>
                 {
                     new BandZone(0, height != MaxHeight,
-                    new Integer((int)(MaxHeight - height), 0, incBandnumber, offsetY),
+                    new Integer(MaxHeight - height, 0, incBandnumber, offsetY),
                     new Integer(MaxHeight, minBandNumber, incBandnumber, height))
                 });
         }
