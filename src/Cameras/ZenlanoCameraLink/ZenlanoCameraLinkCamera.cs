@@ -136,7 +136,7 @@ namespace Cameras.ZenlanoCameraLink
             if (cameraLink == null)
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.开始采集失败));
             ZenlanoCameraCmdExtern.GetRoi(out _, out _, out var width, out var height);
-            cameraLink.SetBitDepth(14);
+            cameraLink.SetBitDepth(Bitdepth);
             cameraLink.SetHeight(height);
             cameraLink.StartGrab();
             base.StartGrab();
