@@ -228,10 +228,10 @@ namespace Cameras.ZenlanoCameraLink
 
         /// <summary>
         /// 采集位数
-        /// 数字量16位：EnumPixelFormat.Gray16
-        /// 数字量12位：EnumPixelFormat.Gray12
-        /// 数字量10位：EnumPixelFormat.Gray10
-        /// 数字量8位： EnumPixelFormat.Gray8
+        /// 数字量16位：EnumPixelFormat.Mono16
+        /// 数字量12位：EnumPixelFormat.Mono12
+        /// 数字量10位：EnumPixelFormat.Mono10
+        /// 数字量8位： EnumPixelFormat.Mono8
         /// </summary>
         /// <returns></returns>
         public override PixelFormat GetPixelFormat()
