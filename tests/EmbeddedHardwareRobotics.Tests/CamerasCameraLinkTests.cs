@@ -15,7 +15,7 @@ using static EmbeddedHardwareRobotics.Tests.CamerasBaslerTests;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 005 Toupcam 与 007 Zenlano Camera Link 相机，经 Sapera LT 采集卡替身与串口控制库替身（每个测试接上一台自己的相机）
+    /// Toupcam 与 Zenlano Camera Link 相机，经 Sapera LT 采集卡替身与串口控制库替身（每个测试接上一台自己的相机）
     /// </summary>
     public class CamerasCameraLinkTests : IDisposable
     {
