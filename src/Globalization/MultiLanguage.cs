@@ -153,7 +153,7 @@ namespace Globalization
         }
         public static ArrayList ToMultiLanguage<T>(this ArrayList key)
         {
-            ArrayList rtnArr = new ArrayList();
+            ArrayList result = new ArrayList();
             if (GlobalLanguage.LanguageLibrary != null && GlobalLanguage.LanguageLibrary.Prompts != null)
             {
                 foreach (object item in key)
@@ -168,15 +168,15 @@ namespace Globalization
                             if (cItem != null)
                                 keyValuePair.Value = cItem.Value;
                         }                       
-                        rtnArr.Add(keyValuePair);
+                        result.Add(keyValuePair);
                     }
 
                 }
 
             }
             else
-                rtnArr = key;
-            return rtnArr;
+                result = key;
+            return result;
         }
 
 
@@ -200,11 +200,11 @@ namespace Globalization
             if (null == name)
                 return value.ToString();
 
-            object[] objs = type.GetField(name).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
-            if (objs.Length > 0)
+            object[] attributes = type.GetField(name).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
+            if (attributes.Length > 0)
             {
                 // 将原枚举值更新为描述值
-                value = (objs[0] as System.ComponentModel.DescriptionAttribute).Description;
+                value = (attributes[0] as System.ComponentModel.DescriptionAttribute).Description;
             }
 
             // 多语言获取
