@@ -7,7 +7,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 001：多语言库读取与翻译（GlobalLanguage 是静态的，放在同一个集合里串行执行）
+    /// 多语言库读取与翻译（GlobalLanguage 是静态的，放在同一个集合里串行执行）
     /// </summary>
     [Collection("GlobalLanguage")]
     public class GlobalizationTests : IDisposable
