@@ -43,25 +43,25 @@ namespace Cameras
         /// <param name="info"></param>
         protected Camera(ICameraInfo info)
         {
-            if (info is ICameraInfo2 infno2)
+            if (info is ICameraInfo2 info2)
             {
                 Info = new CameraInfo
                 {
-                    DeviceCode = infno2.DeviceCode,
-                    ModelName = infno2.ModelName,
-                    SerialNumber = infno2.SerialNumber,
+                    DeviceCode = info2.DeviceCode,
+                    ModelName = info2.ModelName,
+                    SerialNumber = info2.SerialNumber,
                     SensorSN = info.SensorSN,
                     SensorSnUnmatched = info.SensorSnUnmatched,
                     SensorType = info.SensorType,
                     ConnectionMethod = info.ConnectionMethod,
-                    EnableMcuShutter = infno2.EnableMcuShutter,
-                    EnableSensorShutter = infno2.EnableSensorShutter,
+                    EnableMcuShutter = info2.EnableMcuShutter,
+                    EnableSensorShutter = info2.EnableSensorShutter,
                 };
             }
 
-            if (info is ICameraWaveLength info1)
+            if (info is ICameraWaveLength wave)
             {
-                Info.PixelSize = info1.PixelSize;
+                Info.PixelSize = wave.PixelSize;
             }
 
 
@@ -181,54 +181,54 @@ namespace Cameras
         /// <returns></returns>
         public virtual Parms.Wavelength GetWavelength()
         {
-            float[] fo = null, fc = null;
+            float[] wavelengths = null, allWavelengths = null;
 
             var wave = _inf.ToCameraWaveLength();
             var info = _inf.ToCameraInfo2();
             if (_inf != null && wave.Coefficients != null)
             {
-                var bb = GetBandBinning();
+                var bandBinning = GetBandBinning();
                 var bands = GetBands();
-                int toBands = wave.Bands * wave.Binning / (int)bb.Value;
-                int toBandS = wave.BandStart * wave.Binning / (int)bb.Value;
+                int toBands = wave.Bands * wave.Binning / (int)bandBinning.Value;
+                int toBandStart = wave.BandStart * wave.Binning / (int)bandBinning.Value;
                 // 固定波长时 GetBands 为固定的数量，窗口不按它截
-                int toBandN = (int)Math.Min(wave.BandNumber * wave.Binning / (int)bb.Value, _inf.ToCameraWaveLengthByFixedCount() > 0 ? int.MaxValue : bands.Max);
-                fc = WavelengthHandler.GetWaveLength(wave.Bands, wave.Coefficients, toBands);
-                fo = fc.ToArray();
+                int toBandNumber = (int)Math.Min(wave.BandNumber * wave.Binning / (int)bandBinning.Value, _inf.ToCameraWaveLengthByFixedCount() > 0 ? int.MaxValue : bands.Max);
+                allWavelengths = WavelengthHandler.GetWaveLength(wave.Bands, wave.Coefficients, toBands);
+                wavelengths = allWavelengths.ToArray();
                 // 截到相机打开的视频带窗口，固定波长的索引按窗口内的行计
                 if (wave.BandNumber > 0)
                 {
-                    fo = fo.Skip(toBandS).Take(toBandN).ToArray();
-                    fc = fc.Skip(toBandS).Take(toBandN).ToArray();
+                    wavelengths = wavelengths.Skip(toBandStart).Take(toBandNumber).ToArray();
+                    allWavelengths = allWavelengths.Skip(toBandStart).Take(toBandNumber).ToArray();
                 }
                 if (wave.FixedWavelengths is not null && wave.FixedWavelengths.Length > 0)
                 {
-                    FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, wave.FixedWavelengths);
+                    FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref allWavelengths, ref wavelengths, wave.FixedWavelengths);
                 }
                 else
                 {
                     switch (info.DeviceCode)
                     {
-                        case 5030: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 30, 20, 400); break;
-                        case 5060: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 60, 10, 400); break;
-                        case 5090: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 90, 6.66f, 400); break;
-                        case 50120: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 120, 5, 400); break;
-                        case 50150: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 150, 4, 400); break;
-                        case 50180: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref fc, ref fo, 180, 3.33f, 400); break;
+                        case 5030: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref allWavelengths, ref wavelengths, 30, 20, 400); break;
+                        case 5060: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref allWavelengths, ref wavelengths, 60, 10, 400); break;
+                        case 5090: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref allWavelengths, ref wavelengths, 90, 6.66f, 400); break;
+                        case 50120: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref allWavelengths, ref wavelengths, 120, 5, 400); break;
+                        case 50150: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref allWavelengths, ref wavelengths, 150, 4, 400); break;
+                        case 50180: FixedWaveIndexs = WavelengthHandler.GetFixedWavelengths(ref allWavelengths, ref wavelengths, 180, 3.33f, 400); break;
                         default:
                             var bandROI = GetBandROI();
-                            fo = WavelengthHandler.WaveLengthROI(fo, bandROI.BandZones);
+                            wavelengths = WavelengthHandler.WaveLengthROI(wavelengths, bandROI.BandZones);
                             break;
                     }
                 }
             }
             if (GetBandDirection().Value == EnumDirection.Reverse)
             {
-                fc = fc?.Reverse().ToArray();
-                fo = fo?.Reverse().ToArray();
+                allWavelengths = allWavelengths?.Reverse().ToArray();
+                wavelengths = wavelengths?.Reverse().ToArray();
             }
 
-            return new Parms.Wavelength(fc, fo);
+            return new Parms.Wavelength(allWavelengths, wavelengths);
         }
 
 

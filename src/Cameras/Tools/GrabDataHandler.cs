@@ -12,15 +12,15 @@ namespace Cameras.Tools
         /// 只保留指定序号的波段（行）
         /// </summary>
         /// <param name="grabData"></param>
-        /// <param name="bandIndexs">波段序号</param>
-        public static void SKIPBank(this GrabData grabData, int[] bandIndexs)
+        /// <param name="bandIndexes">波段序号</param>
+        public static void SKIPBank(this GrabData grabData, int[] bandIndexes)
         {
             int rowLength = grabData.Values.Length / grabData.Bands;
-            byte[] values = new byte[rowLength * bandIndexs.Length];
-            for (int i = 0; i < bandIndexs.Length; i++)
-                Buffer.BlockCopy(grabData.Values, bandIndexs[i] * rowLength, values, i * rowLength, rowLength);
+            byte[] values = new byte[rowLength * bandIndexes.Length];
+            for (int i = 0; i < bandIndexes.Length; i++)
+                Buffer.BlockCopy(grabData.Values, bandIndexes[i] * rowLength, values, i * rowLength, rowLength);
             grabData.Values = values;
-            grabData.Bands = bandIndexs.Length;
+            grabData.Bands = bandIndexes.Length;
         }
         /// <summary>
         /// 只保留从起始波段开始的指定数量的波段（行）

@@ -22,10 +22,10 @@ namespace Cameras.Tools
             } );
             thread.IsBackground = true;
             thread.Start();
-            bool ret = done.WaitOne(timeout);
+            bool finished = done.WaitOne(timeout);
             // 超时后线程仍会置位，只在完成时释放
-            if (ret) done.Dispose();
-            if (!ret)
+            if (finished) done.Dispose();
+            if (!finished)
             {
                 try
                 {
@@ -35,7 +35,7 @@ namespace Cameras.Tools
                 {
                 }
             }
-            return ret;
+            return finished;
         }
     }
 }

@@ -77,10 +77,10 @@ namespace Cameras.Tools
 
             for (int i = 0; i < fixedWavelength.Length; i++)
             {
-                var info = waveLength.Select((x, index) => new { Value = x, Index = index })
+                var nearest = waveLength.Select((x, index) => new { Value = x, Index = index })
                     .OrderBy(x => Math.Abs(x.Value - fixedWavelength[i])).FirstOrDefault();
-                fixWaveLength[i] = info.Value;
-                indexes[i] = info.Index;
+                fixWaveLength[i] = nearest.Value;
+                indexes[i] = nearest.Index;
             }
 
             waveLength = fixWaveLength.ToArray();
@@ -93,23 +93,23 @@ namespace Cameras.Tools
         /// </summary>
         /// <param name="waveLengthAll">原始波长数据</param>
         /// <param name="waveLength">采样波长数据</param>
-        /// <param name="num">指定数量</param>
+        /// <param name="count">指定数量</param>
         /// <param name="inc">波长间隔</param>
         /// <param name="start">起始波长（钙钛矿为400，滤光片为420）</param>
         /// <returns></returns>
-        public static int[] GetFixedWavelengths(ref float[] waveLengthAll, ref float[] waveLength, int num, Single inc, Single start = 400)
+        public static int[] GetFixedWavelengths(ref float[] waveLengthAll, ref float[] waveLength, int count, Single inc, Single start = 400)
         {
             //范围之内，找到最近的波长
-            float[] fixWaveLength = new float[num];
-            int[] indexes = new int[num];
+            float[] fixWaveLength = new float[count];
+            int[] indexes = new int[count];
 
             int position = 0;
-            for (float wl = start + inc / 2; wl < start + num * inc; wl += inc)
+            for (float wl = start + inc / 2; wl < start + count * inc; wl += inc)
             {
-                var info = waveLength.Select((value, index) => new { Value = value, Index = index })
+                var nearest = waveLength.Select((value, index) => new { Value = value, Index = index })
                     .OrderBy(n => Math.Abs(n.Value - wl)).FirstOrDefault();
-                fixWaveLength[position] = info.Value;
-                indexes[position] = info.Index;
+                fixWaveLength[position] = nearest.Value;
+                indexes[position] = nearest.Index;
                 position++;
             }
 
