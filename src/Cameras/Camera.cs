@@ -157,7 +157,7 @@ namespace Cameras
         {
             IsGrab = true;
             stopwatch.Restart();
-            startGrabTime = (long)(DateTime.UtcNow.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            startGrabTime = (long)(DateTime.UtcNow.ToUniversalTime() - DateTime.UnixEpoch).TotalMilliseconds;
             GrabStarted?.Invoke();
         }
         /// <summary>
