@@ -166,17 +166,17 @@ namespace EmbeddedHardwareRobotics.Tests
         }
 
         [Fact]
-        public void SKIPBank_KeepsTheChosenRows()
+        public void KeepBands_KeepsTheChosenRows()
         {
             // 4 行 × 2 列，16 位：每个像素的值是它的行号
             GrabData New() => new GrabData { Samples = 2, Bands = 4, Values = new byte[] { 0, 0, 0, 0, 1, 0, 1, 0, 2, 0, 2, 0, 3, 0, 3, 0 } };
             var picked = New();
-            picked.SKIPBank(new[] { 3, 1 });
+            picked.KeepBands(new[] { 3, 1 });
             Assert.Equal(2, picked.Bands);
             Assert.Equal(new byte[] { 3, 0, 3, 0, 1, 0, 1, 0 }, picked.Values);
 
             var window = New();
-            GrabDataHandler.SKIPBank(window, 1, 2);
+            GrabDataHandler.KeepBands(window, 1, 2);
             Assert.Equal(2, window.Bands);
             Assert.Equal(new byte[] { 1, 0, 1, 0, 2, 0, 2, 0 }, window.Values);
         }

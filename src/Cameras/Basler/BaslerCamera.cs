@@ -848,7 +848,7 @@ namespace Cameras.Basler
                         };
 
                         if (FixedWaveIndexs?.Length > 0)
-                            gData.SKIPBank(FixedWaveIndexs);
+                            gData.KeepBands(FixedWaveIndexs);
                         GrabedData?.Invoke(gData);
                     }
                 }

@@ -191,7 +191,7 @@ namespace Cameras.Garlalin
                     //波段选择
                     if (skipBands)
                     {
-                        grabData.SKIPBank(start, number);
+                        grabData.KeepBands(start, number);
                     }
 
                     GrabedData?.Invoke(grabData);

@@ -13,7 +13,7 @@ namespace Cameras.Tools
         /// </summary>
         /// <param name="grabData"></param>
         /// <param name="bandIndexes">波段序号</param>
-        public static void SKIPBank(this GrabData grabData, int[] bandIndexes)
+        public static void KeepBands(this GrabData grabData, int[] bandIndexes)
         {
             int rowLength = grabData.Values.Length / grabData.Bands;
             byte[] values = new byte[rowLength * bandIndexes.Length];
@@ -28,9 +28,9 @@ namespace Cameras.Tools
         /// <param name="grabData"></param>
         /// <param name="start">起始波段</param>
         /// <param name="number">波段数量</param>
-        public static void SKIPBank(this GrabData grabData, int start, int number)
+        public static void KeepBands(this GrabData grabData, int start, int number)
         {
-            SKIPBank(grabData, Enumerable.Range(start, number).ToArray());
+            KeepBands(grabData, Enumerable.Range(start, number).ToArray());
         }
     }
 }

@@ -158,7 +158,7 @@ namespace Cameras.Zenlano
                     };
                     if (FixedWaveIndexs?.Length>0)
                     {
-                        GrabDataHandler.SKIPBank(imageGrabdata, FixedWaveIndexs);
+                        GrabDataHandler.KeepBands(imageGrabdata, FixedWaveIndexs);
                     }
 
                     GrabedData?.Invoke(imageGrabdata);
