@@ -85,9 +85,9 @@ namespace Cameras.Basler
                 // 传入了视频带参数
                 if (_inf?.ToCameraWaveLength().BandNumber > 0)
                 {
-                    int band = (int)GetBandBinning().Value;
-                    offsetY += _inf.ToCameraWaveLengthByBandStart(band);
-                    height = _inf.ToCameraWaveLengthByBandNumber(band);
+                    int bandBinning = (int)GetBandBinning().Value;
+                    offsetY += _inf.ToCameraWaveLengthByBandStart(bandBinning);
+                    height = _inf.ToCameraWaveLengthByBandNumber(bandBinning);
                 }
 
                 // 关闭4个ROI区域
@@ -103,8 +103,8 @@ namespace Cameras.Basler
                 basler.Parameters[PLCamera.OffsetY].TrySetValue(offsetY);
 
                 basler.Parameters[PLCamera.OffsetX].TrySetValue(0);
-                var width = basler.Parameters[PLCamera.WidthMax];
-                basler.Parameters[PLCamera.Width].TrySetValue(width.GetValue());
+                var widthMax = basler.Parameters[PLCamera.WidthMax];
+                basler.Parameters[PLCamera.Width].TrySetValue(widthMax.GetValue());
                 base.OpenCamera();
             }
             catch (Exception ex)
@@ -199,8 +199,8 @@ namespace Cameras.Basler
         /// <returns></returns>
         public override ExposureTime GetExposureTime()
         {
-            GetParamFloat("ExposureTime", out float max, out float value, out float min);
-            return new ExposureTime(value, min, max);
+            GetParamFloat("ExposureTime", out float value, out float max, out float min);
+            return new ExposureTime(max, min, value);
         }
         /// <summary>
         /// 获取采样分频
@@ -337,14 +337,14 @@ namespace Cameras.Basler
             }
             GetParamInteger("BinningVertical", out int value, out _, out _, out _);
             GetParamInteger("HeightMax", out int max, out _, out _, out _);
-            GetParamInteger("Height", out int real, out int _, out int min, out int inc);
+            GetParamInteger("Height", out int height, out int _, out int min, out int inc);
 
             // 固定视频带模式
             if (_inf?.ToCameraWaveLength().BandNumber > 0)
             {
                 max = _inf.ToCameraWaveLengthByBandNumber(value);
             }
-            return new Bands((uint)inc, (uint)max, (uint)min, (uint)real);
+            return new Bands((uint)inc, (uint)max, (uint)min, (uint)height);
         }
         /// <summary>
         /// 获取Samples范围
@@ -490,8 +490,8 @@ namespace Cameras.Basler
         /// <returns></returns>
         public override Gain GetGain()
         {
-            GetParamFloat("Gain", out float max, out float value, out float min);
-            return new Gain(value, min, max);
+            GetParamFloat("Gain", out float value, out float max, out float min);
+            return new Gain(max, min, value);
         }
         /// <summary>
         /// 获取自动曝光模式
@@ -541,14 +541,14 @@ namespace Cameras.Basler
         /// <param name="pixelFormat">像素格式</param>
         public override bool SetPixelFormat(EnumPixelFormat pixelFormat)
         {
-            var enumPixelFormat = pixelFormat switch
+            var pixelFormatValue = pixelFormat switch
             {
                 Cameras.EnumPixelFormat.Mono8 => "Mono8",
                 Cameras.EnumPixelFormat.Mono12 => "Mono12",
                 _ => null,
             };
-            if (enumPixelFormat == null) return false;
-            bool ret = SetParamEnum("PixelFormat", enumPixelFormat);
+            if (pixelFormatValue == null) return false;
+            bool ret = SetParamEnum("PixelFormat", pixelFormatValue);
             if (ret)
                 InternalParamChanged?.Invoke(EnumParamType.PixelFormat, EnumParamType.AcquisitionFrameRate);
             return ret;
@@ -714,8 +714,8 @@ namespace Cameras.Basler
         /// <returns></returns>
         public override AutoExposureTimeUpperLimit GetAutoExposureTimeUpperLimit()
         {
-            GetParamFloat("AutoExposureTimeUpperLimit", out float max, out float value, out float min);
-            return new AutoExposureTimeUpperLimit(value, min, max);
+            GetParamFloat("AutoExposureTimeUpperLimit", out float value, out float max, out float min);
+            return new AutoExposureTimeUpperLimit(max, min, value);
         }
         /// <summary>
         /// 设置自动曝光时间最大值
