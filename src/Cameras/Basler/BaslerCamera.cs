@@ -332,8 +332,7 @@ namespace Cameras.Basler
             // 固定波段数量
             if (fixCount > 0)
             {
-                int fixBands = (int)fixCount;
-                return new Bands((uint)fixBands, (uint)fixBands, (uint)fixBands, (uint)fixBands);
+                return new Bands((uint)fixCount, (uint)fixCount, (uint)fixCount, (uint)fixCount);
             }
             GetParamInteger("BinningVertical", out int value, out _, out _, out _);
             GetParamInteger("HeightMax", out int max, out _, out _, out _);
