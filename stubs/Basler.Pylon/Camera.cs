@@ -1,4 +1,4 @@
-// 替身（stand-in）：Basler pylon .NET SDK 的相机、查找器与取流器，只含 003_BaslerB 调用的成员。
+// 替身（stand-in）：Basler pylon .NET SDK 的相机、查找器与取流器，只含 BaslerCamera 与 BaslerEnumerate 调用的成员。
 // 设备由 SimulatedDevice 模拟；自由运行时按 ResultingFrameRate 出帧，触发模式（软件源）下每次软触发出一帧。
 using System;
 using System.Collections.Generic;

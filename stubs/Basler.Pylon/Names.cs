@@ -1,4 +1,4 @@
-// 替身（stand-in）：Basler pylon .NET SDK 的参数名、相机信息键与枚举，只含 003_BaslerB 调用的成员。
+// 替身（stand-in）：Basler pylon .NET SDK 的参数名、相机信息键与枚举，只含 BaslerCamera 与 BaslerEnumerate 调用的成员。
 namespace Basler.Pylon
 {
     public class BooleanName

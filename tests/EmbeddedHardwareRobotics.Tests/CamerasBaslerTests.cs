@@ -12,7 +12,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 002 相机基类 + 003 Basler 相机，经 pylon 替身的模拟设备（每个测试接上一台自己的设备）
+    /// 相机基类 Camera + Basler 相机 BaslerCamera，经 pylon 替身的模拟设备（每个测试接上一台自己的设备）
     /// </summary>
     public class CamerasBaslerTests : IDisposable
     {
