@@ -142,8 +142,8 @@ namespace Cameras.Garlalin
                         };
 
                         //保存数据索引并处理偏移量循环
-                        int co = (captureOffset + 1) % cacheQuantity;
-                        Interlocked.Exchange(ref captureOffset, co);
+                        int nextOffset = (captureOffset + 1) % cacheQuantity;
+                        Interlocked.Exchange(ref captureOffset, nextOffset);
 
                         lock (oLock)
                         {
@@ -406,7 +406,7 @@ namespace Cameras.Garlalin
         /// </summary>
         /// <param name="binning"></param>
         /// <returns></returns>
-        private bool SetWidthBinging(EnumBinning binning)
+        private bool SetWidthBinning(EnumBinning binning)
         {
             var result = GetParamBoolean("binning_en", out var binningEnable);
             if (binningEnable)
@@ -503,15 +503,15 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public bool GetParamFloat(string nodeName, out float pValue)
         {
-            INS_Node._NumicValue pValue2 = new INS_Node._NumicValue()
+            INS_Node._NumicValue rawValue = new INS_Node._NumicValue()
             {
                 IntValue = 0,
                 FloatValue = 0
             };
 
-            int result = DllModule.INS_GetNodeValueInt(cameraHandle, nodeName, ref pValue2.IntValue);
+            int result = DllModule.INS_GetNodeValueInt(cameraHandle, nodeName, ref rawValue.IntValue);
 
-            pValue = (float)pValue2.FloatValue;
+            pValue = (float)rawValue.FloatValue;
 
             return 1 == result;
         }
@@ -785,15 +785,15 @@ namespace Cameras.Garlalin
             var ips = new IPHandler();
             if (!ips.IsInSameSubnet(senser.GigE.SysIp, senser.GigE.SysMask, senser.GigE.Ip, out var newip))
             {
-                int number = 5;
-                int value = 0;
+                int retries = 5;
+                int setIpResult = 0;
                 //余量足够也需要重试5次
                 do
                 {
-                    value = DllModule.INS_Gige_SetIp(cameraHandle, newip, senser.GigE.SysMask, senser.GigE.SysGateway, true);
-                    if (value == 1) { break; } else { number--; }
-                } while (number > 0);
-                if (value != 1) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败)); }
+                    setIpResult = DllModule.INS_Gige_SetIp(cameraHandle, newip, senser.GigE.SysMask, senser.GigE.SysGateway, true);
+                    if (setIpResult == 1) { break; } else { retries--; }
+                } while (retries > 0);
+                if (setIpResult != 1) { throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败)); }
                 senser.GigE.Ip = newip;
                 senser.GigE.Mask = senser.GigE.SysMask;
                 senser.GigE.Gateway = senser.GigE.SysGateway;
@@ -809,11 +809,11 @@ namespace Cameras.Garlalin
                 {
                     //单个device
                     IntPtr deviceAdress = deviceList.pDevInfo + i * Marshal.SizeOf(typeof(INS_DeviceInfo));
-                    INS_DeviceInfo tmp = Marshal.PtrToStructure<INS_DeviceInfo>(deviceAdress);
+                    INS_DeviceInfo device = Marshal.PtrToStructure<INS_DeviceInfo>(deviceAdress);
 
-                    if (tmp.SerialNumber == senser.SensorSN)
+                    if (device.SerialNumber == senser.SensorSN)
                     {
-                        DllModule.INS_CreateHandle(ref cameraHandle, tmp.DeviceName);
+                        DllModule.INS_CreateHandle(ref cameraHandle, device.DeviceName);
                         success = true;
                         break;
                     }
@@ -1072,7 +1072,7 @@ namespace Cameras.Garlalin
 
         public override bool SetSampleBinning(EnumBinning binning)
         {
-            var result = SetWidthBinging(binning);
+            var result = SetWidthBinning(binning);
             if (result)
                 //空间合并  空间维数
                 InternalParamChanged?.Invoke(EnumParamType.SampleBinning, EnumParamType.Samples);
@@ -1112,9 +1112,9 @@ namespace Cameras.Garlalin
 
         public override TriggerMode GetTriggerMode()
         {
-            GetParamBoolean("TriggerMode", out var flag);
+            GetParamBoolean("TriggerMode", out var triggerOn);
             EnumTriggerMode triggerMode;
-            if (!flag)
+            if (!triggerOn)
             {
                 triggerMode = EnumTriggerMode.Off;
             }
@@ -1185,8 +1185,8 @@ namespace Cameras.Garlalin
 
         public override bool SetSampleDirection(EnumDirection direction)
         {
-            var result = direction == EnumDirection.Reverse;
-            bool oper = SetParamBoolean("ReverseX", result);
+            var reverse = direction == EnumDirection.Reverse;
+            bool oper = SetParamBoolean("ReverseX", reverse);
             if (oper)
                 //相机镜像
                 InternalParamChanged?.Invoke(EnumParamType.SampleDirection);
@@ -1195,17 +1195,17 @@ namespace Cameras.Garlalin
 
         public override bool SetTriggerActivation(EnumTriggerActivation triggerActivation)
         {
-            long result = 0;
+            long activation = 0;
             switch (triggerActivation)
             {
                 case EnumTriggerActivation.RisingEdge:
-                    result = 0;
+                    activation = 0;
                     break;
                 case EnumTriggerActivation.FallingEdge:
-                    result = 1;
+                    activation = 1;
                     break;
             }
-            var oper = SetParamInt("TriggerActivation", result);
+            var oper = SetParamInt("TriggerActivation", activation);
             if (oper)
                 //触发极性
                 InternalParamChanged?.Invoke(EnumParamType.TriggerActivation);
@@ -1257,10 +1257,10 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public override Parms.BinningMode GetBinningMode()
         {
-            var result = GetParamInt("binning_mode", out var bing);
+            var result = GetParamInt("binning_mode", out var mode);
             if (result)
             {
-                return new Parms.BinningMode(new List<EnumBinningMode>() { EnumBinningMode.TDI, EnumBinningMode.LSF, }, (EnumBinningMode)(int)bing);
+                return new Parms.BinningMode(new List<EnumBinningMode>() { EnumBinningMode.TDI, EnumBinningMode.LSF, }, (EnumBinningMode)(int)mode);
             }
             else
             {
