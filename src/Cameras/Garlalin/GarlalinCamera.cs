@@ -1308,8 +1308,7 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public override MechanicalShutter GetMechanicalShutter()
         {
-            var autoExposureTimeUpperLimit = new MechanicalShutter(new List<EnumMechanicalShutter>() { EnumMechanicalShutter.Off }, EnumMechanicalShutter.Off);
-            return autoExposureTimeUpperLimit;
+            return new MechanicalShutter(new List<EnumMechanicalShutter>() { EnumMechanicalShutter.Off }, EnumMechanicalShutter.Off);
         }
 
         /// <summary>
@@ -1331,8 +1330,7 @@ namespace Cameras.Garlalin
         /// <returns></returns>
         public override Rotate GetRotate()
         {
-            var rotate = new Rotate(new List<EnumRotate>() { }, EnumRotate.RotateDegree0);
-            return rotate;
+            return new Rotate(new List<EnumRotate>() { }, EnumRotate.RotateDegree0);
         }
 
         /// <summary>
@@ -1350,8 +1348,7 @@ namespace Cameras.Garlalin
 
         public override UserSet GetUserSetSelector()
         {
-            var userSet = new UserSet() { Items = new List<EnumUserSet>() { EnumUserSet.Default }, Value = EnumUserSet.Default };
-            return userSet;
+            return new UserSet() { Items = new List<EnumUserSet>() { EnumUserSet.Default }, Value = EnumUserSet.Default };
         }
 
         public override bool SetUserSetSelector(EnumUserSet userSet)
@@ -1364,14 +1361,12 @@ namespace Cameras.Garlalin
 
         public override bool GetUsetSetLoad()
         {
-            var result = false;
-            return result;
+            return false;
         }
 
         public override bool SetUsetSetSave()
         {
-            var result = false;
-            return result;
+            return false;
         }
     }
 }
