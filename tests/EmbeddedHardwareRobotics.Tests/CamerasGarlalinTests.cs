@@ -13,7 +13,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 004 Garlalin 网口相机，经 INS SDK 替身的模拟设备（每个测试接上一台自己的设备）
+    /// Garlalin 网口相机 GarlalinCamera，经 INS SDK 替身的模拟设备（每个测试接上一台自己的设备）
     /// </summary>
     public class CamerasGarlalinTests : IDisposable
     {

@@ -1,5 +1,5 @@
 // 替身（stand-in）：INS 相机 SDK 的函数入口 DllModule（Garlalin 网口相机的厂家原生 SDK，此处无法获得），
-// 只含 004_CamerasR 调用的 INS_* 函数，托管实现，驱动 SimulatedGigEDevice.Devices 中的模拟设备。返回 1 为成功。
+// 只含 GarlalinCamera 与 GarlalinEnumerate 调用的 INS_* 函数，托管实现，驱动 SimulatedGigEDevice.Devices 中的模拟设备。返回 1 为成功。
 using System;
 using System.Collections.Generic;
 using System.Linq;

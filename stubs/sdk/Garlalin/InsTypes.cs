@@ -1,4 +1,4 @@
-// 替身（stand-in）：INS 相机 SDK（Garlalin 网口相机的厂家 SDK）的结构体、枚举与回调委托，只含 004_CamerasR 用到的。
+// 替身（stand-in）：INS 相机 SDK（Garlalin 网口相机的厂家 SDK）的结构体、枚举与回调委托，只含 GarlalinCamera 与 GarlalinEnumerate 用到的。
 // 结构体按互操作布局声明（定长 ANSI 字符串、联合体），与原生 SDK 一样经 IntPtr 封送。
 using System;
 using System.Runtime.InteropServices;
@@ -86,7 +86,7 @@ namespace Cameras
     {
         /// <summary>连接状态回调</summary>
         public delegate void INS_ConnectEventCallback(ref INS_ConnectEventArg eventArg, IntPtr pUser);
-        /// <summary>流事件/帧回调（004 都传 null；模拟设备只登记，帧由 INS_GetOneFrame 取）</summary>
+        /// <summary>流事件/帧回调（GarlalinCamera 都传 null；模拟设备只登记，帧由 INS_GetOneFrame 取）</summary>
         public delegate void INS_StreamCallback(IntPtr pArg, IntPtr pUser);
     }
 }
