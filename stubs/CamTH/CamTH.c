@@ -1,5 +1,5 @@
 /* 替身（stand-in）：泰禾光电（Zenlano）相机的原生 SDK CamTH.dll（代替真实设备与厂商驱动）。
- * 只导出 006 ZenlanoCamSdk.cs 实际调用的 56 个入口（其余声明按需绑定，从不调用）。
+ * 只导出 ZenlanoCamSdk.cs 实际调用的 56 个入口（其余声明按需绑定，从不调用）。
  * 模拟两台相机（USB 与网口）：曝光/帧率/增益带范围检查，ROI 窗口与 8 个 Fid 行窗口，合并（求和/平均），
  * 水平/垂直翻转；按帧率出帧，像素为小端 uint16，值 = (列 + 行) × 曝光（毫秒）× 增益，按位深截断。
  * 由 EmbeddedHardwareRobotics.csproj 用 cc -shared -fPIC 编译为输出目录里的 CamTH.dll。 */

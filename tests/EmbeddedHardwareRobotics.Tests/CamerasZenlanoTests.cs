@@ -11,7 +11,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 006 泰禾光电相机，经原生替身 CamTH.dll 的模拟设备（每次打开时设备恢复默认参数）
+    /// ZenlanoCamera（泰禾光电相机），经原生替身 CamTH.dll 的模拟设备（每次打开时设备恢复默认参数）
     /// </summary>
     public class CamerasZenlanoTests : IDisposable
     {
