@@ -255,8 +255,8 @@ namespace Cameras.Zenlano
         {
             camera.GetSampleBinnings(out List<EnumBinning> list);
 
-            camera.GetSampleBinning(out EnumBinning currFormat);
-            return new Cameras.Parms.SampleBinning(list, currFormat);
+            camera.GetSampleBinning(out EnumBinning currBinning);
+            return new Cameras.Parms.SampleBinning(list, currBinning);
         }
 
         public override Cameras.Parms.Samples GetSamples()
@@ -281,8 +281,8 @@ namespace Cameras.Zenlano
         {
             camera.GetBandBinnings(out List<EnumBinning> list);
 
-            camera.GetBandBinning(out EnumBinning currFormat);
-            return new Cameras.Parms.BandBinning(list, currFormat);
+            camera.GetBandBinning(out EnumBinning currBinning);
+            return new Cameras.Parms.BandBinning(list, currBinning);
         }
 
         public override bool SetSampleBinning(EnumBinning binning)
@@ -327,33 +327,33 @@ namespace Cameras.Zenlano
         {
             if (zones.Count == 0)
             {
-                camera.GetRoiNum(out int zenlanoCamRoiMax);
-                camera.GetHeightMax(out var top, out var curRoiHeight, out var roiOffsetlimit, out var inc);
-                int zoneCount = curRoiHeight - Math.Max(0, roiOffsetlimit);
-                for (int i = 0; i < zenlanoCamRoiMax; i++)
+                camera.GetRoiNum(out int roiCount);
+                camera.GetHeightMax(out var top, out var curRoiHeight, out var heightMin, out var inc);
+                int offsetMax = curRoiHeight - Math.Max(0, heightMin);
+                for (int i = 0; i < roiCount; i++)
                 {
-                    camera.GetRoi(i, out var camExist, out var offset,
+                    camera.GetRoi(i, out var enabled, out var offset,
                         out var height);
-                    if (camExist && height != curRoiHeight)
+                    if (enabled && height != curRoiHeight)
                     {
                         zones.Add(new BandZone(i,
-                             camExist,
-                            new Cameras.Parms.Integer(zoneCount, 0, inc, offset - top), // 偏移从窗口第一行计
-                            new Cameras.Parms.Integer(curRoiHeight, roiOffsetlimit, inc, height)));
+                             enabled,
+                            new Cameras.Parms.Integer(offsetMax, 0, inc, offset - top), // 偏移从窗口第一行计
+                            new Cameras.Parms.Integer(curRoiHeight, heightMin, inc, height)));
                     }
                     else
                         zones.Add(new BandZone(i, false,
-                            new Cameras.Parms.Integer(zoneCount, 0, inc, 0),
-                            new Cameras.Parms.Integer(curRoiHeight, roiOffsetlimit, inc, curRoiHeight)));
+                            new Cameras.Parms.Integer(offsetMax, 0, inc, 0),
+                            new Cameras.Parms.Integer(curRoiHeight, heightMin, inc, curRoiHeight)));
                 }
             }
 
-            List<BandZone> zones1 = new List<BandZone>();
+            List<BandZone> copies = new List<BandZone>();
             foreach (var zone in zones)
             {
-                zones1.Add(new BandZone(zone.Index, zone.Enable, new Integer(zone.Offset.Max, zone.Offset.Min, zone.Offset.Inc, zone.Offset.Value), new Integer(zone.Size.Max, zone.Size.Min, zone.Size.Inc, zone.Size.Value)));
+                copies.Add(new BandZone(zone.Index, zone.Enable, new Integer(zone.Offset.Max, zone.Offset.Min, zone.Offset.Inc, zone.Offset.Value), new Integer(zone.Size.Max, zone.Size.Min, zone.Size.Inc, zone.Size.Value)));
             }
-            return new BandROI(zones1);
+            return new BandROI(copies);
         }
 
         public override bool SetBandROI(BandZone bandZone)
@@ -398,9 +398,9 @@ namespace Cameras.Zenlano
 
         public override bool SetAcquisitionFrameRate(float frameRate)
         {
-            var rsult =  camera.SetFps(frameRate);
+            var result =  camera.SetFps(frameRate);
             InternalParamChanged?.Invoke(EnumParamType.AcquisitionFrameRate);
-            return rsult;
+            return result;
         }
 
         public override bool SetExposureMode(EnumExposureMode exposureMode)

@@ -14,9 +14,9 @@ namespace Cameras.Zenlano
         {
             List<ICameraInfo> cameraInfos = new List<ICameraInfo>();
 
-            var result = cameraCmd.EnumDevices(); // 库内部会自动枚举并初始化，让每台相机都可以被正确打开
+            var devices = cameraCmd.EnumDevices(); // 库内部会自动枚举并初始化，让每台相机都可以被正确打开
 
-            for (int i = 0; i < result.Length; i++)
+            for (int i = 0; i < devices.Length; i++)
             {
                 if (!cameraCmd.OpenDevice(i))
                 {
@@ -32,10 +32,10 @@ namespace Cameras.Zenlano
                             cameraInfos.Add(new ZenlanoCameraInfo()
                             {
                                 DeviceIndex = i,
-                                Device = result[i],
+                                Device = devices[i],
                                 SensorType = EnumSensorType.CamTH,
                                 SensorSN = sn,
-                                ConnectionMethod = result[i].driverType == "NET" ? EnumConnectionMethod.GigE: cameraCmd.GetUSB3()
+                                ConnectionMethod = devices[i].driverType == "NET" ? EnumConnectionMethod.GigE: cameraCmd.GetUSB3()
                             });
                     }
                 }

@@ -157,11 +157,11 @@ namespace Cameras.Zenlano.Expands
             return GetVRoi(out top, out height);
         }
 
-        public bool GetWidthMax(out int x, out int widthMax, out int widthMin, out int heightInc)
+        public bool GetWidthMax(out int x, out int widthMax, out int widthMin, out int widthInc)
         {
             x = 0;
             widthMin = 4;
-            heightInc = 2;
+            widthInc = 2;
 
             ZenlanoCameraModel model;
             var success = TryGetCameraModel(out model);
