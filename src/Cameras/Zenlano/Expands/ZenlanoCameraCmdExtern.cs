@@ -21,7 +21,7 @@ namespace Cameras.Zenlano.Expands
 
         public ZenlanoCam_Device[] EnumDevices()
         {
-            var drivers = new ZenlanoCamDriver[32];
+            var drivers = new ZenlanoCamDriver[ZenlanoCamSdk.TANHOCAM_MAX_DEVICES];
             int count;
             if (ZenlanoCamSdk.ZenlanoCam_EnumCameras(drivers, drivers.Length, out count) != 0)
             {
@@ -480,7 +480,7 @@ namespace Cameras.Zenlano.Expands
 
         public bool SetTriggerEnable(bool enable)
         {
-            var mode = enable ? 0x02u : 0x00u;
+            var mode = enable ? ZenlanoCamSdk.ZENLANO_OUTPUT_TRG_MODE : ZenlanoCamSdk.ZENLANO_FREERUN_TRG_MODE;
             return HasDevice() && ZenlanoCamSdk.ZenlanoCam_SendTriggerMode(_handle, mode) == 0;
         }
 
