@@ -35,7 +35,7 @@ namespace Cameras.Zenlano
                                 Device = devices[i],
                                 SensorType = EnumSensorType.CamTH,
                                 SensorSN = sn,
-                                ConnectionMethod = devices[i].driverType == "NET" ? EnumConnectionMethod.GigE: cameraCmd.GetUSB3()
+                                ConnectionMethod = devices[i].driverType == "NET" ? EnumConnectionMethod.GigE: cameraCmd.GetUsbConnectionMethod()
                             });
                     }
                 }

@@ -113,7 +113,7 @@ namespace Cameras.Zenlano.Expands
             return HasDevice() && ZenlanoCamSdk.ZenlanoCam_DriverStop(_handle) == 0;
         }
 
-        public EnumConnectionMethod GetUSB3()
+        public EnumConnectionMethod GetUsbConnectionMethod()
         {
             int speed;
             if (!HasDevice() || ZenlanoCamSdk.ZenlanoCam_ReturnUSBType(_handle, out speed) != 0)
