@@ -14,7 +14,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 008 Torrefen 红外相机，经 TorrefenCameraSdk 替身的模拟 GigE 相机（每个测试接上自己的设备）
+    /// TorrefenCamera（Torrefen 红外相机），经 TorrefenCameraSdk 替身的模拟 GigE 相机（每个测试接上自己的设备）
     /// </summary>
     public class CamerasTorrefenTests : IDisposable
     {
