@@ -147,13 +147,13 @@ namespace Cameras.Torrefen
 
         private unsafe void CallbackThreadProc()
         {
-            camera.GetPixelFormat(out EnumPixelFormat temp, out List<EnumPixelFormat> temps);
-            int valueSleep = 0;
-            ulong framdId = 0;
-            while (!exitThread || valueSleep != 0)
+            camera.GetPixelFormat(out EnumPixelFormat pixelFormat, out List<EnumPixelFormat> pixelFormats);
+            int pending = 0;
+            ulong frameId = 0;
+            while (!exitThread || pending != 0)
             {
-                valueSleep = (captureOffset - callbackOffset);
-                if (valueSleep == 0)
+                pending = (captureOffset - callbackOffset);
+                if (pending == 0)
                 {
                     lock (oLock)
                     {
@@ -164,25 +164,25 @@ namespace Cameras.Torrefen
                 {
                     try
                     {
-                        int iSampleSize = temp == EnumPixelFormat.Mono8 ? 1 : 2;
+                        int bytesPerPixel = pixelFormat == EnumPixelFormat.Mono8 ? 1 : 2;
                         var frame = this.frames[callbackOffset];
-                        var data = new byte[frame.Width * frame.Height * iSampleSize];
+                        var data = new byte[frame.Width * frame.Height * bytesPerPixel];
                         fixed (byte* p = data)
                         {
                             System.Buffer.MemoryCopy(frame.Value.ToPointer(), p, data.Length, data.Length);
                         }
 
-                        var pdata = new GrabData
+                        var grabData = new GrabData
                         {
                             Samples = frame.Width,
                             Bands = frame.Height,
-                            PixelFormat = temp,
+                            PixelFormat = pixelFormat,
                             Values = data,
                             Milliseconds = this.GrabTime,
-                            FrameId = framdId++
+                            FrameId = frameId++
                         };
 
-                        GrabedData?.Invoke(pdata);
+                        GrabedData?.Invoke(grabData);
                     }
                     catch(Exception exp)
                     {
@@ -198,8 +198,8 @@ namespace Cameras.Torrefen
 
         public override AcquisitionFrameRate GetAcquisitionFrameRate()
         {
-            camera.GetAcquisitionFrameRate(out float min, out float max, out float cur);
-            return new AcquisitionFrameRate(min, max, cur);
+            camera.GetAcquisitionFrameRate(out float max, out float min, out float cur);
+            return new AcquisitionFrameRate(max, min, cur);
         }
 
         public override BandBinning GetBandBinning()
@@ -209,23 +209,23 @@ namespace Cameras.Torrefen
 
         public override BandDirection GetBandDirection()
         {
-            camera.GetFlipDir(out EnumDirection bands, out EnumDirection samples);
-            return new BandDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, samples);
+            camera.GetFlipDir(out EnumDirection samples, out EnumDirection bands);
+            return new BandDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, bands);
         }
 
         public override BandROI GetBandROI()
         {
-            camera.GetBandROI(out var start, out var number, out var offset);
+            camera.GetBandROI(out var start, out var number, out var heightMax);
             return new BandROI(new List<BandZone>
             {
-                new BandZone(0, offset != number, new Integer(offset - camera.HeightMin, 0, camera.HeightInc, start), new Integer(offset, camera.HeightMin, camera.HeightInc, number)),
+                new BandZone(0, heightMax != number, new Integer(heightMax - camera.HeightMin, 0, camera.HeightInc, start), new Integer(heightMax, camera.HeightMin, camera.HeightInc, number)),
             });
         }
 
         public override Bands GetBands()
         {
-            camera.GetBandROI(out var start, out var number, out var offset);
-            return new Bands((uint)camera.HeightInc, (uint)offset, (uint)camera.HeightMin, (uint)number);
+            camera.GetBandROI(out var start, out var number, out var heightMax);
+            return new Bands((uint)camera.HeightInc, (uint)heightMax, (uint)camera.HeightMin, (uint)number);
         }
 
         public override ExposureMode GetExposureMode()
@@ -235,20 +235,20 @@ namespace Cameras.Torrefen
 
         public override ExposureTime GetExposureTime()
         {
-            camera.GetExposureTime(out float min, out float max, out float cur);
-            return new ExposureTime(100000, max, cur);
+            camera.GetExposureTime(out float max, out float min, out float cur);
+            return new ExposureTime(100000, min, cur);
         }
 
         public override Gain GetGain()
         {
-            camera.GetGain(out float min, out float max, out float cur);
-            return new Gain(min, max, cur);
+            camera.GetGain(out float max, out float min, out float cur);
+            return new Gain(max, min, cur);
         }
 
         public override Parms.PixelFormat GetPixelFormat()
         {
-            camera.GetPixelFormat(out EnumPixelFormat temp, out List<EnumPixelFormat> temps);
-            return new Parms.PixelFormat(temps, temp);
+            camera.GetPixelFormat(out EnumPixelFormat pixelFormat, out List<EnumPixelFormat> pixelFormats);
+            return new Parms.PixelFormat(pixelFormats, pixelFormat);
         }
 
         public override SampleBinning GetSampleBinning()
@@ -258,8 +258,8 @@ namespace Cameras.Torrefen
 
         public override SampleDirection GetSampleDirection()
         {
-            camera.GetFlipDir(out EnumDirection bands, out EnumDirection samples);
-            return new SampleDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, bands);
+            camera.GetFlipDir(out EnumDirection samples, out EnumDirection bands);
+            return new SampleDirection(new List<EnumDirection> { EnumDirection.Original, EnumDirection.Reverse }, samples);
         }
 
         public override Samples GetSamples()
