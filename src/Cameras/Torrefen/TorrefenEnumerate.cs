@@ -14,49 +14,49 @@ namespace Cameras.Torrefen
             List<ICameraInfo> lstCameras = new List<ICameraInfo>();
             if (camera.GetEnumDevices(out var infos) && infos.Length != 0)
             {
-                foreach (var parameter in infos)
+                foreach (var device in infos)
                 {
-                    StructCameraInfo temp = new StructCameraInfo();
-                    StructCameraWaveLength temp1 = new StructCameraWaveLength();
-                    if (camera.OpenDevice(parameter))
+                    StructCameraInfo cameraInfo = new StructCameraInfo();
+                    StructCameraWaveLength waveLength = new StructCameraWaveLength();
+                    if (camera.OpenDevice(device))
                     {
-                        temp = camera.ReadMemoryByDeviceInfo();
-                        temp1 = camera.ReadMemoryByWaveLength();
+                        cameraInfo = camera.ReadMemoryByDeviceInfo();
+                        waveLength = camera.ReadMemoryByWaveLength();
                         camera.CloseCamera();
                     }
-                    var temp2 = new TorrefenCameraInfo
+                    var info = new TorrefenCameraInfo
                     {
                         ConnectionMethod = EnumConnectionMethod.GigE,
-                        SensorName = parameter.name,
-                        SensorSN = parameter.serial_num,
+                        SensorName = device.name,
+                        SensorSN = device.serial_num,
                         SensorType = EnumSensorType.CamV,
-                        SensorUrl = parameter.url,
-                        Information = parameter,
+                        SensorUrl = device.url,
+                        Information = device,
                     };
 
-                    if (temp.Flag1 == 0xAA && temp.Flag2 == 0x5A)
+                    if (cameraInfo.Flag1 == 0xAA && cameraInfo.Flag2 == 0x5A)
                     {
-                        temp2.DeviceCode = temp.DeviceCode;
-                        temp2.ModelName = CmdHelper.Bytes2String(temp.ModelName);
-                        temp2.SerialNumber = CmdHelper.Bytes2String(temp.SerialNumber);
-                        temp2.Coefficients = temp1.Coefficients;
-                        temp2.Binning = temp1.Binning;
-                        temp2.Bands = temp1.Bands;
-                        temp2.BandStart = temp1.BandStart;
-                        temp2.BandNumber = temp1.BandNumber;
-                        temp2.PixelSize = temp1.PixelSize;
-                        temp2.EnableMotor = temp.Properties.HasFlag(EnumProperties.EnableMotor);
-                        temp2.EnableDoubleTrackMotor = temp.Properties.HasFlag(EnumProperties.EnableDoubleTrackMotor);
-                        temp2.EnableMcuShutter = temp.Properties.HasFlag(EnumProperties.EnableMcuShutter);
-                        temp2.EnableSensorShutter = temp.Properties.HasFlag(EnumProperties.EnableSensorShutter);
-                        temp2.RevereseBands = temp.Properties.HasFlag(EnumProperties.RevereseBands);
-                        temp2.RevereseSamples = temp.Properties.HasFlag(EnumProperties.RevereseSamples);
-                        temp2.IsNeutral = temp.Properties.HasFlag(EnumProperties.IsNeutral);
-                        temp2.IsPrototype = temp.Properties.HasFlag(EnumProperties.IsPrototype);
+                        info.DeviceCode = cameraInfo.DeviceCode;
+                        info.ModelName = CmdHelper.Bytes2String(cameraInfo.ModelName);
+                        info.SerialNumber = CmdHelper.Bytes2String(cameraInfo.SerialNumber);
+                        info.Coefficients = waveLength.Coefficients;
+                        info.Binning = waveLength.Binning;
+                        info.Bands = waveLength.Bands;
+                        info.BandStart = waveLength.BandStart;
+                        info.BandNumber = waveLength.BandNumber;
+                        info.PixelSize = waveLength.PixelSize;
+                        info.EnableMotor = cameraInfo.Properties.HasFlag(EnumProperties.EnableMotor);
+                        info.EnableDoubleTrackMotor = cameraInfo.Properties.HasFlag(EnumProperties.EnableDoubleTrackMotor);
+                        info.EnableMcuShutter = cameraInfo.Properties.HasFlag(EnumProperties.EnableMcuShutter);
+                        info.EnableSensorShutter = cameraInfo.Properties.HasFlag(EnumProperties.EnableSensorShutter);
+                        info.RevereseBands = cameraInfo.Properties.HasFlag(EnumProperties.RevereseBands);
+                        info.RevereseSamples = cameraInfo.Properties.HasFlag(EnumProperties.RevereseSamples);
+                        info.IsNeutral = cameraInfo.Properties.HasFlag(EnumProperties.IsNeutral);
+                        info.IsPrototype = cameraInfo.Properties.HasFlag(EnumProperties.IsPrototype);
                     }
 
 
-                    lstCameras.Add(temp2);
+                    lstCameras.Add(info);
                 }
             }
 

@@ -452,12 +452,12 @@ namespace Cameras.Torrefen.Expands
             GetFlipDir(out EnumDirection widthDirection, out EnumDirection heightDirection);
             heightDirection = bandDirection;
 
-            var buffer = (heightDirection == EnumDirection.Reverse && widthDirection == EnumDirection.Reverse) ?
+            var flipDir = (heightDirection == EnumDirection.Reverse && widthDirection == EnumDirection.Reverse) ?
                          3 : widthDirection == EnumDirection.Reverse ?
                          2 : heightDirection == EnumDirection.Reverse ?
                          1 : 0;
 
-            return TorrefenCameraSdk.TorrefenIr_SetFlipDir(_device, buffer);
+            return TorrefenCameraSdk.TorrefenIr_SetFlipDir(_device, flipDir);
         }
 
         /// <summary>
@@ -472,12 +472,12 @@ namespace Cameras.Torrefen.Expands
             GetFlipDir(out EnumDirection widthDirection, out EnumDirection heightDirection);
             widthDirection = sampleDirection;
 
-            var buffer = (heightDirection == EnumDirection.Reverse && widthDirection == EnumDirection.Reverse) ?
+            var flipDir = (heightDirection == EnumDirection.Reverse && widthDirection == EnumDirection.Reverse) ?
                          3 : widthDirection == EnumDirection.Reverse ?
                          2 : heightDirection == EnumDirection.Reverse ?
                          1 : 0;
 
-            return TorrefenCameraSdk.TorrefenIr_SetFlipDir(_device, buffer);
+            return TorrefenCameraSdk.TorrefenIr_SetFlipDir(_device, flipDir);
         }
 
         /// <summary>
@@ -520,9 +520,9 @@ namespace Cameras.Torrefen.Expands
         {
             if (!_device.IsValid) return false;
 
-            var buffer = CastPixelFormat(pixelFormat);
+            var code = CastPixelFormat(pixelFormat);
 
-            return TorrefenCameraSdk.TorrefenIr_SetPixelFormat(_device, buffer);
+            return TorrefenCameraSdk.TorrefenIr_SetPixelFormat(_device, code);
         }
 
         /// <summary>
@@ -584,9 +584,9 @@ namespace Cameras.Torrefen.Expands
             }
             else
             {
-                int[] buffer1 = new int[8];
-                result = result && TorrefenCameraSdk.TorrefenIr_GetTriggerSource(_device, buffer1, ref cmdLength);
-                triggerMode = buffer1[0] == 0 ? EnumTriggerMode.Line1 : EnumTriggerMode.Software;
+                int[] sourceBuffer = new int[8];
+                result = result && TorrefenCameraSdk.TorrefenIr_GetTriggerSource(_device, sourceBuffer, ref cmdLength);
+                triggerMode = sourceBuffer[0] == 0 ? EnumTriggerMode.Line1 : EnumTriggerMode.Software;
             }
 
             return result;
@@ -701,7 +701,7 @@ namespace Cameras.Torrefen.Expands
         /// <returns></returns>
         internal bool SetRoi(int index, int x, int y, int width, int height)
         {
-            var buffer = new TorrefenCameraSdk.Roi
+            var roi = new TorrefenCameraSdk.Roi
             {
                 idx = (uint)index,
                 x = (ushort)x,
@@ -710,7 +710,7 @@ namespace Cameras.Torrefen.Expands
                 h = (ushort)height,
             };
 
-            return TorrefenCameraSdk.TorrefenIr_SetRoi(_device, buffer);
+            return TorrefenCameraSdk.TorrefenIr_SetRoi(_device, roi);
         }
 
         /// <summary>
