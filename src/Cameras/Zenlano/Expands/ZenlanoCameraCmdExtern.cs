@@ -21,7 +21,7 @@ namespace Cameras.Zenlano.Expands
 
         public ZenlanoCam_Device[] EnumDevices()
         {
-            var drivers = new ZenlanoCamDriver[32];
+            var drivers = new ZenlanoCamDriver[ZenlanoCamSdk.TANHOCAM_MAX_DEVICES];
             int count;
             if (ZenlanoCamSdk.ZenlanoCam_EnumCameras(drivers, drivers.Length, out count) != 0)
             {
@@ -113,7 +113,7 @@ namespace Cameras.Zenlano.Expands
             return HasDevice() && ZenlanoCamSdk.ZenlanoCam_DriverStop(_handle) == 0;
         }
 
-        public EnumConnectionMethod GetUSB3()
+        public EnumConnectionMethod GetUsbConnectionMethod()
         {
             int speed;
             if (!HasDevice() || ZenlanoCamSdk.ZenlanoCam_ReturnUSBType(_handle, out speed) != 0)
@@ -157,11 +157,11 @@ namespace Cameras.Zenlano.Expands
             return GetVRoi(out top, out height);
         }
 
-        public bool GetWidthMax(out int x, out int widthMax, out int widthMin, out int heightInc)
+        public bool GetWidthMax(out int x, out int widthMax, out int widthMin, out int widthInc)
         {
             x = 0;
             widthMin = 4;
-            heightInc = 2;
+            widthInc = 2;
 
             ZenlanoCameraModel model;
             var success = TryGetCameraModel(out model);
@@ -480,7 +480,7 @@ namespace Cameras.Zenlano.Expands
 
         public bool SetTriggerEnable(bool enable)
         {
-            var mode = enable ? 0x02u : 0x00u;
+            var mode = enable ? ZenlanoCamSdk.ZENLANO_OUTPUT_TRG_MODE : ZenlanoCamSdk.ZENLANO_FREERUN_TRG_MODE;
             return HasDevice() && ZenlanoCamSdk.ZenlanoCam_SendTriggerMode(_handle, mode) == 0;
         }
 
