@@ -1,5 +1,5 @@
-// 替身（stand-in）：011_Singlechips 的 Singlechip 通过串口控制的单片机控制板（MCU 板）。
-// 坐在伪终端（PseudoTerminal）主端，按 011 的帧格式应答：每个设置一个状态，标定表按字节保存，
+// 替身（stand-in）：Singlechips.Singlechip 通过串口控制的单片机控制板（MCU 板）。
+// 坐在伪终端（PseudoTerminal）主端，按 Singlechip 的帧格式应答：每个设置一个状态，标定表按字节保存，
 // 1024 × 4096 字节 FLASH，测距与自动对焦镜头位置按状态计算，并主动上报测量完成帧和按键帧。
 // 板子只在自己的波特率下听得懂：线路波特率不同时不应答。
 using System;

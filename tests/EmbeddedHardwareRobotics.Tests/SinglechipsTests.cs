@@ -14,7 +14,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 011：Singlechip 经伪终端驱动单片机控制板替身；每个测试一对伪终端、一块板子
+    /// Singlechip 经伪终端驱动单片机控制板替身；每个测试一对伪终端、一块板子
     /// </summary>
     public abstract class SinglechipRig : IDisposable
     {
@@ -46,7 +46,7 @@ namespace EmbeddedHardwareRobotics.Tests
     }
 
     /// <summary>
-    /// 011：按定时器走的工作（心跳、重启），与其余测试并行
+    /// Singlechip 按定时器走的工作（心跳、重启），与其余测试并行
     /// </summary>
     public class SinglechipsTimedTests : SinglechipRig
     {
