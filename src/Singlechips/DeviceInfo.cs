@@ -106,7 +106,7 @@ namespace Singlechips
                 ModelDisplayFlag = 0x00,
                 PrototypeFlag = (byte)(info.IsPrototype ? 0x01 : 0x00),
                 NeutralFlag = (byte)(info.IsNeutral ? 0x01 : 0x00),
-                LimitTimes = (byte)0,
+                LimitTimes = 0,
                 Properties = bit3210,
             };
         }

@@ -45,7 +45,7 @@ namespace Singlechips.Cmd
             bytes[4] = (byte)( connectionType == EnumConnectionType.PC_IN ? 0x00 : 0x01);
 
             bytes[SendLength - 2] = 0xff;
-            bytes[SendLength - 1] = (byte)CmdHelper.Sum(bytes);
+            bytes[SendLength - 1] = CmdHelper.Sum(bytes);
 
             bufferList.Add(bytes);
             return bufferList;

@@ -59,7 +59,7 @@ namespace Singlechips.Cmd
             bytes[0] = 0x13;
             bytes[1] = 0x00;
             BitConverter.GetBytes(index).CopyTo(bytes, 2);
-            bytes[6] = (byte)0x00; // 发起方
+            bytes[6] = 0x00; // 发起方
             bytes[7] = activate ? (byte)0x01 : (byte)0x00;
 
             bytes[SendLength - 2] = 0xff;

@@ -13,8 +13,8 @@ namespace Singlechips.Cmd
 
         internal override bool Async { get { return false; } }
         internal override int ReceivePackageCount { get { return 1; } }
-        internal override int ReceiveLength { get { return (int)38; } }
-        internal override int SendLength { get { return (int)38; } }
+        internal override int ReceiveLength { get { return 38; } }
+        internal override int SendLength { get { return 38; } }
         internal override int Timeout { get { return 1000; } }
 
         internal override bool Check(List<byte> buf)

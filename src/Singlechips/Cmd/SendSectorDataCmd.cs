@@ -14,8 +14,8 @@ namespace Singlechips.Cmd
 
         internal override bool Async{get { return false; }}
         internal override int ReceivePackageCount{ get { return 1; } }
-        internal override int ReceiveLength{ get { return (int)60; } }
-        internal override int SendLength{ get { return (int)64; } }
+        internal override int ReceiveLength{ get { return 60; } }
+        internal override int SendLength{ get { return 64; } }
         internal override int Timeout{ get { return 1000 * 3; } }
         internal override int RepeatCount{get { return 3; }}
 

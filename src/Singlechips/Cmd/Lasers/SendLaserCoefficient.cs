@@ -42,7 +42,7 @@ namespace Singlechips.Cmd.Lasers
         {
             List<byte[]> sendList = new List<byte[]>();
             byte[] bytes = _lensLenght.ToBytes();
-            CmdHelper.SubPackage(Convert.ToUInt16(50), bytes, out List<byte[]> buffers);
+            CmdHelper.SubPackage(50, bytes, out List<byte[]> buffers);
             for (var i = 0; i <= buffers.Count; i++)
             {
                 byte[] cmd = new byte[SendLength];
