@@ -196,8 +196,7 @@ namespace Singlechips.Cmd
         public static int ConvertDateTimeInt(DateTime time)
         {
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            var t = (int)(time - startTime).TotalSeconds;
-            return t;
+            return (int)(time - startTime).TotalSeconds;
         }
 
         /// <summary>
@@ -207,8 +206,7 @@ namespace Singlechips.Cmd
         /// <returns></returns>
         public static DateTime ConvertIntDateTime(double d)
         {
-            DateTime result = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)).AddSeconds(d);
-            return result;
+            return TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)).AddSeconds(d);
         }
         #endregion
     }

@@ -28,14 +28,13 @@ namespace Singlechips.Cmd
 
         internal override Battery Handle(List<byte> buf)
         {
-            var temp = new Battery()
+            return new Battery()
             {
                 State = (EnumBatteryState)buf[3],
                 ElectricityLevel = System.BitConverter.ToSingle(buf.ToArray(), 4),
                 ChargingLearningCompletion = buf[25] == 0x55,
                 DischargeLearningCompletion = buf[26] == 0x55
             };
-            return temp;
         }
 
         internal override List<byte[]> Send()

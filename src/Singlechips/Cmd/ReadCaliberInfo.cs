@@ -36,8 +36,7 @@ namespace Singlechips.Cmd
             ReceivedData.AddRange(buf.Skip(7).Take(ReceiveLength - 10));
             if (ReceivedData.Count >= size)
             {
-                var temp = StructHelper.ToStruct<StructCaliberInfo>(ReceivedData.ToArray());
-                return temp;
+                return StructHelper.ToStruct<StructCaliberInfo>(ReceivedData.ToArray());
             }
             return defaultTemp;
         }

@@ -26,8 +26,7 @@ namespace Singlechips.Cmd
 
         internal override string Handle(List<byte> buf)
         {
-            var sn = System.BitConverter.ToString(buf.ToArray(), 4, 12).Replace("-", "").TrimStart('0');
-            return sn;
+            return System.BitConverter.ToString(buf.ToArray(), 4, 12).Replace("-", "").TrimStart('0');
         }
 
         internal override List<byte[]> Send()

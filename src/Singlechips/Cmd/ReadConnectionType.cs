@@ -31,8 +31,7 @@ namespace Singlechips.Cmd
 
         internal override EnumConnectionType Handle(List<byte> buf)
         {
-            var type = buf[4] == 0x00 ? EnumConnectionType.PC_IN : EnumConnectionType.PC_OUT;
-            return type;
+            return buf[4] == 0x00 ? EnumConnectionType.PC_IN : EnumConnectionType.PC_OUT;
         }
 
         internal override List<byte[]> Send()

@@ -59,8 +59,7 @@ namespace Singlechips.Cmd
             ReceivedData.AddRange(buf.Skip(5).Take(ReceiveLength - 10));
             if (ReceivedData.Count >= size)
             {
-                var temp = StructHelper.ToStruct<StructDeviceInfo>(ReceivedData.ToArray());
-                return temp;
+                return StructHelper.ToStruct<StructDeviceInfo>(ReceivedData.ToArray());
             }
             return defaultTemp;
         }

@@ -57,8 +57,7 @@ namespace Singlechips.Cmd
             ReceivedData.AddRange(buf.Skip(7).Take(ReceiveLength - 10));//移除多余空值
             if (ReceivedData.Count >= size)
             {
-                var temp = StructHelper.ToStruct<StructFixedWave>(ReceivedData.ToArray());
-                return temp;
+                return StructHelper.ToStruct<StructFixedWave>(ReceivedData.ToArray());
             }
             return defaultTemp;
         }

@@ -42,14 +42,13 @@ namespace Singlechips.Cmd
         internal override StructGrabParams Handle(List<byte> buf)
         {
             var data = buf.ToArray();
-            var temp = new StructGrabParams()
+            return new StructGrabParams()
             {
                 AcquisitionFrameRate = System.BitConverter.ToSingle(data, 4),
                 SpatialPixel = System.BitConverter.ToInt32(data, 8),
                 SpatialBinning = data[12],
                 OutSideDistance = System.BitConverter.ToSingle(data, 13)
             };
-            return temp;
         }
     }
 }

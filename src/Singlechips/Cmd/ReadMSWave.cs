@@ -56,8 +56,7 @@ namespace Singlechips.Cmd
             ReceivedData.AddRange(buf.Skip(7).Take(ReceiveLength - 10));//移除多余空值
             if (ReceivedData.Count >= size)
             {
-                var temp = StructHelper.ToStruct<StructMSWave>(ReceivedData.ToArray());
-                return temp;
+                return StructHelper.ToStruct<StructMSWave>(ReceivedData.ToArray());
             }
             return default;
         }

@@ -29,8 +29,7 @@ namespace Singlechips.Cmd
 
         internal override float Handle(List<byte> buf)
         {
-            var pos = System.BitConverter.ToSingle(buf.ToArray(), 6);
-            return pos;
+            return System.BitConverter.ToSingle(buf.ToArray(), 6);
         }
 
         internal override List<byte[]> Send()

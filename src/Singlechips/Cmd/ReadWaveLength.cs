@@ -34,8 +34,7 @@ namespace Singlechips.Cmd
             ReceivedData.AddRange(buf.Skip(7).Take(ReceiveLength - 10));//移除多余空值
             if (ReceivedData.Count >= size)
             {
-                var temp = StructHelper.ToStruct<StructWaveLength>(ReceivedData.ToArray());
-                return temp;
+                return StructHelper.ToStruct<StructWaveLength>(ReceivedData.ToArray());
             }
             return defaultTemp;
         }

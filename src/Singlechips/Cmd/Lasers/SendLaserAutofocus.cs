@@ -26,13 +26,12 @@ namespace Singlechips.Cmd.Lasers
 
         internal override AutofocusResult Handle(List<Byte> buf)
         {
-            AutofocusResult result = new AutofocusResult()
+            return new AutofocusResult()
             {
                 Result = buf[6] == 0x00,
                 LaserRangingDistance = BitConverter.ToSingle(buf.ToArray(), 7),
                 LensPosition = BitConverter.ToInt16(buf.ToArray(), 11),
             };
-            return result;
         }
 
         internal override List<byte[]> Send()

@@ -21,13 +21,12 @@ namespace Singlechips.Cmd.Lens
 
         internal override byte[] Handle(List<byte> buf)
         {
-            byte[] A =
+            return new byte[]
             {
                 buf[7],
                 buf[8],
                 buf[9],
             };
-            return A;
         }
 
         internal override List<byte[]> Send()

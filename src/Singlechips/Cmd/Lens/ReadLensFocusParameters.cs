@@ -21,12 +21,11 @@ namespace Singlechips.Cmd.Lens
 
         internal override byte[] Handle(List<byte> buf)
         {
-            byte[] B =
+            return new byte[]
             {
                 buf[7],
                 buf[8]
             };
-            return B;
         }
 
         internal override List<byte[]> Send()
