@@ -93,7 +93,7 @@ namespace Singlechips.Cmd
             var sendBuffers = Enumerable.Range(_startPackage, _endPackage - _startPackage)
                 .Select(i =>
                 {
-                    var sendBuffer = new byte[60];
+                    var sendBuffer = new byte[SendLength];
                     sendBuffer[0] = 0x12;
                     sendBuffer[1] = 0x0B;
                     sendBuffer[2] = 0x01;
@@ -108,7 +108,7 @@ namespace Singlechips.Cmd
 
             if (_startPackage > 0)
             {
-                var firstPackage = new byte[60];
+                var firstPackage = new byte[SendLength];
                 firstPackage[0] = 0x12;
                 firstPackage[1] = 0x0B;
                 firstPackage[2] = 0x01;

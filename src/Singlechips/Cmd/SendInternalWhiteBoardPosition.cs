@@ -32,7 +32,7 @@ namespace Singlechips.Cmd
         internal override List<byte[]> Send()
         {
             var bufferList = new List<byte[]>();
-            var bytes = new byte[38];
+            var bytes = new byte[SendLength];
             bytes[0] = 0x01;
             bytes[1] = 0x06;
             BitConverter.GetBytes(_position).CopyTo(bytes, 2);
