@@ -25,7 +25,7 @@ namespace Singlechips
         /// </summary>
         /// <param name="state"></param>
         /// <param name="e"></param>
-        private async void TimerCellback(object state, System.Timers.ElapsedEventArgs e)
+        private async void Timer_Elapsed(object state, System.Timers.ElapsedEventArgs e)
         {
             if (IsConnected && (DateTime.Now - serialPort.LastSendTime).TotalSeconds >= 2)
             {
@@ -103,21 +103,21 @@ namespace Singlechips
             this.serialPort = new SerialPortHelper();
 
             timer = new System.Timers.Timer(2000);
-            timer.Elapsed += TimerCellback;
+            timer.Elapsed += Timer_Elapsed;
 
-            ReadClick read = new ReadClick();
-            ReadMeasureComplete read_complete = new ReadMeasureComplete();
+            ReadClick readClick = new ReadClick();
+            ReadMeasureComplete readMeasureComplete = new ReadMeasureComplete();
 
             this.serialPort.PassiveCmd = new Action<object, System.Collections.Generic.List<byte>>((object olock, System.Collections.Generic.List<byte> buf) =>
             {
-                if (read.CheckAndHandle(olock, buf, out bool down) && down)
+                if (readClick.CheckAndHandle(olock, buf, out bool down) && down)
                 {
                     this.OnClick();
                 }
 
-                if (read_complete.CheckAndHandle(olock, buf, out EnumGrabCompleteStatus complteStatus))
+                if (readMeasureComplete.CheckAndHandle(olock, buf, out EnumGrabCompleteStatus completeStatus))
                 {
-                    this.OnMeasureComplete(complteStatus);
+                    this.OnMeasureComplete(completeStatus);
                 }
             });
         }

@@ -67,20 +67,20 @@ namespace Singlechips.Cmd
         /// <summary>
         /// 字节数组转字符串
         /// </summary>
-        /// <param name="duf"></param>
+        /// <param name="buf"></param>
         /// <returns></returns>
-        public static string Bytes2String(byte[] duf)
+        public static string Bytes2String(byte[] buf)
         {
-            if (duf is null) return "";
+            if (buf is null) return "";
             else
             {
-                int index = duf.ToList().FindIndex(i => i == 0);
-                if (index == -1) index = duf.Length;
+                int index = buf.ToList().FindIndex(i => i == 0);
+                if (index == -1) index = buf.Length;
 
                 if (index > 0)
                 {
                     byte[] bytes = new byte[index];
-                    Array.Copy(duf, bytes, index);
+                    Array.Copy(buf, bytes, index);
 
                     return Encoding.UTF8.GetString(bytes);
                 }

@@ -40,19 +40,19 @@ namespace Singlechips.Cmd
         {
             List<byte[]> bufferList = new List<byte[]>();
             byte[] structToBytes = StructHelper.ToBytes(this.deviceInfo);
-            List<byte[]> list = new List<byte[]>();
-            CmdHelper.SubPackage(50, structToBytes, out list);
-            for (int index = 0; index <= list.Count; ++index)
+            List<byte[]> chunks = new List<byte[]>();
+            CmdHelper.SubPackage(50, structToBytes, out chunks);
+            for (int index = 0; index <= chunks.Count; ++index)
             {
-                byte[] numArray = new byte[SendLength];
-                numArray[0] = 0xAA;
-                numArray[1] = 0x09;
-                numArray[2] = index == list.Count ? (byte) 0xff : (byte) index;
-                if (index < list.Count)
-                    list[index].CopyTo(numArray, 5);
-                numArray[SendLength - 2] = 0xff;
-                numArray[SendLength - 1] = CmdHelper.Sum(numArray);
-                bufferList.Add(numArray);
+                byte[] bytes = new byte[SendLength];
+                bytes[0] = 0xAA;
+                bytes[1] = 0x09;
+                bytes[2] = index == chunks.Count ? (byte) 0xff : (byte) index;
+                if (index < chunks.Count)
+                    chunks[index].CopyTo(bytes, 5);
+                bytes[SendLength - 2] = 0xff;
+                bytes[SendLength - 1] = CmdHelper.Sum(bytes);
+                bufferList.Add(bytes);
             }
             return bufferList;
         }

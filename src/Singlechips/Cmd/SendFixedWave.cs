@@ -41,21 +41,21 @@ namespace Singlechips.Cmd
         {
             List<byte[]> bufferList = new List<byte[]>();
             byte[] structToBytes = StructHelper.ToBytes(this.fixedWave);
-            List<byte[]> list = new List<byte[]>();
-            CmdHelper.SubPackage(50, structToBytes, out list);
-            for (int index = 0; index <= list.Count; ++index)
+            List<byte[]> chunks = new List<byte[]>();
+            CmdHelper.SubPackage(50, structToBytes, out chunks);
+            for (int index = 0; index <= chunks.Count; ++index)
             {
-                byte[] numArray = new byte[SendLength];
-                numArray[0] = 0x12;
-                numArray[1] = 0x07;
-                numArray[2] = 0x00;
-                numArray[3] = 0x00;
-                numArray[4] = index == list.Count ? (byte) 0xff : (byte) index;
-                if (index < list.Count)
-                    list[index].CopyTo(numArray, 7);
-                numArray[SendLength - 2] = 0xff;
-                numArray[SendLength - 1] = CmdHelper.Sum(numArray);
-                bufferList.Add(numArray);
+                byte[] bytes = new byte[SendLength];
+                bytes[0] = 0x12;
+                bytes[1] = 0x07;
+                bytes[2] = 0x00;
+                bytes[3] = 0x00;
+                bytes[4] = index == chunks.Count ? (byte) 0xff : (byte) index;
+                if (index < chunks.Count)
+                    chunks[index].CopyTo(bytes, 7);
+                bytes[SendLength - 2] = 0xff;
+                bytes[SendLength - 1] = CmdHelper.Sum(bytes);
+                bufferList.Add(bytes);
             }
             return bufferList;
         }

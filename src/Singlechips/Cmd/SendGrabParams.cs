@@ -41,20 +41,20 @@ namespace Singlechips.Cmd
         internal override List<byte[]> Send()
         {
             List<byte[]> bufferList = new List<byte[]>();
-            byte[] numArray1 = new byte[SendLength];
-            numArray1[0] = 0x12;
-            numArray1[1] = 0x06;
-            numArray1[2] = 0x03;
-            numArray1[3] = 0x00;
+            byte[] bytes = new byte[SendLength];
+            bytes[0] = 0x12;
+            bytes[1] = 0x06;
+            bytes[2] = 0x03;
+            bytes[3] = 0x00;
             
-            BitConverter.GetBytes(this.grabParams.AcquisitionFrameRate).CopyTo(numArray1, 4);
-            BitConverter.GetBytes(this.grabParams.SpatialPixel).CopyTo(numArray1, 8);
-            numArray1[12] = this.grabParams.SpatialBinning;
-            BitConverter.GetBytes(this.grabParams.OutSideDistance).CopyTo(numArray1, 13);
+            BitConverter.GetBytes(this.grabParams.AcquisitionFrameRate).CopyTo(bytes, 4);
+            BitConverter.GetBytes(this.grabParams.SpatialPixel).CopyTo(bytes, 8);
+            bytes[12] = this.grabParams.SpatialBinning;
+            BitConverter.GetBytes(this.grabParams.OutSideDistance).CopyTo(bytes, 13);
 
-            numArray1[SendLength - 2] = 0xff;
-            numArray1[SendLength - 1] = CmdHelper.Sum(numArray1);
-            bufferList.Add(numArray1);
+            bytes[SendLength - 2] = 0xff;
+            bytes[SendLength - 1] = CmdHelper.Sum(bytes);
+            bufferList.Add(bytes);
             return bufferList;
         }
      
