@@ -51,7 +51,7 @@ namespace IXMELIO
 
     public CAM_STATUS isReady()
     {
-      CAM_STATUS retVal = (CAM_STATUS)Module1.DisarmRanger(mp_R3);
+      CAM_STATUS retVal = (CAM_STATUS)Module1.IsRangerReady(mp_R3);
       GC.KeepAlive(this);
       return retVal;
     }
@@ -67,7 +67,7 @@ namespace IXMELIO
       }
 
 
-      CAM_STATUS retVal = (CAM_STATUS)Module1.ArmRanger(mp_R3);
+      CAM_STATUS retVal = (CAM_STATUS)Module1.ConnectRanger(mp_R3);
       GC.KeepAlive(this);
       return retVal;
     }
@@ -84,7 +84,7 @@ namespace IXMELIO
                     Module1.Sleep(0u);
                 }
             }
-            retVal = (CAM_STATUS)Module1.ResetRanger(mp_R3);
+            retVal = (CAM_STATUS)Module1.StartRanger(mp_R3);
         }
         GC.KeepAlive(this);
         return retVal;
@@ -120,7 +120,7 @@ namespace IXMELIO
           Module1.Sleep(0u);
         }
       }
-      CAM_STATUS retVal = (CAM_STATUS)Module1.StartRanger(mp_R3);
+      CAM_STATUS retVal = (CAM_STATUS)Module1.DisconnectRanger(mp_R3);
       GC.KeepAlive(this);
       return retVal;
     }
@@ -156,49 +156,49 @@ namespace IXMELIO
 
     public double getRectSpread()
     {
-      double value = Module1.GetRangerMinRange(mp_R3);
+      double value = Module1.GetRangerRectSpread(mp_R3);
       GC.KeepAlive(this);
       return value;
     }
 
     public double getScaleY()
     {
-      double value = Module1.GetRangerMaxRange(mp_R3);
+      double value = Module1.GetRangerScaleY(mp_R3);
       GC.KeepAlive(this);
       return value;
     }
 
     public float getMissingData()
     {
-      float value = Module1.GetRangerFloatValue(mp_R3);
+      float value = Module1.GetRangerMissingData(mp_R3);
       GC.KeepAlive(this);
       return value;
     }
 
     public int getTimeOut()
     {
-      int retVal = (int)Module1.GetRangerFrameCount(mp_R3);
+      int retVal = (int)Module1.GetRangerTimeOut(mp_R3);
       GC.KeepAlive(this);
       return retVal;
     }
 
     public bool getDoRectify()
     {
-      bool retVal = Module1.IsRangerActive(mp_R3);
+      bool retVal = Module1.GetRangerDoRectify(mp_R3);
       GC.KeepAlive(this);
       return retVal;
     }
 
     public int getBufferCount()
     {
-      int retVal = (int)Module1.GetRangerTimestamp(mp_R3);
+      int retVal = (int)Module1.GetRangerBufferCount(mp_R3);
       GC.KeepAlive(this);
       return retVal;
     }
 
     public CAM_STATUS setCalibration_No()
     {
-      CAM_STATUS retVal = (CAM_STATUS)Module1.ResetRangerCounters(mp_R3);
+      CAM_STATUS retVal = (CAM_STATUS)Module1.SetRangerCalibrationOff(mp_R3);
       GC.KeepAlive(this);
       return retVal;
     }
@@ -218,7 +218,7 @@ namespace IXMELIO
     public bool updateParamtersInfo()
     {
       BrateLio.CAM_STATUS infoStatus = Module1.GetRangerParameterInfo(mp_R3, mp_cate, mp_map_Cata_ParamStr, true);
-      BrateLio.CAM_STATUS ptrStatus = Module1.SetRangerValueFlag(mp_R3, mp_map_allPramPtr, false);
+      BrateLio.CAM_STATUS ptrStatus = Module1.GetRangerParameterPointers(mp_R3, mp_map_allPramPtr, false);
       GC.KeepAlive(this);
       return infoStatus == ptrStatus && infoStatus == BrateLio.CAM_STATUS.All_OK;
     }
@@ -232,7 +232,7 @@ namespace IXMELIO
 
     public int getImgID()
     {
-        int retVal = (int)Module1.GetRangerSerial(mp_R3);
+        int retVal = (int)Module1.GetRangerImageId(mp_R3);
         GC.KeepAlive(this);
         return retVal;
     }
@@ -247,7 +247,7 @@ namespace IXMELIO
 
 
     public CAM_STATUS deleteFileFromCamera(){
-        CAM_STATUS retVal = (CAM_STATUS)Module1.CloseRanger(mp_R3);
+        CAM_STATUS retVal = (CAM_STATUS)Module1.DeleteRangerFileFromCamera(mp_R3);
         GC.KeepAlive(this);
         return retVal;
     }

@@ -36,7 +36,7 @@ namespace IXMELIO.TRI
 
 		public unsafe CAM_STATUS isReady()
 		{
-			CAM_STATUS result = (CAM_STATUS)Module1.StopTrispector(mp_tri);
+			CAM_STATUS result = (CAM_STATUS)Module1.IsTrispectorReady(mp_tri);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -52,7 +52,7 @@ namespace IXMELIO.TRI
 				);
 				m_Thread.Start();
 			}
-			CAM_STATUS result = (CAM_STATUS)Module1.StartTrispector(mp_tri);
+			CAM_STATUS result = (CAM_STATUS)Module1.ConnectTrispector(mp_tri);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -72,7 +72,7 @@ namespace IXMELIO.TRI
 					}
 
 				}
-				result = (CAM_STATUS)Module1.StartTrispectorStream(mp_tri);
+				result = (CAM_STATUS)Module1.StartTrispector(mp_tri);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -84,7 +84,7 @@ namespace IXMELIO.TRI
 			lock (locker_GetData)
 			{
 				if (this.m_enable_CPP_Grab_thread 
-					&& (Module1.ResetTrispector(mp_tri) == SickCam.CAM_STATUS.StreamOn) )
+					&& (Module1.GetTrispectorStatus(mp_tri) == SickCam.CAM_STATUS.StreamOn) )
 				{
 					mp_gt.sendRequest(RequireCode.REQ_STOP_CAMERA);
 					while (mp_gt.isFinishGrab() == false) 
@@ -92,7 +92,7 @@ namespace IXMELIO.TRI
 						Thread.Sleep(0);
 					}
 				}
-				result = (CAM_STATUS)Module1.ResetTrispectorAlt(mp_tri);
+				result = (CAM_STATUS)Module1.StopTrispector(mp_tri);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -106,7 +106,7 @@ namespace IXMELIO.TRI
 					Thread.Sleep(0);
 				}
 			}
-			CAM_STATUS result = (CAM_STATUS)Module1.GetTrispectorStatus(mp_tri);
+			CAM_STATUS result = (CAM_STATUS)Module1.DisconnectTrispector(mp_tri);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -133,35 +133,35 @@ namespace IXMELIO.TRI
 
 		public unsafe double getScaleY()
 		{
-			double result = Module1.GetTrispectorOffset(mp_tri);
+			double result = Module1.GetTrispectorScaleY(mp_tri);
 			GC.KeepAlive(this);
 			return result;
 		}
 
 		public unsafe int getTimeOut()
 		{
-			uint result = Module1.GetTrispectorDepth(mp_tri);
+			uint result = Module1.GetTrispectorTimeOut(mp_tri);
 			GC.KeepAlive(this);
 			return (int)result;
 		}
 
 		public unsafe int getBufferCount()
 		{
-			uint result = Module1.GetTrispectorFlags(mp_tri);
+			uint result = Module1.GetTrispectorBufferCount(mp_tri);
 			GC.KeepAlive(this);
 			return (int)result;
 		}
 
 		public unsafe CAM_STATUS getStatus()
 		{
-			SickCam.CAM_STATUS result = Module1.ResetTrispector(mp_tri);
+			SickCam.CAM_STATUS result = Module1.GetTrispectorStatus(mp_tri);
 			GC.KeepAlive(this);
 			return (CAM_STATUS)result;
 		}
 
 		public unsafe int getImgID()
 		{
-			int result = (int)Module1.GetTrispectorTicks(mp_tri);
+			int result = (int)Module1.GetTrispectorImageId(mp_tri);
 			GC.KeepAlive(this);
 			return result;
 		}

@@ -128,30 +128,30 @@ internal static unsafe class Module1
     public static void DeleteCategoryParamStringMap(std.CategoryParamStringMap* p, uint flags) => Free(p);
     public static void DeleteParamPointerMap(std.ParamPointerMap* p, uint flags) => Free(p);
 
-    public static Status DisarmRanger(BrateLio.Ranger3* p) => Ready(p);
-    public static Status ArmRanger(BrateLio.Ranger3* p) => Connect(p);
-    public static Status ResetRanger(BrateLio.Ranger3* p) => Start(p);
+    public static Status IsRangerReady(BrateLio.Ranger3* p) => Ready(p);
+    public static Status ConnectRanger(BrateLio.Ranger3* p) => Connect(p);
+    public static Status StartRanger(BrateLio.Ranger3* p) => Start(p);
     public static Status StopRanger(BrateLio.Ranger3* p) => Stop(p);
-    public static Status StartRanger(BrateLio.Ranger3* p) => Disconnect(p);
+    public static Status DisconnectRanger(BrateLio.Ranger3* p) => Disconnect(p);
     public static Status GetRangerStatus(BrateLio.Ranger3* p) => Get<Camera>(p).State;
     public static Status GetRangerImage(BrateLio.Ranger3* p, out ushort[] range, out int width, out int height, out long id) => Grab(p, out range, out width, out height, out id);
-    public static long GetRangerSerial(BrateLio.Ranger3* p) => Get<Camera>(p).FrameCount;
+    public static long GetRangerImageId(BrateLio.Ranger3* p) => Get<Camera>(p).FrameCount;
 
-    public static double GetRangerMinRange(BrateLio.Ranger3* p) => Get<Camera>(p)["RectificationSpread"];
-    public static double GetRangerMaxRange(BrateLio.Ranger3* p) => Get<Camera>(p)["ScaleY"];
-    public static float GetRangerFloatValue(BrateLio.Ranger3* p) => (float)Get<Camera>(p)["MissingData"];
-    public static uint GetRangerFrameCount(BrateLio.Ranger3* p) => (uint)Get<Camera>(p)["TimeOut"];
-    public static bool IsRangerActive(BrateLio.Ranger3* p) => bool.Parse(Get<Camera>(p).Parameters["DoRectify"]);
-    public static uint GetRangerTimestamp(BrateLio.Ranger3* p) => (uint)Get<Camera>(p)["BufferCount"];
+    public static double GetRangerRectSpread(BrateLio.Ranger3* p) => Get<Camera>(p)["RectificationSpread"];
+    public static double GetRangerScaleY(BrateLio.Ranger3* p) => Get<Camera>(p)["ScaleY"];
+    public static float GetRangerMissingData(BrateLio.Ranger3* p) => (float)Get<Camera>(p)["MissingData"];
+    public static uint GetRangerTimeOut(BrateLio.Ranger3* p) => (uint)Get<Camera>(p)["TimeOut"];
+    public static bool GetRangerDoRectify(BrateLio.Ranger3* p) => bool.Parse(Get<Camera>(p).Parameters["DoRectify"]);
+    public static uint GetRangerBufferCount(BrateLio.Ranger3* p) => (uint)Get<Camera>(p)["BufferCount"];
 
     // 关闭标定：不再校正
-    public static Status ResetRangerCounters(BrateLio.Ranger3* p)
+    public static Status SetRangerCalibrationOff(BrateLio.Ranger3* p)
     {
         Get<Camera>(p).Parameters["DoRectify"] = "False";
         return Status.All_OK;
     }
 
-    public static Status CloseRanger(BrateLio.Ranger3* p) => Get<Camera>(p).State == Status.CAM_IS_DISCONNECTED ? Status.ERROR_CAM_IS_DISCONNECTED : Status.All_OK;
+    public static Status DeleteRangerFileFromCamera(BrateLio.Ranger3* p) => Get<Camera>(p).State == Status.CAM_IS_DISCONNECTED ? Status.ERROR_CAM_IS_DISCONNECTED : Status.All_OK;
 
     public static Status GetRangerParameterInfo(BrateLio.Ranger3* p, std.CategoryMap* cate, std.CategoryParamStringMap* map, bool update)
     {
@@ -168,7 +168,7 @@ internal static unsafe class Module1
         return Status.All_OK;
     }
 
-    public static Status SetRangerValueFlag(BrateLio.Ranger3* p, std.ParamPointerMap* map, bool print)
+    public static Status GetRangerParameterPointers(BrateLio.Ranger3* p, std.ParamPointerMap* map, bool print)
     {
         Dictionary<string, string> all = Get<Dictionary<string, string>>(map);
         all.Clear();
@@ -204,17 +204,17 @@ internal static unsafe class Module1
         "Scan3dControl", "ScaleY", "0.05", "AcquisitionControl", "TimeOut", "1000", "AcquisitionControl", "BufferCount", "10"));
     public static void DeleteTrispector(SickCam.Trispector* p, uint flags) => Free(p);
 
-    public static SickCam.CAM_STATUS StopTrispector(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Ready(p);
-    public static SickCam.CAM_STATUS StartTrispector(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Connect(p);
-    public static SickCam.CAM_STATUS StartTrispectorStream(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Start(p);
-    public static SickCam.CAM_STATUS ResetTrispectorAlt(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Stop(p);
-    public static SickCam.CAM_STATUS GetTrispectorStatus(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Disconnect(p);
-    public static SickCam.CAM_STATUS ResetTrispector(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Get<Camera>(p).State;
+    public static SickCam.CAM_STATUS IsTrispectorReady(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Ready(p);
+    public static SickCam.CAM_STATUS ConnectTrispector(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Connect(p);
+    public static SickCam.CAM_STATUS StartTrispector(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Start(p);
+    public static SickCam.CAM_STATUS StopTrispector(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Stop(p);
+    public static SickCam.CAM_STATUS DisconnectTrispector(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Disconnect(p);
+    public static SickCam.CAM_STATUS GetTrispectorStatus(SickCam.Trispector* p) => (SickCam.CAM_STATUS)Get<Camera>(p).State;
     public static SickCam.CAM_STATUS GetTrispectorImage(SickCam.Trispector* p, out ushort[] range, out int width, out int height, out long id) => (SickCam.CAM_STATUS)Grab(p, out range, out width, out height, out id);
-    public static long GetTrispectorTicks(SickCam.Trispector* p) => Get<Camera>(p).FrameCount;
+    public static long GetTrispectorImageId(SickCam.Trispector* p) => Get<Camera>(p).FrameCount;
 
-    public static double GetTrispectorOffset(SickCam.Trispector* p) => Get<Camera>(p)["ScaleY"];
-    public static uint GetTrispectorDepth(SickCam.Trispector* p) => (uint)Get<Camera>(p)["TimeOut"];
-    public static uint GetTrispectorFlags(SickCam.Trispector* p) => (uint)Get<Camera>(p)["BufferCount"];
+    public static double GetTrispectorScaleY(SickCam.Trispector* p) => Get<Camera>(p)["ScaleY"];
+    public static uint GetTrispectorTimeOut(SickCam.Trispector* p) => (uint)Get<Camera>(p)["TimeOut"];
+    public static uint GetTrispectorBufferCount(SickCam.Trispector* p) => (uint)Get<Camera>(p)["BufferCount"];
     #endregion
 }
