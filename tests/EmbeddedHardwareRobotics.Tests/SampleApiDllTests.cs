@@ -8,7 +8,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 013：Ranger3 / TriSpector 包装类经 SICK SDK 替身（stubs/sdk/Sick）
+    /// IXMELIO 的 Ranger3 / TriSpector 包装类经 SICK SDK 替身（stubs/sdk/Sick）
     /// </summary>
     public class SampleApiDllTests
     {

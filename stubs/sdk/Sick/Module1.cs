@@ -1,8 +1,9 @@
-// Stand-in for SICK's native SampleApiDll (the C++ Ranger3 and TriSpector classes over GenICam/GenTL) behind 013's
-// decompiled C++/CLI wrapper: the native types BrateLio.Ranger3, SickCam.Trispector, their CAM_STATUS enums, the std
-// maps, and the global Module1 whose members stand for the native member calls. Each camera object simulates one
-// device: a state machine (disconnected → connected → started → stopped), a parameter table that the getters read and
-// the CSV export/import writes and reads, and range frames of Width × Height while started.
+// Stand-in for SICK's native SampleApiDll (the C++ Ranger3 and TriSpector classes over GenICam/GenTL) behind the
+// IXMELIO wrapper (IXMELIO.Ranger3, IXMELIO.TRI.Trispector): the native types BrateLio.Ranger3, SickCam.Trispector,
+// their CAM_STATUS enums, the std maps, and the global Module1 whose members stand for the native member calls. Each
+// camera object simulates one device: a state machine (disconnected → connected → started → stopped), a parameter
+// table that the getters read and the CSV export/import writes and reads, and range frames of Width × Height while
+// started.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
