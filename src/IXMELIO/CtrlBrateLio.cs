@@ -205,14 +205,12 @@ namespace IXMELIO
 
     public CAM_STATUS saveParameterToCSV(string do_not_use_any_more_replaced_by_exportConfiguretionFile)
     {
-        CAM_STATUS r = exportConfiguretionFile(do_not_use_any_more_replaced_by_exportConfiguretionFile);
-        return (r);
+        return exportConfiguretionFile(do_not_use_any_more_replaced_by_exportConfiguretionFile);
     }
 
     public CAM_STATUS loadParameterFrCSV(String do_not_use_any_more_replaced_by_importConfiguretionFile)
     {
-        CAM_STATUS r = importConfiguretionFile(do_not_use_any_more_replaced_by_importConfiguretionFile);
-        return (r);
+        return importConfiguretionFile(do_not_use_any_more_replaced_by_importConfiguretionFile);
     }
 
     public bool updateParamtersInfo()
