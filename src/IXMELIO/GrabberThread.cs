@@ -134,7 +134,7 @@ namespace IXMELIO
 
     protected bool _clear_and_break()
     {
-      bool b;
+      bool cleared;
       lock (locker_data)
       {
           m_IsGrabbed = false;
@@ -148,11 +148,11 @@ namespace IXMELIO
         m_ImageData.clear();
         System.GC.Collect();
         System.GC.WaitForFullGCComplete();
-        b = m_ImageData.empty();
+        cleared = m_ImageData.empty();
         
       }
       GC.KeepAlive(this);
-      return b;
+      return cleared;
     }
 
     protected virtual void Dispose(bool disposing)
