@@ -184,10 +184,10 @@ namespace Singlechips
         {
             this.timer.Stop();
 
-            bool connecting = this.IsConnected;
+            bool wasConnected = this.IsConnected;
             this.serialPort.Close();
 
-            if (connecting)
+            if (wasConnected)
             {
                 this.IsConnected = false;
                 this.OnConnectChange(this.ConnectName, this.IsConnected);

@@ -94,11 +94,11 @@ namespace Singlechips.Cmd
             {
                 for (int i = 0; i <= buf.Count - ReceiveLength; i++)
                 {
-                    var k = buf.Skip(i).Take(ReceiveLength).ToList();
-                    var success = Check(k);
+                    var window = buf.Skip(i).Take(ReceiveLength).ToList();
+                    var success = Check(window);
                     if (success)
                     {
-                        data = k.ToList();
+                        data = window.ToList();
                         index = i;
                         break;
                     }

@@ -17,19 +17,19 @@ namespace Singlechips.Cmd
             packages = new List<byte[]>();
 
             int length = bytes.Length;
-            int subSize = length / size;
-            if (subSize > 0)
+            int count = length / size;
+            if (count > 0)
             {
                 int mod = length % size;
-                subSize = mod > 0 ? subSize + 1 : subSize;
+                count = mod > 0 ? count + 1 : count;
 
-                for (int i = 0; i < subSize; i++)
+                for (int i = 0; i < count; i++)
                 {
                     byte[] tempBuf;
 
-                    if (((subSize - 1) == i) && mod != 0) tempBuf = new byte[mod]; else tempBuf = new byte[size];
+                    if (((count - 1) == i) && mod != 0) tempBuf = new byte[mod]; else tempBuf = new byte[size];
 
-                    Array.Copy(bytes, i * size, tempBuf, 0, ((subSize - 1) == i) && mod != 0 ? mod : size);
+                    Array.Copy(bytes, i * size, tempBuf, 0, ((count - 1) == i) && mod != 0 ? mod : size);
                     packages.Add(tempBuf);
                 }
             }

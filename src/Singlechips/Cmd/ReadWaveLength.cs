@@ -43,8 +43,8 @@ namespace Singlechips.Cmd
         {
             List<byte[]> mWaitSendBuffer = new List<byte[]>();
             var size = Marshal.SizeOf(default(StructWaveLength));
-            var remainder = (size % (SendLength - 10)) == 0 ? size / (SendLength - 10) : size / (SendLength - 10) + 1;
-            for (int i = 0; i < remainder; i++)
+            var packageCount = (size % (SendLength - 10)) == 0 ? size / (SendLength - 10) : size / (SendLength - 10) + 1;
+            for (int i = 0; i < packageCount; i++)
             {
                 var submittedSendTxt = new byte[SendLength];
                 submittedSendTxt[0] = 0x12;
