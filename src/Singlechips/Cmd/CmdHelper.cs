@@ -17,19 +17,19 @@ namespace Singlechips.Cmd
             packages = new List<byte[]>();
 
             int length = bytes.Length;
-            int subSize = length / size;
-            if (subSize > 0)
+            int count = length / size;
+            if (count > 0)
             {
                 int mod = length % size;
-                subSize = mod > 0 ? subSize + 1 : subSize;
+                count = mod > 0 ? count + 1 : count;
 
-                for (int i = 0; i < subSize; i++)
+                for (int i = 0; i < count; i++)
                 {
                     byte[] tempBuf;
 
-                    if (((subSize - 1) == i) && mod != 0) tempBuf = new byte[mod]; else tempBuf = new byte[size];
+                    if (((count - 1) == i) && mod != 0) tempBuf = new byte[mod]; else tempBuf = new byte[size];
 
-                    Array.Copy(bytes, i * size, tempBuf, 0, ((subSize - 1) == i) && mod != 0 ? mod : size);
+                    Array.Copy(bytes, i * size, tempBuf, 0, ((count - 1) == i) && mod != 0 ? mod : size);
                     packages.Add(tempBuf);
                 }
             }
@@ -67,20 +67,20 @@ namespace Singlechips.Cmd
         /// <summary>
         /// 字节数组转字符串
         /// </summary>
-        /// <param name="duf"></param>
+        /// <param name="buf"></param>
         /// <returns></returns>
-        public static string Bytes2String(byte[] duf)
+        public static string Bytes2String(byte[] buf)
         {
-            if (duf is null) return "";
+            if (buf is null) return "";
             else
             {
-                int index = duf.ToList().FindIndex(i => i == 0);
-                if (index == -1) index = duf.Length;
+                int index = buf.ToList().FindIndex(i => i == 0);
+                if (index == -1) index = buf.Length;
 
                 if (index > 0)
                 {
                     byte[] bytes = new byte[index];
-                    Array.Copy(duf, bytes, index);
+                    Array.Copy(buf, bytes, index);
 
                     return Encoding.UTF8.GetString(bytes);
                 }
@@ -196,8 +196,7 @@ namespace Singlechips.Cmd
         public static int ConvertDateTimeInt(DateTime time)
         {
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            var t = (int)(time - startTime).TotalSeconds;
-            return t;
+            return (int)(time - startTime).TotalSeconds;
         }
 
         /// <summary>
@@ -207,8 +206,7 @@ namespace Singlechips.Cmd
         /// <returns></returns>
         public static DateTime ConvertIntDateTime(double d)
         {
-            DateTime result = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)).AddSeconds(d);
-            return result;
+            return TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)).AddSeconds(d);
         }
         #endregion
     }

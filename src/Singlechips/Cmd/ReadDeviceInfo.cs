@@ -34,8 +34,8 @@ namespace Singlechips.Cmd
         {
             List<byte[]> mWaitSendBuffer = new List<byte[]>();
             var size = Marshal.SizeOf(default(StructDeviceInfo));
-            var remainder = (size % (SendLength - 10)) == 0 ? size / (SendLength - 10) : size / (SendLength - 10) + 1;
-            for (int i = 0; i < remainder; i++)
+            var packageCount = (size % (SendLength - 10)) == 0 ? size / (SendLength - 10) : size / (SendLength - 10) + 1;
+            for (int i = 0; i < packageCount; i++)
             {
 
                 var submittedSendTxt = new byte[SendLength];
@@ -59,8 +59,7 @@ namespace Singlechips.Cmd
             ReceivedData.AddRange(buf.Skip(5).Take(ReceiveLength - 10));
             if (ReceivedData.Count >= size)
             {
-                var temp = StructHelper.ToStruct<StructDeviceInfo>(ReceivedData.ToArray());
-                return temp;
+                return StructHelper.ToStruct<StructDeviceInfo>(ReceivedData.ToArray());
             }
             return defaultTemp;
         }

@@ -13,8 +13,8 @@ namespace Singlechips.Cmd
 
         internal override bool Async { get { return false; } }
         internal override int ReceivePackageCount { get { return 1; } }
-        internal override int ReceiveLength { get { return (int)38; } }
-        internal override int SendLength { get { return (int)38; } }
+        internal override int ReceiveLength { get { return 38; } }
+        internal override int SendLength { get { return 38; } }
         internal override int Timeout { get { return 1000; } }
 
         internal override bool Check(List<byte> buf)
@@ -32,7 +32,7 @@ namespace Singlechips.Cmd
         internal override List<byte[]> Send()
         {
             var bufferList = new List<byte[]>();
-            var bytes = new byte[38];
+            var bytes = new byte[SendLength];
             bytes[0] = 0x01;
             bytes[1] = 0x06;
             BitConverter.GetBytes(_position).CopyTo(bytes, 2);
