@@ -1,4 +1,4 @@
-// 示例：找到 Basler 相机（pylon 替身）采集几帧，用 009 的指数计算中间一列光谱的 CRI1；
+// 示例：找到 Basler 相机（pylon 替身）采集几帧，用 Hyperspectral.Index 的指数计算中间一列光谱的 CRI1；
 // 在 127.0.0.1 上启动云台替身，经 UDP 连接，转到一个角度再读回。
 using System;
 using System.Collections.Generic;

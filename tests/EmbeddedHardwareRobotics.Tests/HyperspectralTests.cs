@@ -22,7 +22,7 @@ using HIndex = Hyperspectral.Index;
 namespace EmbeddedHardwareRobotics.Tests
 {
     /// <summary>
-    /// 009：高光谱立方体、校正文件与光谱处理（测试数据在临时目录中生成）
+    /// Hyperspectral：高光谱立方体、校正文件与光谱处理（测试数据在临时目录中生成）
     /// </summary>
     public class HyperspectralTests : IDisposable
     {
