@@ -31,7 +31,7 @@ public static class BaselineCorrection
     {
         var baselineCorrector = new SecondDerivativeBaselineCorrention(values);
 
-        baselineCorrector.CalculateFirstDerivative();
+        baselineCorrector.CalculateSecondDerivative();
         if (!float.IsNaN(threshold))
         {
             baselineCorrector.FindBaseline(threshold);

@@ -27,7 +27,7 @@ namespace Hyperspectral.Tools.BaselineCorrection
     /// 计算光谱信号的二阶导数
     /// </summary>
     /// <returns>二阶导数信号，长度与原始信号相同</returns>
-    public float[] CalculateFirstDerivative()
+    public float[] CalculateSecondDerivative()
     {
       secondDerivative = new float[values.Length];
 
