@@ -517,20 +517,20 @@ namespace Hyperspectral.LensCorrectionFile
             this.Header.Save(filename);
             using (FileStream fs = new FileStream(filename, FileMode.Append))
             {
-                using (MemoryMappedViewAccessor acccessor = _raw.CreateViewAccessor())
+                using (MemoryMappedViewAccessor accessor = _raw.CreateViewAccessor())
                 {
                     for (int i = 0; i < Lines; i++)
                     {
                         long offset = (_readOnly ? Offset : 0) + (long)i * SizeOfLine;
                         byte[] lineData = new byte[SizeOfLine];
-                        acccessor.ReadArray(offset, lineData, 0, lineData.Length);
+                        accessor.ReadArray(offset, lineData, 0, lineData.Length);
                         fs.Write(lineData, 0, lineData.Length);
                     }
                     if( Header.Type==LensCorrectionHeader.CorrectionType.Surface)
                     {
                         long offset = (_readOnly ? Offset : 0) + (long)Lines * SizeOfLine;
                         byte[] lineData = new byte[SizeOfLine];
-                        acccessor.ReadArray(offset, lineData, 0, lineData.Length);
+                        accessor.ReadArray(offset, lineData, 0, lineData.Length);
                         fs.Write(lineData, 0, lineData.Length);
                     }
                 }

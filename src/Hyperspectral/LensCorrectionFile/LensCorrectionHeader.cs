@@ -19,8 +19,8 @@ namespace Hyperspectral.LensCorrectionFile
         {
             var protocolData = LensProtocolHeader.Read(mappedFile);
 
-            var VersionCode = protocolData.GetFunctionDeclaration(0);
-            this.VersionCode = BitConverter.ToInt32(VersionCode.Value, 0);
+            var versionCode = protocolData.GetFunctionDeclaration(0);
+            this.VersionCode = BitConverter.ToInt32(versionCode.Value, 0);
 
             var lines = protocolData.GetFunctionDeclaration(1);
             this.Lines = BitConverter.ToInt32(lines.Value, 0);
@@ -62,8 +62,8 @@ namespace Hyperspectral.LensCorrectionFile
             this.SaveType = (EnumInterleave)Enum.Parse(typeof(EnumInterleave), interleaveStr);
 
             var type = protocolData.GetFunctionDeclaration(14);
-            string s = Encoding.UTF8.GetString(type.Value);
-            this.Type = (CorrectionType)Enum.Parse(typeof(CorrectionType), s);
+            string typeStr = Encoding.UTF8.GetString(type.Value);
+            this.Type = (CorrectionType)Enum.Parse(typeof(CorrectionType), typeStr);
             var md5 = protocolData.GetFunctionDeclaration(15);
             string md5Str = Encoding.UTF8.GetString(md5.Value);
             MD5 = md5Str;

@@ -38,8 +38,8 @@ namespace Hyperspectral.PCA
         throw new Exception("Invalid params");
 
       // 输出文件名
-      string filaneName_write_hdr = fileName + ".hdr";
-      string filePath_write_spe = fileName + ".spe";
+      string hdrFileName = fileName + ".hdr";
+      string speFileName = fileName + ".spe";
 
       var rect = new Rectangle(0, 0, spe.Lines, spe.Samples);
 
@@ -84,7 +84,7 @@ namespace Hyperspectral.PCA
         hdrTarget.DefaultThresholds = null;
 
         // 写入降维后的数据
-        spe.SaveWithHandlePixel(filePath_write_spe, hdrTarget, (x, y, data) =>
+        spe.SaveWithHandlePixel(speFileName, hdrTarget, (x, y, data) =>
         {
           // 标准化数据
           var normalizedData = new double[orginalComponents];
@@ -110,7 +110,7 @@ namespace Hyperspectral.PCA
           onProgress?.Invoke(((p) * stepProcessFactor) + stepProcess - 1, false);
         }, interval, cts, OnCancel);
 
-        hdrTarget.Save(filaneName_write_hdr);
+        hdrTarget.Save(hdrFileName);
         #endregion
 
         onProgress?.Invoke(100f, true);

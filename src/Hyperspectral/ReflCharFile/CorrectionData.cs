@@ -102,9 +102,9 @@ namespace Hyperspectral.ReflCharFile
             }
             else
             {
-                string tempPathW = Path.Combine(Path.GetTempPath(), mapName);
-                _tempMapPath = tempPathW;
-                _raw = MemoryMappedFile.CreateFromFile(tempPathW, FileMode.Create, null, (long)Lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);
+                string tempPath = Path.Combine(Path.GetTempPath(), mapName);
+                _tempMapPath = tempPath;
+                _raw = MemoryMappedFile.CreateFromFile(tempPath, FileMode.Create, null, (long)Lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);
             }
             _readOnly = false;
         }
@@ -192,10 +192,10 @@ namespace Hyperspectral.ReflCharFile
             long offset = (_readOnly ? Offset : 0) + line * (long)SizeOfLine;
             //获取随机读写权限
             int size = SizeOfLine;
-            var Accessor = _raw.CreateViewStream(offset, size);
+            var stream = _raw.CreateViewStream(offset, size);
             byte* pointer = null;
-            Accessor.SafeMemoryMappedViewHandle.AcquirePointer(ref pointer);
-            pointer += Accessor.PointerOffset;
+            stream.SafeMemoryMappedViewHandle.AcquirePointer(ref pointer);
+            pointer += stream.PointerOffset;
             float* floatPointer = (float*)(pointer);
             for (int sample = 0; sample < Samples; sample++)
             {
@@ -217,7 +217,7 @@ namespace Hyperspectral.ReflCharFile
                     }
                 }
             }
-            Accessor.ReleaseStream();
+            stream.ReleaseStream();
             return result;
         }
 
@@ -232,10 +232,10 @@ namespace Hyperspectral.ReflCharFile
             long offset = (_readOnly ? Offset : 0) + line * (long)SizeOfLine;
             //获取随机读写权限
             int size = SizeOfLine;
-            var Accessor = _raw.CreateViewStream(offset, size);
+            var stream = _raw.CreateViewStream(offset, size);
             byte* pointer = null;
-            Accessor.SafeMemoryMappedViewHandle.AcquirePointer(ref pointer);
-            pointer += Accessor.PointerOffset;
+            stream.SafeMemoryMappedViewHandle.AcquirePointer(ref pointer);
+            pointer += stream.PointerOffset;
             float* floatPointer = (float*)(pointer);
 
             if (supportBands != null)
@@ -255,7 +255,7 @@ namespace Hyperspectral.ReflCharFile
                 }
             }
 
-            Accessor.ReleaseStream();
+            stream.ReleaseStream();
             return result;
         }
 
@@ -339,13 +339,13 @@ namespace Hyperspectral.ReflCharFile
             //本质是为了解决 当读取指定文件的文件头或者文件图像的时候 不占用文件资源
             using (FileStream sourceStream = new FileStream(filename, FileMode.Append))
             {
-                using (var Accessor = _raw.CreateViewAccessor())
+                using (var accessor = _raw.CreateViewAccessor())
                 {
                     for (int index = 0; index < Lines; index++)
                     {
                         long offset = (_readOnly ? Offset : 0) + index * (long)SizeOfLine;//单行数据 起始的偏移量
                         byte[] data = new byte[SizeOfLine];
-                        Accessor.ReadArray(offset, data, 0, data.Length);
+                        accessor.ReadArray(offset, data, 0, data.Length);
                         sourceStream.Write(data, 0, data.Length);
                     }
                 }

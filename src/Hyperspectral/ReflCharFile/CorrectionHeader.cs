@@ -210,15 +210,15 @@ namespace Hyperspectral.ReflCharFile
                     }
                     this.WaveLength = wls;
                 }
-                CorrectionProtocol.FunctionDeclaration irr = protocolHeader.GetFunctionDeclaration(13);
-                if (irr != null)
+                CorrectionProtocol.FunctionDeclaration reflex = protocolHeader.GetFunctionDeclaration(13);
+                if (reflex != null)
                 {
-                    float[] irrs =new float[irr.Length/4];
-                    for (int i = 0; i < irrs.Length; i++)
+                    float[] coefficients =new float[reflex.Length/4];
+                    for (int i = 0; i < coefficients.Length; i++)
                     {
-                        irrs[i] = BitConverter.ToSingle(irr.Value, i * 4);
+                        coefficients[i] = BitConverter.ToSingle(reflex.Value, i * 4);
                     }
-                    this.ReflexCoefficient = irrs;
+                    this.ReflexCoefficient = coefficients;
                 }
                 CorrectionProtocol.FunctionDeclaration mD5 = protocolHeader.GetFunctionDeclaration(14);
                 if (mD5 != null)
@@ -375,15 +375,15 @@ namespace Hyperspectral.ReflCharFile
             {
                 get
                 {
-                    long re = BitConverter.GetBytes(VersionCode).Length;
-                    re += BitConverter.GetBytes(FunctionDeclarationLength).Length;
+                    long size = BitConverter.GetBytes(VersionCode).Length;
+                    size += BitConverter.GetBytes(FunctionDeclarationLength).Length;
                     foreach (var declaration in FunctionDeclarations)
                     {
-                        re += BitConverter.GetBytes(declaration.Type).Length;
-                        re += BitConverter.GetBytes(declaration.Length).Length;
-                        re += declaration.Value.Length;
+                        size += BitConverter.GetBytes(declaration.Type).Length;
+                        size += BitConverter.GetBytes(declaration.Length).Length;
+                        size += declaration.Value.Length;
                     }
-                    return re;
+                    return size;
                 }
             }
             public ProtocolHeader(int versionCode, int functionDeclarationLength, List<FunctionDeclaration> functionDeclarations)

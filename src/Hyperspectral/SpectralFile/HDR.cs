@@ -279,9 +279,9 @@ namespace Hyperspectral.SpectralFile
                                 hdr.DefaultBands = new uint[stringArray.Length];
                                 for (int i = 0; i < stringArray.Length; i++)
                                 {
-                                    if (uint.TryParse(stringArray[i], out uint ab))
+                                    if (uint.TryParse(stringArray[i], out uint band))
                                     {
-                                        hdr.DefaultBands[i] = ab;
+                                        hdr.DefaultBands[i] = band;
                                     }
                                 }
                                 break;

@@ -35,16 +35,16 @@ namespace Hyperspectral.SpectralFile
                 if (x.Length < 5)
                     throw new FormatException("文档格式错误");
                 var item = new IrradianceItem();
-                if (int.TryParse(x[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var ln))
-                    item.LineIndex = ln;
-                if (float.TryParse(x[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var ln1))
-                    item.IrradianceValue = ln1;
-                if (int.TryParse(x[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out var ln2))
-                    item.ExposureTime = ln2;
-                if (long.TryParse(x[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out var ln3))
-                    item.SysUnixTime = ln3;
-                if (int.TryParse(x[4], NumberStyles.Integer, CultureInfo.InvariantCulture, out var ln4))
-                    item.SysMicroseconds = ln4;
+                if (int.TryParse(x[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var lineIndex))
+                    item.LineIndex = lineIndex;
+                if (float.TryParse(x[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var irradianceValue))
+                    item.IrradianceValue = irradianceValue;
+                if (int.TryParse(x[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out var exposureTime))
+                    item.ExposureTime = exposureTime;
+                if (long.TryParse(x[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out var unixTime))
+                    item.SysUnixTime = unixTime;
+                if (int.TryParse(x[4], NumberStyles.Integer, CultureInfo.InvariantCulture, out var microseconds))
+                    item.SysMicroseconds = microseconds;
                 itemTemps.Add(item);
             }
             irradiance.Items.AddRange(itemTemps.OrderBy(item => item.LineIndex));

@@ -716,9 +716,9 @@ namespace Hyperspectral.SpectralFile {
                             values = new float[supportBands.Length];
                             for(int i = 0; i < supportBands.Length; i++) {
                                 // 定位波段
-                                int suppotBand = supportBands[i];
+                                int supportBand = supportBands[i];
                                 // 定位位置
-                                int pos1 = sampleIndex + suppotBand * Samples; // 不同行列定位
+                                int pos1 = sampleIndex + supportBand * Samples; // 不同行列定位
                                 if(DataType == 4) {
                                     // 计算不同波段的位置指针动态获取像素值 float型
                                     float* ptr = (float*)ptr_dst;
@@ -833,11 +833,11 @@ namespace Hyperspectral.SpectralFile {
                 int current = 0;
                 // 开始多线程任务
                 Parallel.ForEach(linesIndexList, option, linesIndex => {
-                    var pixues = new List<float[]>();
+                    var lineValues = new List<float[]>();
 
                     // 把分组内各行的数据加载进内存
                     float[] getLineData(int lineIndex) => Tools.Numbers.ToFloat(GetLineData(lineIndex), DataType);
-                    pixues.AddRange(linesIndex.Select(getLineData));
+                    lineValues.AddRange(linesIndex.Select(getLineData));
 
                     // 进行分块平均
                     foreach(var samplesIndex in samplesIndexList) {
@@ -853,7 +853,7 @@ namespace Hyperspectral.SpectralFile {
                                 for(int j = 0; j < pixValue.Length; j++) {
                                     try {
                                         var k = supportBands == null ? j : supportBands[j];
-                                        pixValue[j] = pixues[i][yy + k * Samples];
+                                        pixValue[j] = lineValues[i][yy + k * Samples];
                                     }
                                     catch(Exception) {
                                         throw;

@@ -267,22 +267,22 @@ namespace Hyperspectral.Tools
                 }
                 else
                 {
-                    int msb = ~index;
+                    int insertIndex = ~index;
 
                     // 如果没有找到且不是第一个元素，则检查前一个元素
-                    if (msb == 0)
+                    if (insertIndex == 0)
                     {
                         r[i] = 0;
                     }
-                    else if (msb == fullWaveLength.Length)
+                    else if (insertIndex == fullWaveLength.Length)
                     {
                         r[i] = fullWaveLength.Length - 1;
                     }
                     else
                     {
-                        float diff_high = Math.Abs(targetWaveLength[i] - fullWaveLength[msb - 1]);
-                        float diff_low = Math.Abs(targetWaveLength[i] - fullWaveLength[msb]);
-                        r[i] = diff_high < diff_low ? msb - 1 : msb;
+                        float diffBelow = Math.Abs(targetWaveLength[i] - fullWaveLength[insertIndex - 1]);
+                        float diffAbove = Math.Abs(targetWaveLength[i] - fullWaveLength[insertIndex]);
+                        r[i] = diffBelow < diffAbove ? insertIndex - 1 : insertIndex;
                     }
                 }
             }

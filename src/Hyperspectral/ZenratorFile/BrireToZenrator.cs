@@ -9,9 +9,9 @@ namespace Hyperspectral.ZenratorFile
 {
     class SampleWavelengths
     {
-        public SampleWavelengths(double samlpe ,float[] waveLengths)
+        public SampleWavelengths(double sample ,float[] waveLengths)
         {
-            Sample = samlpe;
+            Sample = sample;
             WaveLengths = waveLengths;
         }
 

@@ -1027,13 +1027,13 @@ namespace Hyperspectral.SpectralProc.BIL
 
     public override float[] ToPoint(float[] lineData, int samples, int bands, int appointSample)
     {
-      float[] fArray = new float[bands];
+      float[] point = new float[bands];
       for (int index = 0; index < bands; ++index)
       {
         int offset = appointSample + index * samples;
-        fArray[index] += lineData[offset];
+        point[index] += lineData[offset];
       }
-      return fArray;
+      return point;
     }
 
     public override unsafe byte[] Crop(
@@ -1102,18 +1102,18 @@ namespace Hyperspectral.SpectralProc.BIL
 
     public override float[] AverageToPoint(float[] lineData, int samples, int bands)
     {
-      float[] fArray = new float[bands];
+      float[] point = new float[bands];
       for (int sample = 0; sample < samples; ++sample)
       {
         for (int band = 0; band < bands; ++band)
         {
           int offset = sample + band * samples;
-          fArray[band] += lineData[offset];
+          point[band] += lineData[offset];
         }
       }
       for (int index = 0; index < bands; ++index)
-        fArray[index] /= (float) samples;
-      return fArray;
+        point[index] /= (float) samples;
+      return point;
     }
 
     public override float[] ReflexCalibrationFromLine(

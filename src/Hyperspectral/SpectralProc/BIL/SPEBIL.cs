@@ -287,28 +287,28 @@ namespace Hyperspectral.SpectralProc.BIL
                 for (int y = 0; y < spe.Samples; y++)
                 {
                     byte r = 0, g = 0, b = 0;
-                    int c_id = y + channel.Red * spe.Samples, s_id = y + channel.Green * spe.Samples, l_id = y + channel.Blue * spe.Samples;
+                    int rIndex = y + channel.Red * spe.Samples, gIndex = y + channel.Green * spe.Samples, bIndex = y + channel.Blue * spe.Samples;
                     if (spe.DataType == 4)
                     {
                         float* pData = (float*)ptr;
-                        r = (pData[c_id] / threshold.Red * 255f).ToByte();
-                        g = (pData[s_id] / threshold.Green * 255f).ToByte();
-                        b = (pData[l_id] / threshold.Blue * 255f).ToByte();
+                        r = (pData[rIndex] / threshold.Red * 255f).ToByte();
+                        g = (pData[gIndex] / threshold.Green * 255f).ToByte();
+                        b = (pData[bIndex] / threshold.Blue * 255f).ToByte();
                     }
                     else
                     if (spe.DataType == 12 || spe.DataType == 14)
                     {
                         ushort* pData = (ushort*)ptr;
-                        r = (pData[c_id] / threshold.Red * 255f).ToByte();
-                        g = (pData[s_id] / threshold.Green * 255f).ToByte();
-                        b = (pData[l_id] / threshold.Blue * 255f).ToByte();
+                        r = (pData[rIndex] / threshold.Red * 255f).ToByte();
+                        g = (pData[gIndex] / threshold.Green * 255f).ToByte();
+                        b = (pData[bIndex] / threshold.Blue * 255f).ToByte();
                     }
                     else
                     if (spe.DataType == 1 || spe.DataType == 0)
                     {
-                        r = (ptr[c_id] / threshold.Red * 255f).ToByte();
-                        g = (ptr[s_id] / threshold.Green * 255f).ToByte();
-                        b = (ptr[l_id] / threshold.Blue * 255f).ToByte();
+                        r = (ptr[rIndex] / threshold.Red * 255f).ToByte();
+                        g = (ptr[gIndex] / threshold.Green * 255f).ToByte();
+                        b = (ptr[bIndex] / threshold.Blue * 255f).ToByte();
                     }
                     data[y * stride + x * 3] = b;
                     data[y * stride + x * 3 + 1] = g;
@@ -698,21 +698,21 @@ namespace Hyperspectral.SpectralProc.BIL
                 xValues[index] = list[index].Sample;
             }
             //查找重采样波长的所在位置
-            int[] flags = new int[dstBands];
+            int[] bandIndexes = new int[dstBands];
             if (dstBands != resampleBands)
             {
                 int lastClosestBandIndex = 0;
                 for (int index = 0; index < dstBands; ++index)
                 {
                     lastClosestBandIndex = PolynomialFitter.FindClosestBand(standared_wl_array, spe.Hdr.WaveLength[index], lastClosestBandIndex);
-                    flags[index] = lastClosestBandIndex;
+                    bandIndexes[index] = lastClosestBandIndex;
                 }
             }
             else
             {
                 for (int index = 0; index < dstBands; ++index)
                 {
-                    flags[index] = index;
+                    bandIndexes[index] = index;
                 }
             }
             //多项式拟合
@@ -730,8 +730,8 @@ namespace Hyperspectral.SpectralProc.BIL
                         {
                             throw new ArgumentException("Invalid wavelength parameters");
                         }
-                        double y1 = list[pIndex].WaveLengths[flags[index]];
-                        double y2 = list[pIndex + 1].WaveLengths[flags[index]];
+                        double y1 = list[pIndex].WaveLengths[bandIndexes[index]];
+                        double y2 = list[pIndex + 1].WaveLengths[bandIndexes[index]];
                         double k = (y2 - y1) / (x2 - x1);
                         double b = y1 - k * x1;
                         polynomials[index][pIndex * 2] = b;
@@ -745,7 +745,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 {
                     for (int pIndex = 0; pIndex < list.Count; ++pIndex)
                     {
-                        yValues[pIndex] = list[pIndex].WaveLengths[flags[index]];
+                        yValues[pIndex] = list[pIndex].WaveLengths[bandIndexes[index]];
                     }
                     polynomials[index] = PolynomialFitter.Fit(xValues, yValues, 2);
                 }
@@ -776,7 +776,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 int lastIndex = 0;
                 for (int bIndex = 0; bIndex < dstBands; ++bIndex)
                 {
-                    float value = standared_wl_array[flags[bIndex]];
+                    float value = standared_wl_array[bandIndexes[bIndex]];
                     (int fIndex, int tIndex) = PolynomialFitter.FindClosestBands(wlMap[sIndex], value, lastIndex);
                     lastIndex = fIndex;
                     double ratio = 1.0;
@@ -784,10 +784,10 @@ namespace Hyperspectral.SpectralProc.BIL
                     {
                         ratio = (value - wlMap[sIndex][fIndex]) / (wlMap[sIndex][tIndex] - wlMap[sIndex][fIndex]);
                     }
-                    int leave = sIndex + bIndex * dstSamples;
-                    offsetBands[leave * 2] = fIndex;
-                    offsetBands[leave * 2 + 1] = tIndex;
-                    ratios[leave] = ratio;
+                    int offset = sIndex + bIndex * dstSamples;
+                    offsetBands[offset * 2] = fIndex;
+                    offsetBands[offset * 2 + 1] = tIndex;
+                    ratios[offset] = ratio;
                 }
             }
 
@@ -795,7 +795,7 @@ namespace Hyperspectral.SpectralProc.BIL
             {
                 filename = filename.Substring(0, filename.Length - 4);
             }
-            string destDataPath = filename + ".hdr", destFilePath = filename + ".spe";
+            string destHdrPath = filename + ".hdr", destFilePath = filename + ".spe";
             var destRaw = MemoryMappedFile.CreateFromFile(destFilePath, FileMode.Create, RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? null : "tmp", hdr.Size);
             int index_count = 0;
             var pOptions = new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount };
@@ -842,7 +842,7 @@ namespace Hyperspectral.SpectralProc.BIL
             }
             finally
             {
-                hdr.Save(destDataPath);
+                hdr.Save(destHdrPath);
                 onProgress?.Invoke(100, true);
                 destRaw.Dispose();
             }
