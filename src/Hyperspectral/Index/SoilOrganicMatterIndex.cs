@@ -34,7 +34,7 @@ namespace Hyperspectral.Index
                 return 0;
             }
                
-            return ((float)(-11.0f * wavelengths[0] + 18.0f * wavelengths[1] - 9.0f * wavelengths[2] + 2.0f * wavelengths[3]) / (6.0f * interval));
+            return ((-11.0f * wavelengths[0] + 18.0f * wavelengths[1] - 9.0f * wavelengths[2] + 2.0f * wavelengths[3]) / (6.0f * interval));
         }
 
         public override List<IndexParam> GetIndexParams()

@@ -142,7 +142,7 @@ namespace Hyperspectral.PCA
           current = ++count;
         }
         if (current % interval == 0)
-          onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
+          onProgress?.Invoke(progress * stepProcessFactor * 100 + stepProcess, false);
       }, stepX, stepY, null, cts, cancel);
 
       // 计算均值
@@ -178,7 +178,7 @@ namespace Hyperspectral.PCA
         }
 
         if (current % interval == 0)
-          onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
+          onProgress?.Invoke(progress * stepProcessFactor * 100 + stepProcess, false);
       }, stepX, stepY, null, cts, cancel);
 
       // 计算标准差
@@ -220,7 +220,7 @@ namespace Hyperspectral.PCA
             ProcessBatch(batchData);
             batchData.Clear();
 
-            onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
+            onProgress?.Invoke(progress * stepProcessFactor * 100 + stepProcess, false);
           }
         }
       }, stepX, stepY, null, cts, cancel);

@@ -137,7 +137,7 @@ namespace Hyperspectral.Tools
                             index = index > cofLastIndex ? cofLastIndex : index;
                             var ptr = ((float*)dataPtr) + (b * samples) + sam;
                             var value = *ptr;
-                            *ptr = (float)(value * cof[index]);
+                            *ptr = value * cof[index];
                         }
                     }
                 }
@@ -206,7 +206,7 @@ namespace Hyperspectral.Tools
                             index = index > cofLastIndex ? cofLastIndex : index;
                             var ptr = ((float*)dataPtr) + (b * samples) + sam;
                             var value = *ptr;
-                            *ptr = (float)(value * cof[line][index]);
+                            *ptr = value * cof[line][index];
                         }
                     }
                 }

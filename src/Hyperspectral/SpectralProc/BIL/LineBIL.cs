@@ -31,7 +31,7 @@ namespace Hyperspectral.SpectralProc.BIL
       }
       for (int channel = 0; channel < channelValues.Length; ++channel)
       {
-        List<float> list = ((IEnumerable<float>) channelValues[channel]).AsParallel<float>().OrderBy<float, float>((Func<float, float>) (x => x)).ToList<float>();
+        List<float> list = channelValues[channel].AsParallel().OrderBy(x => x).ToList();
         thresholds[channel] = list[Math.Min((int) ((float) list.Count * ratio), list.Count - 1)];
       }
       return thresholds;
@@ -59,7 +59,7 @@ namespace Hyperspectral.SpectralProc.BIL
             result[2 * (samples - 1 - sample + band * samples) + 1] = lineData[(sample + band * samples) * 2 + 1];
           }
           else
-            throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+            throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
         }
       }
       return result;
@@ -158,7 +158,7 @@ namespace Hyperspectral.SpectralProc.BIL
           }
         }
         else
-          throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+          throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
       }
       return result;
     }
@@ -225,7 +225,7 @@ namespace Hyperspectral.SpectralProc.BIL
           }
         }
         else
-          throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+          throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
       }
       return result;
     }
@@ -265,15 +265,15 @@ namespace Hyperspectral.SpectralProc.BIL
     {
       if (dataType != 4 && onReflexCalibration == null)
         throw new ArgumentException("Only support reflex data");
-      return this.ToBGR(lineData, samples, bands, dataType, (Func<float[], int, byte[]>) ((spectrum, sample) =>
+      return this.ToBGR(lineData, samples, bands, dataType, (spectrum, sample) =>
       {
         if (onReflexCalibration != null)
           spectrum = onReflexCalibration(spectrum, sample);
-        (double X, double Y, double Z) = ColorFormula.Spectrum2XYZ(((IEnumerable<float>) finder.Find(spectrum, 0.0f)).Select<float, float>((Func<float, float>) (v => v * 100f)).ToArray<float>(), lightSource, angle);
+        (double X, double Y, double Z) = ColorFormula.Spectrum2XYZ(finder.Find(spectrum, 0.0f).Select(v => v * 100f).ToArray(), lightSource, angle);
         (double L, double a, double b) = ColorFormula.XYZ2LAB(X, Y, Z, lightSource, angle);
         (byte R, byte G, byte B) = ColorFormula.Lab2RGB(L, a, b);
         return new byte[3]{ R, G, B };
-      }));
+      });
     }
 
     public override byte[] ToCIEBGR(
@@ -285,15 +285,15 @@ namespace Hyperspectral.SpectralProc.BIL
       LightSource lightSource = LightSource.D65,
       Angle angle = Angle.TenDegree)
     {
-      return this.ToBGR(lineData, samples, bands, (Func<float[], int, byte[]>) ((spectrum, sample) =>
+      return this.ToBGR(lineData, samples, bands, (spectrum, sample) =>
       {
         if (onReflexCalibration != null)
           spectrum = onReflexCalibration(spectrum, sample);
-        (double X, double Y, double Z) = ColorFormula.Spectrum2XYZ(((IEnumerable<float>) finder.Find(spectrum, 0.0f)).Select<float, float>((Func<float, float>) (v => v * 100f)).ToArray<float>(), lightSource, angle);
+        (double X, double Y, double Z) = ColorFormula.Spectrum2XYZ(finder.Find(spectrum, 0.0f).Select(v => v * 100f).ToArray(), lightSource, angle);
         (double L, double a, double b) = ColorFormula.XYZ2LAB(X, Y, Z, lightSource, angle);
         (byte R, byte G, byte B) = ColorFormula.Lab2RGB(L, a, b);
         return new byte[3]{ R, G, B };
-      }));
+      });
     }
 
     public override unsafe byte[] BlackCalibrationFormPoint(
@@ -335,7 +335,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 ((ushort*) resultPtr)[offset] = (ushort) Math.Max(0.0f, (float) value - blackPoint);
               }
               else
-                throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+                throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
             }
           }
         }
@@ -405,7 +405,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 ((ushort*) resultPtr)[offset] = (ushort) Math.Max(0.0f, (float) value - blackLineDatum);
               }
               else
-                throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+                throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
             }
           }
         }
@@ -498,7 +498,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 ((float*) resultPtr)[offset] = Calculate.ReflexCalibration(value, pointK[band], pointB[band]);
               }
               else
-                throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+                throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
             }
           }
         }
@@ -550,7 +550,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 ((float*) resultPtr)[offset] = Calculate.ReflexCalibration((float) value, blackLineDatum, whiteLineDatum, whiteCoefficient[band]);
               }
               else
-                throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+                throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
             }
           }
         }
@@ -625,7 +625,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 ((float*) resultPtr)[offset] = Calculate.ReflexCalibration((float) value, blackPoint, whitePoint, whiteCoefficient[band]);
               }
               else
-                throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+                throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
             }
           }
         }
@@ -672,12 +672,12 @@ namespace Hyperspectral.SpectralProc.BIL
       LineBIL.CheckLineData(lineData, samples, lineBands, dataType);
       fixed (byte* datas = lineData)
       {
-        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, (Func<int, Func<int, float>>) (band =>
+        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, band =>
         {
           float[] values = LineBIL.GetLineLensCoefficient(coefficient, LineBIL.GetSourceBand(band, supportBands), ratioBand);
           int maxSample = values.Length - 1;
-          return (Func<int, float>) (sample => values[LineBIL.GetSampleIndex(sample, ratioSample, maxSample)]);
-        }));
+          return sample => values[LineBIL.GetSampleIndex(sample, ratioSample, maxSample)];
+        });
       }
     }
 
@@ -699,12 +699,12 @@ namespace Hyperspectral.SpectralProc.BIL
       LineBIL.CheckLineData(lineData, samples, lineBands, dataType);
       fixed (byte* datas = lineData)
       {
-        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, (Func<int, Func<int, float>>) (band =>
+        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, band =>
         {
           float[] values = LineBIL.GetSurfaceLensCoefficient(coefficient, LineBIL.GetSourceBand(band, supportBands), ratioBand, coefficientLine);
           int maxSample = values.Length - 1;
-          return (Func<int, float>) (sample => values[LineBIL.GetSampleIndex(sample, ratioSample, maxSample)]);
-        }));
+          return sample => values[LineBIL.GetSampleIndex(sample, ratioSample, maxSample)];
+        });
       }
     }
 
@@ -722,11 +722,11 @@ namespace Hyperspectral.SpectralProc.BIL
       LineBIL.CheckLineData(lineData, samples, lineBands, dataType);
       fixed (byte* datas = lineData)
       {
-        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, (Func<int, Func<int, float>>) (band =>
+        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, band =>
         {
           int coefficientOffset = LineBIL.GetSourceBand(band, supportBands) * samples;
-          return (Func<int, float>) (sample => coefficient[sample + coefficientOffset]);
-        }));
+          return sample => coefficient[sample + coefficientOffset];
+        });
       }
     }
 
@@ -747,12 +747,12 @@ namespace Hyperspectral.SpectralProc.BIL
       LineBIL.CheckLineData(lineData, samples, lineBands, dataType);
       fixed (byte* datas = lineData)
       {
-        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, (Func<int, Func<int, float>>) (band =>
+        LineBIL.ApplyLensCalibration(datas, samples, lineBands, dataType, band =>
         {
           int sourceBand = LineBIL.GetSourceBand(band, supportBands);
           int coefficientOffset = LineBIL.GetCoefficientBand(sourceBand, ratioBand, coefficient_band) * coefficient_samples;
-          return (Func<int, float>) (sample => coefficient[LineBIL.GetSampleIndex(sample, ratioSample, maxCoefficientSample) + coefficientOffset]);
-        }));
+          return sample => coefficient[LineBIL.GetSampleIndex(sample, ratioSample, maxCoefficientSample) + coefficientOffset];
+        });
       }
     }
 
@@ -790,7 +790,7 @@ namespace Hyperspectral.SpectralProc.BIL
       int sourceBand,
       float ratioBand)
     {
-      int key = ((IEnumerable<int>) coefficient.Keys).OrderBy<int, float>((Func<int, float>) (i => Math.Abs((float) i - (float) sourceBand * ratioBand))).First<int>();
+      int key = coefficient.Keys.OrderBy(i => Math.Abs(i - sourceBand * ratioBand)).First();
       return coefficient[key];
     }
 
@@ -800,7 +800,7 @@ namespace Hyperspectral.SpectralProc.BIL
       float ratioBand,
       int line)
     {
-      int key = ((IEnumerable<int>) coefficient.Keys).OrderBy<int, float>((Func<int, float>) (i => Math.Abs((float) i - (float) sourceBand * ratioBand))).First<int>();
+      int key = coefficient.Keys.OrderBy(i => Math.Abs(i - sourceBand * ratioBand)).First();
       float[][] lines = coefficient[key];
       int index = Math.Min(lines.GetLength(0) - 1, line);
       return lines[index];
@@ -853,14 +853,14 @@ namespace Hyperspectral.SpectralProc.BIL
         }
       }
       else
-        throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+        throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
     }
 
     public override float[] LineDataToLineData(float[] lineData, int lines)
     {
       List<float> floatList = new List<float>();
       for (int index = 0; index < lines; ++index)
-        floatList.AddRange((IEnumerable<float>) lineData);
+        floatList.AddRange(lineData);
       return floatList.ToArray();
     }
 
@@ -873,10 +873,10 @@ namespace Hyperspectral.SpectralProc.BIL
     {
       LineBIL.CheckLineData(lineData, samples, srcWavelengths.Length, dataType);
       byte[] dst = new byte[lineData.Length / srcWavelengths.Length * targetWavelengths.Length];
-      Parallel.For(0, targetWavelengths.Length, (Action<int>) (j =>
+      Parallel.For(0, targetWavelengths.Length, j =>
       {
         float targetWave = targetWavelengths[j];
-        int upperBand = srcWavelengths.ToList<float>().FindIndex((Predicate<float>) (v => v > targetWave));
+        int upperBand = srcWavelengths.ToList().FindIndex(v => v > targetWave);
         fixed (byte* dstPtr = dst)
         {
           fixed (byte* srcPtr = lineData)
@@ -885,11 +885,11 @@ namespace Hyperspectral.SpectralProc.BIL
             {
               if (dataType == 0 || dataType == 1)
               {
-                if ((double) targetWave <= (double) ((IEnumerable<float>) srcWavelengths).First<float>())
+                if (targetWave <= srcWavelengths.First())
                 {
                   dst[index + j * samples] = lineData[index];
                 }
-                else if ((double) targetWave >= (double) ((IEnumerable<float>) srcWavelengths).Last<float>())
+                else if (targetWave >= srcWavelengths.Last())
                 {
                   dst[index + j * samples] = lineData[index + (srcWavelengths.Length - 1) * samples];
                 }
@@ -908,11 +908,11 @@ namespace Hyperspectral.SpectralProc.BIL
               }
               else if (dataType == 4)
               {
-                if ((double) targetWave <= (double) ((IEnumerable<float>) srcWavelengths).First<float>())
+                if (targetWave <= srcWavelengths.First())
                 {
                   ((float*) dstPtr)[index + j * samples] = ((float*) srcPtr)[index];
                 }
-                else if ((double) targetWave >= (double) ((IEnumerable<float>) srcWavelengths).Last<float>())
+                else if (targetWave >= srcWavelengths.Last())
                 {
                   ((float*) dstPtr)[index + j * samples] = ((float*) srcPtr)[index + (srcWavelengths.Length - 1) * samples];
                 }
@@ -931,11 +931,11 @@ namespace Hyperspectral.SpectralProc.BIL
               }
               else if (dataType == 12 || dataType == 14)
               {
-                if ((double) targetWave <= (double) ((IEnumerable<float>) srcWavelengths).First<float>())
+                if (targetWave <= srcWavelengths.First())
                 {
                   ((ushort*) dstPtr)[index + j * samples] = ((ushort*) srcPtr)[index];
                 }
-                else if ((double) targetWave >= (double) ((IEnumerable<float>) srcWavelengths).Last<float>())
+                else if (targetWave >= srcWavelengths.Last())
                 {
                   ((ushort*) dstPtr)[index + j * samples] = ((ushort*) srcPtr)[index + (srcWavelengths.Length - 1) * samples];
                 }
@@ -953,11 +953,11 @@ namespace Hyperspectral.SpectralProc.BIL
                 }
               }
               else
-                throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+                throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
             }
           }
         }
-      }));
+      });
       return dst;
     }
 
@@ -968,17 +968,17 @@ namespace Hyperspectral.SpectralProc.BIL
       int samples)
     {
       float[] dst = new float[samples * targetWavelengths.Length];
-      Parallel.For(0, targetWavelengths.Length, (Action<int>) (j =>
+      Parallel.For(0, targetWavelengths.Length, j =>
       {
         float targetWave = targetWavelengths[j];
-        int upperBand = srcWavelengths.ToList<float>().FindIndex((Predicate<float>) (v => v > targetWave));
+        int upperBand = srcWavelengths.ToList().FindIndex(v => v > targetWave);
         for (int index = 0; index < samples; ++index)
         {
-          if ((double) targetWave <= (double) ((IEnumerable<float>) srcWavelengths).First<float>())
+          if (targetWave <= srcWavelengths.First())
           {
             dst[index + j * samples] = lineData[index];
           }
-          else if ((double) targetWave >= (double) ((IEnumerable<float>) srcWavelengths).Last<float>())
+          else if (targetWave >= srcWavelengths.Last())
           {
             dst[index + j * samples] = lineData[index + (srcWavelengths.Length - 1) * samples];
           }
@@ -995,7 +995,7 @@ namespace Hyperspectral.SpectralProc.BIL
             dst[index + j * samples] = value;
           }
         }
-      }));
+      });
       return dst;
     }
 
@@ -1049,7 +1049,7 @@ namespace Hyperspectral.SpectralProc.BIL
       LineBIL.CheckLineData(lineData, samples, bands, dataType);
       if (appointSamples < 0 || appointOffsetSamples < 0 || appointBands < 0 || appointOffsetBands < 0 || (long) appointOffsetSamples + (long) appointSamples > (long) samples || (long) appointOffsetBands + (long) appointBands > (long) bands)
         throw new ArgumentException("Crop region parameter error");
-      byte[] result = (byte[]) null;
+      byte[] result = null;
       fixed (byte* srcPtr = lineData)
       {
         if (dataType == 0 || dataType == 1)
@@ -1095,7 +1095,7 @@ namespace Hyperspectral.SpectralProc.BIL
           }
         }
         else
-          throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+          throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
       }
       return result;
     }
@@ -1177,7 +1177,7 @@ namespace Hyperspectral.SpectralProc.BIL
             }
           }
           else
-            throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+            throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
         }
       }
       return result;
@@ -1236,11 +1236,11 @@ namespace Hyperspectral.SpectralProc.BIL
             ((float*) ptrNew)[sample + band * samples] = (float) ((double) lowerValue + ratio * (double) (upperValue - lowerValue));
           }
           else
-            throw new ArgumentException(string.Format("Not support dataType = {0}", (object) dataType));
+            throw new ArgumentException(string.Format("Not support dataType = {0}", dataType));
         }
       }
       stopwatch.Stop();
-      Console.WriteLine(string.Format("time of line: {0}", (object) stopwatch.ElapsedMilliseconds));
+      Console.WriteLine(string.Format("time of line: {0}", stopwatch.ElapsedMilliseconds));
     }
   }
 }

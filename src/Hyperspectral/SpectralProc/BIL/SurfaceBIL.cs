@@ -284,7 +284,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 var r = Numbers.ToByte(values[0] / threshold.Item1 * 255f);
                 var g = Numbers.ToByte(values[1] / threshold.Item2 * 255f);
                 var b = Numbers.ToByte(values[2] / threshold.Item3 * 255f);
-                grayBytes[_x - x + (_y - y) * width] = (byte)(((int)r + g + b) / 3);
+                grayBytes[_x - x + (_y - y) * width] = (byte)((r + g + b) / 3);
             }, 1, 1, channels);
 
             List<(Point, byte)> points = new List<(Point, byte)>();
