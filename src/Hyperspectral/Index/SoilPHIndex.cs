@@ -16,8 +16,7 @@ namespace Hyperspectral.Index
         /// <returns></returns>
         public float Calculate(float blue, float infrared)
         {
-            float ph = (float)(7.84 + 0.46 * blue - 0.12 * infrared);
-            return ph;
+            return (float)(7.84 + 0.46 * blue - 0.12 * infrared);
         }
 
         public override List<IndexParam> GetIndexParams()

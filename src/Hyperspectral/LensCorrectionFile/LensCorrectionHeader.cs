@@ -65,8 +65,7 @@ namespace Hyperspectral.LensCorrectionFile
             string typeStr = Encoding.UTF8.GetString(type.Value);
             this.Type = (CorrectionType)Enum.Parse(typeof(CorrectionType), typeStr);
             var md5 = protocolData.GetFunctionDeclaration(15);
-            string md5Str = Encoding.UTF8.GetString(md5.Value);
-            MD5 = md5Str;
+            MD5 = Encoding.UTF8.GetString(md5.Value);
 
             var waveLength = protocolData.GetFunctionDeclaration(16);
             if (waveLength != null)

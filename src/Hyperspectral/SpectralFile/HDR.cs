@@ -447,8 +447,7 @@ namespace Hyperspectral.SpectralFile
                 throw new FileNotFoundException("文件不存在");
             if (Path.GetExtension(fileName) != ".hdr")
                 throw new FormatException("文档格式错误");
-            var text = File.ReadAllText(fileName);
-            return HDR.FromText(text);
+            return HDR.FromText(File.ReadAllText(fileName));
         }
         public static string ToString(HDR hdr)
         {

@@ -16,8 +16,7 @@ namespace Hyperspectral.SpectralFile
                 throw new FileNotFoundException("文件不存在");
             if (Path.GetExtension(fileName) != ".e")
                 throw new FormatException("文档格式错误");
-            var text = File.ReadAllText(fileName);
-            return FromText(text);
+            return FromText(File.ReadAllText(fileName));
         }
 
         public static Irradiance FromText(string text)

@@ -18,7 +18,6 @@ public static class Smoothing
 
     public static float[] SavitzkyGolay(this float[] values, int windowSize = 3, int polynomialOrder = 1)
     {
-        var _filter = new SavitzkyGolayFilter(windowSize, polynomialOrder);
-        return _filter.Filter(values);
+        return new SavitzkyGolayFilter(windowSize, polynomialOrder).Filter(values);
     }
 }

@@ -614,32 +614,27 @@ namespace Hyperspectral.SpectralProc.BIL
 
                     Parallel.For(0, spe.Lines + offset, i =>
                     {
-                        var temp = spe[i - offset];
-                        tempSpe[i] = temp;
+                        tempSpe[i] = spe[i - offset];
                     });
                     Parallel.For(0, -offset, i =>
                     {
-                        var temp = spe[i];
-                        tempSpe[i + offset + spe.Lines] = temp;
+                        tempSpe[i + offset + spe.Lines] = spe[i];
                     });
                 }
                 else
                 {
                     Parallel.For(0, spe.Lines - offset, i =>
                     {
-                        var temp = spe[i];
-                        tempSpe[i + offset] = temp;
+                        tempSpe[i + offset] = spe[i];
                     });
                     Parallel.For(0, offset, i =>
                     {
-                        var temp = spe[spe.Lines - 1 - i];
-                        tempSpe[offset - 1 - i] = temp;
+                        tempSpe[offset - 1 - i] = spe[spe.Lines - 1 - i];
                     });
                 }
                 Parallel.For(0, spe.Lines, i =>
                 {
-                    var temp = tempSpe[i];
-                    spe[i] = temp;
+                    spe[i] = tempSpe[i];
                 });
             }
         }

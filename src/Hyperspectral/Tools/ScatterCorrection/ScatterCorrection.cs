@@ -14,7 +14,6 @@ public static class ScatterCorrection
 
     public static float[] MultipScatterCorrection(this float[] values, float[] refValues)
     {
-        var _filter = new MultipleScatterCorrection(values, refValues);
-        return _filter.Correction();
+        return new MultipleScatterCorrection(values, refValues).Correction();
     }
 }
