@@ -721,7 +721,7 @@ namespace Hyperspectral.SpectralProc.BIL
                     {
                         double x1 = list[pIndex].Sample;
                         double x2 = list[pIndex + 1].Sample;
-                        if (Math.Abs(x2 - x1) <= 0.00001f)
+                        if (Math.Abs(x2 - x1) <= PolynomialFitter.TOLERANCE)
                         {
                             throw new ArgumentException("Invalid wavelength parameters");
                         }
@@ -775,7 +775,7 @@ namespace Hyperspectral.SpectralProc.BIL
                     (int fIndex, int tIndex) = PolynomialFitter.FindClosestBands(wlMap[sIndex], value, lastIndex);
                     lastIndex = fIndex;
                     double ratio = 1.0;
-                    if (tIndex != fIndex && Math.Abs(wlMap[sIndex][tIndex] - wlMap[sIndex][fIndex]) > 0.00001f)
+                    if (tIndex != fIndex && Math.Abs(wlMap[sIndex][tIndex] - wlMap[sIndex][fIndex]) > PolynomialFitter.TOLERANCE)
                     {
                         ratio = (value - wlMap[sIndex][fIndex]) / (wlMap[sIndex][tIndex] - wlMap[sIndex][fIndex]);
                     }
