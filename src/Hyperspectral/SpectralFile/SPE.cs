@@ -608,10 +608,10 @@ namespace Hyperspectral.SpectralFile {
             x = x < 0 ? 0 : x;
             if(x < 0 || y < 0 || width <= 0 || height <= 0 || stepX <= 0 || stepY <= 0)
                 throw new InvalidArgumentsException();
-            int _l = Math.Min(width, Lines - x) / stepX;
-            int _s = Math.Min(height, Samples - y) / stepY;
+            int lineCount = Math.Min(width, Lines - x) / stepX;
+            int sampleCount = Math.Min(height, Samples - y) / stepY;
 
-            for(int _x = 0; _x < _l; _x++) {
+            for(int _x = 0; _x < lineCount; _x++) {
                 int lineIndex = x + _x * stepX;
                 // 把一行的数据加载进内存
                 var startPosition = lineIndex * (long)SizeOfLine;
@@ -620,7 +620,7 @@ namespace Hyperspectral.SpectralFile {
                 stream.SafeMemoryMappedViewHandle.AcquirePointer(ref ptr_dst);
                 ptr_dst += stream.PointerOffset;
                 
-                for(int _y = 0; _y < _s; _y++) {
+                for(int _y = 0; _y < sampleCount; _y++) {
                     int sample = y + _y * stepY;
                     float[] values = new float[Bands];
                     for(int i = 0; i < Bands; i++) {
@@ -680,17 +680,17 @@ namespace Hyperspectral.SpectralFile {
                     throw new InvalidArgumentsException();
                 int lineStartIndex = x;
                 int sampleStartIndex = y;
-                int _l = Math.Min(width, Lines - x) / stepX;
-                int _s = Math.Min(height, Samples - y);
-                int _s_ = _s / stepY;
+                int lineCount = Math.Min(width, Lines - x) / stepX;
+                int rangeSamples = Math.Min(height, Samples - y);
+                int sampleCount = rangeSamples / stepY;
                 int count = 0;
-                int sum = _l * _s_;
+                int sum = lineCount * sampleCount;
                 // 多线程任务参数
                 var option = new ParallelOptions();
                 if(cts != null) {
                     option.CancellationToken = cts.Token;
                 }
-                Parallel.For(0, _l, option, _x => {
+                Parallel.For(0, lineCount, option, _x => {
                     // 定位线号
                     int lineIndex = lineStartIndex + _x * stepX;
                     // 把一行的数据加载进内存
@@ -700,7 +700,7 @@ namespace Hyperspectral.SpectralFile {
                     stream.SafeMemoryMappedViewHandle.AcquirePointer(ref ptr_dst);
                     ptr_dst += stream.PointerOffset;
 
-                    for(int _y = 0; _y < _s_; _y++) {
+                    for(int _y = 0; _y < sampleCount; _y++) {
                         // 已监听任务取消的情况 则强制释放线程 
                         if(cts != null) {
                             if(cts.Token.IsCancellationRequested) {
@@ -919,22 +919,22 @@ namespace Hyperspectral.SpectralFile {
 
                 int lineStartIndex = x;
                 int sampleStartIndex = y;
-                int _l = Math.Min(width, Lines - x);
-                int _s = Math.Min(height, Samples - y);
+                int lineCount = Math.Min(width, Lines - x);
+                int sampleCount = Math.Min(height, Samples - y);
                 int count = 0;
-                int sum = _l * _s;
+                int sum = lineCount * sampleCount;
                 // 多线程任务参数
                 var option = new ParallelOptions();
                 if(cts != null) {
                     option.CancellationToken = cts.Token;
                 }
 
-                Parallel.For(0, _l, option, _x => {
+                Parallel.For(0, lineCount, option, _x => {
                     int lineIndex = lineStartIndex + _x;
                     // 把一行的数据加载进内存
                     var lineData = Tools.Numbers.ToFloat(this[lineIndex], Hdr.DataType);
                     var handledLineData = (float[])lineData.Clone();
-                    for(int i = 0; i < _s; i++) {
+                    for(int i = 0; i < sampleCount; i++) {
                         int sampleIndex = sampleStartIndex + i;
                         float[] handledData, data = new float[Hdr.Bands];
 
@@ -993,8 +993,8 @@ namespace Hyperspectral.SpectralFile {
             if(start < 0 || count <= 0 || step <= 0)
                 throw new InvalidArgumentsException();
 
-            int _s = count / step;
-            for(int _x = 0; _x < _s; _x++) {
+            int frameCount = count / step;
+            for(int _x = 0; _x < frameCount; _x++) {
                 int lineIndex = start + _x * step;
                 // 把一行的数据加载进内存
                 var startPosition = lineIndex * (long)SizeOfLine;
@@ -1040,16 +1040,16 @@ namespace Hyperspectral.SpectralFile {
                     throw new InvalidArgumentsException();
 
                 int lineStartIndex = x;
-                int _l = Math.Min(width, Lines - x) / step;
-                int _s = Math.Min(height, Samples - y);
+                int lineCount = Math.Min(width, Lines - x) / step;
+                int sampleCount = Math.Min(height, Samples - y);
                 int count = 0;
-                int sum = Bands * _s;
+                int sum = Bands * sampleCount;
                 // 多线程任务参数
                 var option = new ParallelOptions();
                 if(cts != null) {
                     option.CancellationToken = cts.Token;
                 }
-                Parallel.For(0, _l, option, _x => {
+                Parallel.For(0, lineCount, option, _x => {
                     if(cts != null) {
                         if(cts.Token.IsCancellationRequested) {
                             return;
@@ -1069,16 +1069,16 @@ namespace Hyperspectral.SpectralFile {
 
                     // 根据选定区域选择内存
                     byte[] sampleData = new byte[sum * Hdr.SizeOfBand];
-                    for(int i = 0; i < _s; i++) {
+                    for(int i = 0; i < sampleCount; i++) {
                         for(int j = 0; j < Bands; j++) {
-                            int targetPos = (i + j * _s) * Hdr.SizeOfBand;
+                            int targetPos = (i + j * sampleCount) * Hdr.SizeOfBand;
                             int actualPos = (i + y + j * Samples) * Hdr.SizeOfBand;
                             for(int a = 0; a < Hdr.SizeOfBand; a++) {
                                 sampleData[targetPos + a] = lineData[actualPos + a];
                             }
                         }
                     }
-                    action?.Invoke(lineIndex, current * 1f / _l, sampleData);
+                    action?.Invoke(lineIndex, current * 1f / lineCount, sampleData);
                     stream.SafeMemoryMappedViewHandle.ReleasePointer();
                     stream.Dispose();
                 });
@@ -1101,13 +1101,13 @@ namespace Hyperspectral.SpectralFile {
                 if(start < 0 || count <= 0 || step <= 0)
                     throw new InvalidArgumentsException();
 
-                int _s = count / step;
+                int frameCount = count / step;
                 // 多线程任务参数
                 var option = new ParallelOptions();
                 if(cts != null) {
                     option.CancellationToken = cts.Token;
                 }
-                Parallel.For(0, _s, option, _x => {
+                Parallel.For(0, frameCount, option, _x => {
                     if(cts != null) {
                         if(cts.Token.IsCancellationRequested) {
                             return;

@@ -666,7 +666,7 @@ namespace Hyperspectral.SpectralProc.BIL
             int dstBands = spe.Bands;//修正波长后的目标光谱波段数
             //可以认为hdr的waveLength参数与rawBands相等
             var list = new List<SampleWavelengths>();
-            float[] standared_wl_array = null;
+            float[] standardWaveLength = null;
 
             //采样工具重采样数(e.g: 2048 -> 1024): 指resampleBands ~ rawBands * BandBinning
             int resampleBands = cofficients[0].Bands * cofficients[0].BandBinning;
@@ -681,7 +681,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 list.Add(new SampleWavelengths(sample, waveLength));
                 if (f.IsStandard)
                 {
-                    standared_wl_array = waveLength;
+                    standardWaveLength = waveLength;
                 }
             }
             //按采样波长位置排序
@@ -699,7 +699,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 int lastClosestBandIndex = 0;
                 for (int index = 0; index < dstBands; ++index)
                 {
-                    lastClosestBandIndex = PolynomialFitter.FindClosestBand(standared_wl_array, spe.Hdr.WaveLength[index], lastClosestBandIndex);
+                    lastClosestBandIndex = PolynomialFitter.FindClosestBand(standardWaveLength, spe.Hdr.WaveLength[index], lastClosestBandIndex);
                     bandIndexes[index] = lastClosestBandIndex;
                 }
             }
@@ -771,7 +771,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 int lastIndex = 0;
                 for (int bIndex = 0; bIndex < dstBands; ++bIndex)
                 {
-                    float value = standared_wl_array[bandIndexes[bIndex]];
+                    float value = standardWaveLength[bandIndexes[bIndex]];
                     (int fIndex, int tIndex) = PolynomialFitter.FindClosestBands(wlMap[sIndex], value, lastIndex);
                     lastIndex = fIndex;
                     double ratio = 1.0;
