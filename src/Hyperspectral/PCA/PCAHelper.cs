@@ -38,8 +38,8 @@ namespace Hyperspectral.PCA
         throw new Exception("Invalid params");
 
       // 输出文件名
-      string filaneName_write_hdr = fileName + ".hdr";
-      string filePath_write_spe = fileName + ".spe";
+      string hdrFileName = fileName + ".hdr";
+      string speFileName = fileName + ".spe";
 
       var rect = new Rectangle(0, 0, spe.Lines, spe.Samples);
 
@@ -84,7 +84,7 @@ namespace Hyperspectral.PCA
         hdrTarget.DefaultThresholds = null;
 
         // 写入降维后的数据
-        spe.SaveWithHandlePixel(filePath_write_spe, hdrTarget, (x, y, data) =>
+        spe.SaveWithHandlePixel(speFileName, hdrTarget, (x, y, data) =>
         {
           // 标准化数据
           var normalizedData = new double[orginalComponents];
@@ -110,7 +110,7 @@ namespace Hyperspectral.PCA
           onProgress?.Invoke(((p) * stepProcessFactor) + stepProcess - 1, false);
         }, interval, cts, OnCancel);
 
-        hdrTarget.Save(filaneName_write_hdr);
+        hdrTarget.Save(hdrFileName);
         #endregion
 
         onProgress?.Invoke(100f, true);
@@ -142,7 +142,7 @@ namespace Hyperspectral.PCA
           current = ++count;
         }
         if (current % interval == 0)
-          onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
+          onProgress?.Invoke(progress * stepProcessFactor * 100 + stepProcess, false);
       }, stepX, stepY, null, cts, cancel);
 
       // 计算均值
@@ -178,7 +178,7 @@ namespace Hyperspectral.PCA
         }
 
         if (current % interval == 0)
-          onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
+          onProgress?.Invoke(progress * stepProcessFactor * 100 + stepProcess, false);
       }, stepX, stepY, null, cts, cancel);
 
       // 计算标准差
@@ -220,7 +220,7 @@ namespace Hyperspectral.PCA
             ProcessBatch(batchData);
             batchData.Clear();
 
-            onProgress?.Invoke((float)progress * stepProcessFactor * 100 + stepProcess, false);
+            onProgress?.Invoke(progress * stepProcessFactor * 100 + stepProcess, false);
           }
         }
       }, stepX, stepY, null, cts, cancel);

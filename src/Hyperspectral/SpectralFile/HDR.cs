@@ -279,9 +279,9 @@ namespace Hyperspectral.SpectralFile
                                 hdr.DefaultBands = new uint[stringArray.Length];
                                 for (int i = 0; i < stringArray.Length; i++)
                                 {
-                                    if (uint.TryParse(stringArray[i], out uint ab))
+                                    if (uint.TryParse(stringArray[i], out uint band))
                                     {
-                                        hdr.DefaultBands[i] = ab;
+                                        hdr.DefaultBands[i] = band;
                                     }
                                 }
                                 break;
@@ -447,8 +447,7 @@ namespace Hyperspectral.SpectralFile
                 throw new FileNotFoundException("文件不存在");
             if (Path.GetExtension(fileName) != ".hdr")
                 throw new FormatException("文档格式错误");
-            var text = File.ReadAllText(fileName);
-            return HDR.FromText(text);
+            return HDR.FromText(File.ReadAllText(fileName));
         }
         public static string ToString(HDR hdr)
         {

@@ -287,28 +287,28 @@ namespace Hyperspectral.SpectralProc.BIL
                 for (int y = 0; y < spe.Samples; y++)
                 {
                     byte r = 0, g = 0, b = 0;
-                    int c_id = y + channel.Red * spe.Samples, s_id = y + channel.Green * spe.Samples, l_id = y + channel.Blue * spe.Samples;
+                    int rIndex = y + channel.Red * spe.Samples, gIndex = y + channel.Green * spe.Samples, bIndex = y + channel.Blue * spe.Samples;
                     if (spe.DataType == 4)
                     {
                         float* pData = (float*)ptr;
-                        r = (pData[c_id] / threshold.Red * 255f).ToByte();
-                        g = (pData[s_id] / threshold.Green * 255f).ToByte();
-                        b = (pData[l_id] / threshold.Blue * 255f).ToByte();
+                        r = (pData[rIndex] / threshold.Red * 255f).ToByte();
+                        g = (pData[gIndex] / threshold.Green * 255f).ToByte();
+                        b = (pData[bIndex] / threshold.Blue * 255f).ToByte();
                     }
                     else
                     if (spe.DataType == 12 || spe.DataType == 14)
                     {
                         ushort* pData = (ushort*)ptr;
-                        r = (pData[c_id] / threshold.Red * 255f).ToByte();
-                        g = (pData[s_id] / threshold.Green * 255f).ToByte();
-                        b = (pData[l_id] / threshold.Blue * 255f).ToByte();
+                        r = (pData[rIndex] / threshold.Red * 255f).ToByte();
+                        g = (pData[gIndex] / threshold.Green * 255f).ToByte();
+                        b = (pData[bIndex] / threshold.Blue * 255f).ToByte();
                     }
                     else
                     if (spe.DataType == 1 || spe.DataType == 0)
                     {
-                        r = (ptr[c_id] / threshold.Red * 255f).ToByte();
-                        g = (ptr[s_id] / threshold.Green * 255f).ToByte();
-                        b = (ptr[l_id] / threshold.Blue * 255f).ToByte();
+                        r = (ptr[rIndex] / threshold.Red * 255f).ToByte();
+                        g = (ptr[gIndex] / threshold.Green * 255f).ToByte();
+                        b = (ptr[bIndex] / threshold.Blue * 255f).ToByte();
                     }
                     data[y * stride + x * 3] = b;
                     data[y * stride + x * 3 + 1] = g;
@@ -614,32 +614,27 @@ namespace Hyperspectral.SpectralProc.BIL
 
                     Parallel.For(0, spe.Lines + offset, i =>
                     {
-                        var temp = spe[i - offset];
-                        tempSpe[i] = temp;
+                        tempSpe[i] = spe[i - offset];
                     });
                     Parallel.For(0, -offset, i =>
                     {
-                        var temp = spe[i];
-                        tempSpe[i + offset + spe.Lines] = temp;
+                        tempSpe[i + offset + spe.Lines] = spe[i];
                     });
                 }
                 else
                 {
                     Parallel.For(0, spe.Lines - offset, i =>
                     {
-                        var temp = spe[i];
-                        tempSpe[i + offset] = temp;
+                        tempSpe[i + offset] = spe[i];
                     });
                     Parallel.For(0, offset, i =>
                     {
-                        var temp = spe[spe.Lines - 1 - i];
-                        tempSpe[offset - 1 - i] = temp;
+                        tempSpe[offset - 1 - i] = spe[spe.Lines - 1 - i];
                     });
                 }
                 Parallel.For(0, spe.Lines, i =>
                 {
-                    var temp = tempSpe[i];
-                    spe[i] = temp;
+                    spe[i] = tempSpe[i];
                 });
             }
         }
@@ -671,7 +666,7 @@ namespace Hyperspectral.SpectralProc.BIL
             int dstBands = spe.Bands;//修正波长后的目标光谱波段数
             //可以认为hdr的waveLength参数与rawBands相等
             var list = new List<SampleWavelengths>();
-            float[] standared_wl_array = null;
+            float[] standardWaveLength = null;
 
             //采样工具重采样数(e.g: 2048 -> 1024): 指resampleBands ~ rawBands * BandBinning
             int resampleBands = cofficients[0].Bands * cofficients[0].BandBinning;
@@ -686,7 +681,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 list.Add(new SampleWavelengths(sample, waveLength));
                 if (f.IsStandard)
                 {
-                    standared_wl_array = waveLength;
+                    standardWaveLength = waveLength;
                 }
             }
             //按采样波长位置排序
@@ -698,21 +693,21 @@ namespace Hyperspectral.SpectralProc.BIL
                 xValues[index] = list[index].Sample;
             }
             //查找重采样波长的所在位置
-            int[] flags = new int[dstBands];
+            int[] bandIndexes = new int[dstBands];
             if (dstBands != resampleBands)
             {
                 int lastClosestBandIndex = 0;
                 for (int index = 0; index < dstBands; ++index)
                 {
-                    lastClosestBandIndex = PolynomialFitter.FindClosestBand(standared_wl_array, spe.Hdr.WaveLength[index], lastClosestBandIndex);
-                    flags[index] = lastClosestBandIndex;
+                    lastClosestBandIndex = PolynomialFitter.FindClosestBand(standardWaveLength, spe.Hdr.WaveLength[index], lastClosestBandIndex);
+                    bandIndexes[index] = lastClosestBandIndex;
                 }
             }
             else
             {
                 for (int index = 0; index < dstBands; ++index)
                 {
-                    flags[index] = index;
+                    bandIndexes[index] = index;
                 }
             }
             //多项式拟合
@@ -726,12 +721,12 @@ namespace Hyperspectral.SpectralProc.BIL
                     {
                         double x1 = list[pIndex].Sample;
                         double x2 = list[pIndex + 1].Sample;
-                        if (Math.Abs(x2 - x1) <= 0.00001f)
+                        if (Math.Abs(x2 - x1) <= PolynomialFitter.TOLERANCE)
                         {
                             throw new ArgumentException("Invalid wavelength parameters");
                         }
-                        double y1 = list[pIndex].WaveLengths[flags[index]];
-                        double y2 = list[pIndex + 1].WaveLengths[flags[index]];
+                        double y1 = list[pIndex].WaveLengths[bandIndexes[index]];
+                        double y2 = list[pIndex + 1].WaveLengths[bandIndexes[index]];
                         double k = (y2 - y1) / (x2 - x1);
                         double b = y1 - k * x1;
                         polynomials[index][pIndex * 2] = b;
@@ -745,7 +740,7 @@ namespace Hyperspectral.SpectralProc.BIL
                 {
                     for (int pIndex = 0; pIndex < list.Count; ++pIndex)
                     {
-                        yValues[pIndex] = list[pIndex].WaveLengths[flags[index]];
+                        yValues[pIndex] = list[pIndex].WaveLengths[bandIndexes[index]];
                     }
                     polynomials[index] = PolynomialFitter.Fit(xValues, yValues, 2);
                 }
@@ -776,18 +771,18 @@ namespace Hyperspectral.SpectralProc.BIL
                 int lastIndex = 0;
                 for (int bIndex = 0; bIndex < dstBands; ++bIndex)
                 {
-                    float value = standared_wl_array[flags[bIndex]];
+                    float value = standardWaveLength[bandIndexes[bIndex]];
                     (int fIndex, int tIndex) = PolynomialFitter.FindClosestBands(wlMap[sIndex], value, lastIndex);
                     lastIndex = fIndex;
                     double ratio = 1.0;
-                    if (tIndex != fIndex && Math.Abs(wlMap[sIndex][tIndex] - wlMap[sIndex][fIndex]) > 0.00001f)
+                    if (tIndex != fIndex && Math.Abs(wlMap[sIndex][tIndex] - wlMap[sIndex][fIndex]) > PolynomialFitter.TOLERANCE)
                     {
                         ratio = (value - wlMap[sIndex][fIndex]) / (wlMap[sIndex][tIndex] - wlMap[sIndex][fIndex]);
                     }
-                    int leave = sIndex + bIndex * dstSamples;
-                    offsetBands[leave * 2] = fIndex;
-                    offsetBands[leave * 2 + 1] = tIndex;
-                    ratios[leave] = ratio;
+                    int offset = sIndex + bIndex * dstSamples;
+                    offsetBands[offset * 2] = fIndex;
+                    offsetBands[offset * 2 + 1] = tIndex;
+                    ratios[offset] = ratio;
                 }
             }
 
@@ -795,7 +790,7 @@ namespace Hyperspectral.SpectralProc.BIL
             {
                 filename = filename.Substring(0, filename.Length - 4);
             }
-            string destDataPath = filename + ".hdr", destFilePath = filename + ".spe";
+            string destHdrPath = filename + ".hdr", destFilePath = filename + ".spe";
             var destRaw = MemoryMappedFile.CreateFromFile(destFilePath, FileMode.Create, RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? null : "tmp", hdr.Size);
             int index_count = 0;
             var pOptions = new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount };
@@ -842,7 +837,7 @@ namespace Hyperspectral.SpectralProc.BIL
             }
             finally
             {
-                hdr.Save(destDataPath);
+                hdr.Save(destHdrPath);
                 onProgress?.Invoke(100, true);
                 destRaw.Dispose();
             }
